@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using BrileDor.Log;
+using BrileDor.Inspector.Log;
 
 namespace BrileDor
 {
@@ -101,23 +101,23 @@ namespace BrileDor
             {
                 // Entries arrive in time order, so a change of calendar date starts a new group.
                 // The group Tag keeps the first entry's date for comparison.
-                if (logEntry.eventDate.Date.CompareTo(((DateTime)lvGroup.Tag).Date) != 0)
+                if (logEntry.EventDate.Date.CompareTo(((DateTime)lvGroup.Tag).Date) != 0)
                 {
-                    lvGroup = new ListViewGroup(logEntry.eventDate.ToShortDateString(), HorizontalAlignment.Center) { Tag = logEntry.eventDate };
+                    lvGroup = new ListViewGroup(logEntry.EventDate.ToShortDateString(), HorizontalAlignment.Center) { Tag = logEntry.EventDate };
                     listViewLogger.Groups.Add(lvGroup);
                 }
             }
             else
             {
-                lvGroup = new ListViewGroup(logEntry.eventDate.ToShortDateString(), HorizontalAlignment.Center)
+                lvGroup = new ListViewGroup(logEntry.EventDate.ToShortDateString(), HorizontalAlignment.Center)
                 {
-                    Name = logEntry.eventDate.ToShortDateString(),
-                    Tag = logEntry.eventDate
+                    Name = logEntry.EventDate.ToShortDateString(),
+                    Tag = logEntry.EventDate
                 };
                 listViewLogger.Groups.Add(lvGroup);
             }
             // add a new log entry line
-            ListViewItem lvi = new ListViewItem(new string[] { logEntry.eventDate.ToLongTimeString(), logEntry.logMessage }, logEntry.level, lvGroup)
+            ListViewItem lvi = new ListViewItem(new string[] { logEntry.EventDate.ToLongTimeString(), logEntry.logMessage }, logEntry.level, lvGroup)
             {
                 Tag = logEntry,
             };

@@ -1,7 +1,4 @@
 using BrileDor.Inspector;
-using BrileDor.UI.Forms;
-using BrileDor.UI.Forms.Notifiers;
-using BrileDor.UI.Styliser;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
