@@ -35,7 +35,7 @@ namespace BrileDor.Webserver
                     {
                         String responseString = Encoding.ASCII.GetString(Convert.FromBase64String(items[1]));
                         items = responseString.Split(':');
-                        Log.Logger.Write(items[0]);
+                        Inspector.Log.Logger.Write(items[0]);
                         if (items[0].ToUpper() == Properties.Settings.Default.Username.ToUpper())
                         {
                             this.authenticatedUser = items[0];
@@ -49,7 +49,7 @@ namespace BrileDor.Webserver
                 }
                 catch (Exception ex)
                 {
-                    Log.Logger.Write(ex);
+                    Inspector.Log.Logger.Write(ex);
                 }
             }
         }
@@ -64,7 +64,7 @@ namespace BrileDor.Webserver
             {
                 filepath = request.Uri.PathAndQuery;
             }
-            Log.Logger.Write("Webrequest: " + filepath);
+            Inspector.Log.Logger.Write("Webrequest: " + filepath);
             response.Connection = ConnectionType.Close;
             response.ContentType = "text/html";
             response.Reason = "OK";
@@ -196,7 +196,7 @@ namespace BrileDor.Webserver
                                                         bytesPosition++;
 
                                                     }
-                                                    Log.Logger.Write(length + " : " + outBytes.Length);
+                                                    Inspector.Log.Logger.Write(length + " : " + outBytes.Length);
                                                     response.SendBody(outBytes);
                                                 }
                                                 else
@@ -206,7 +206,7 @@ namespace BrileDor.Webserver
                                             }
                                         }
                                     }
-                                    Log.Logger.Write("Listener Disconnected");
+                                    Inspector.Log.Logger.Write("Listener Disconnected");
                                 }
                             }
                         }
@@ -299,7 +299,7 @@ namespace BrileDor.Webserver
                                 }
                             }
                         } catch(Exception ex) {
-                            Log.Logger.Write(ex);
+                            Inspector.Log.Logger.Write(ex);
                         }
                     } else {
                         output.Append("<ul><li><a href=\"/admin/stations/\">Edit Stations</a></li>");
@@ -412,7 +412,7 @@ namespace BrileDor.Webserver
                                 response.Send();
                             }
                         } catch(Exception ex) {
-                            Log.Logger.Write(ex);
+                            Inspector.Log.Logger.Write(ex);
                         }
                     }
                 }

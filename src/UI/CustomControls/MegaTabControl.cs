@@ -273,13 +273,8 @@ namespace BrileDor.UI.CustomControls
         {
             base.OnFontChanged(e);
 
-            IntPtr hFont = Font.ToHfont();
-            // The control is owner-drawn, but the native tab control still measures tab widths
-            // with its own font. Sending WM_SETFONT keeps that measurement in step with Font;
-            // without it, tab rectangles could be sized for a different font than the text drawn
-            // in them.
-            NativeMethods.SendMessage(Handle, NativeMethods.WM_SETFONT, hFont, (IntPtr)(-1));
-            NativeMethods.SendMessage(Handle, NativeMethods.WM_FONTCHANGE, IntPtr.Zero, IntPtr.Zero);
+            // The control is owner-drawn; the managed tab control measures tab widths with Font
+            // itself, so refreshing the styles keeps the tab rectangles in step with it.
             UpdateStyles();
         }
 
@@ -288,11 +283,12 @@ namespace BrileDor.UI.CustomControls
             base.OnMouseMove(e);
 
             // highlight the tab which the mouse is over
-            NativeMethods.TCHITTESTINFO thi = new NativeMethods.TCHITTESTINFO(e.X, e.Y);
-            // TCM_HITTEST returns the index of the tab under the point, or -1 over empty strip.
+            // The hit test gives the index of the tab under the point, or -1 over empty strip.
             // The setter already invalidates on a change, so the Invalidate below also repaints
             // when the index stays the same.
-            HotTabIndex = NativeMethods.SendMessage(Handle, NativeMethods.TCM_HITTEST, IntPtr.Zero, ref thi);
+            int hit = TabCount - 1;
+            while (hit >= 0 && !GetTabRect(hit).Contains(e.Location)) hit--;
+            HotTabIndex = new IntPtr(hit);
             Invalidate();
 
             //tooltip showing
@@ -1071,7 +1067,7 @@ namespace BrileDor.UI.CustomControls
                 }
                 catch (Exception e)
                 {
-                    Logger.Write(e, Logger.Category.TraceError);
+                    Logger.Write(e, Logger.TRACE);
                 }
             }
             else

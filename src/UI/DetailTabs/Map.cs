@@ -175,7 +175,7 @@ namespace BrileDor.UI.DetailTabs
 
         private void RequestRefreshMap()
         {
-            Log.Logger.Write("Refresh Map Thread");
+            Inspector.Log.Logger.Write("Refresh Map Thread");
 
             Thread refreshMapThread = new Thread(RefreshMapThread);
             refreshMapThread.Start();
@@ -183,7 +183,7 @@ namespace BrileDor.UI.DetailTabs
 
         private void RefreshMapThread()
         {
-            Log.Logger.Write("Waiting to Refresh State");
+            Inspector.Log.Logger.Write("Waiting to Refresh State");
 
             // WaitOne blocks until the previous refresh's MapRefreshed handler sets the event; the
             // event starts signalled so the first refresh proceeds at once.
@@ -195,14 +195,14 @@ namespace BrileDor.UI.DetailTabs
 
                 try
                 {
-                    Log.Logger.Write("Refresh UI Invoked!");
+                    Inspector.Log.Logger.Write("Refresh UI Invoked!");
                     // BeginInvoke queues the refresh on the UI thread and returns, so this worker
                     // thread ends without waiting for the redraw.
                     BeginInvoke(new RefreshMapUIDelegate(RefreshMapUI));
                 }
                 catch (Exception e)
                 {
-                    Log.Logger.Write(e);
+                    Inspector.Log.Logger.Write(e);
                 }
             }
         }
@@ -213,7 +213,7 @@ namespace BrileDor.UI.DetailTabs
         {
             lock (MapLock)
             {
-                Log.Logger.Write("Refresh Map");
+                Inspector.Log.Logger.Write("Refresh Map");
                 mapBox1.Refresh();
             }
         }
@@ -253,7 +253,7 @@ namespace BrileDor.UI.DetailTabs
             // Releases every waiter blocked on the current MapRefreshEvent; called once the map
             // box finishes drawing.
             MapRefreshEvent.Set(); //notify we are finished
-            Log.Logger.Write("Refresh Complete");
+            Inspector.Log.Logger.Write("Refresh Complete");
         }
 
         /// <summary>
@@ -262,13 +262,13 @@ namespace BrileDor.UI.DetailTabs
         /// </summary>
         public override bool SetStation(IStation station, IServer server = null)
         {
-            Log.Logger.Write("SetStation, cleaning up old stuff.");
+            Inspector.Log.Logger.Write("SetStation, cleaning up old stuff.");
             stationInst = station;
             serverInst = server;
             ClearPoints();
             unmappableUser = 0;
             localCopy.Clear();
-            Log.Logger.Write("SetStation Check License state");
+            Inspector.Log.Logger.Write("SetStation Check License state");
 
             // State is cleared before this check so an unlicensed map keeps no stale listeners.
             if (unlicensed)
@@ -278,12 +278,12 @@ namespace BrileDor.UI.DetailTabs
 
             if (stationInst != null)
             {
-                Log.Logger.Write("SetStation zoom specific");
+                Inspector.Log.Logger.Write("SetStation zoom specific");
                 GeneratePinPointLayer(stationInst);
             }
             else
             {
-                Log.Logger.Write("SetStation full map build.");
+                Inspector.Log.Logger.Write("SetStation full map build.");
                 List<IStation> stations = StationList.GetStationListCopy(false);
 
                 foreach (IStation currentStationInst in stations)
@@ -292,16 +292,16 @@ namespace BrileDor.UI.DetailTabs
                 }
             }
 
-            Log.Logger.Write("Looping Done");
+            Inspector.Log.Logger.Write("Looping Done");
 
             // A new GeometryProvider is built from the collected points, so the layer picks up the
             // rebuilt point list.
             UpdateLayerDataSource();
-            Log.Logger.Write(@"Done wth everything.  Map should be pretty.");
+            Inspector.Log.Logger.Write(@"Done wth everything.  Map should be pretty.");
 
             RequestRefreshMap();
 
-            Log.Logger.Write("SetStation Updating status label.");
+            Inspector.Log.Logger.Write("SetStation Updating status label.");
 
             if (unmappableUser > 0)
             {
@@ -315,7 +315,7 @@ namespace BrileDor.UI.DetailTabs
                 lblUnknownCount.Visible = false;
             }
 
-            Log.Logger.Write(@"SetStation done.");
+            Inspector.Log.Logger.Write(@"SetStation done.");
             return true;
         }
 
@@ -336,7 +336,7 @@ namespace BrileDor.UI.DetailTabs
             listenerPointLayer = new VectorLayer("ListenersLayer");
             GeometryFactory = GeometryServiceProvider.Instance.CreateGeometryFactory();
 
-            Log.Logger.Write(@"Geometry layer setup");
+            Inspector.Log.Logger.Write(@"Geometry layer setup");
 
             SetupListenerPointSymbol();
             AddUserPointsLayer();
@@ -358,23 +358,23 @@ namespace BrileDor.UI.DetailTabs
             {
                 try
                 {
-                    Log.Logger.Write(@"UpdateUI We Invoked!");
+                    Inspector.Log.Logger.Write(@"UpdateUI We Invoked!");
                     BeginInvoke(new UpdateUIDelegate(UpdateUI));
                 }
                 catch (Exception e)
                 {
-                    Log.Logger.Write(e);
+                    Inspector.Log.Logger.Write(e);
                 }
                 return;
             }
 
-            Log.Logger.Write("Executing 'SetStation'");
+            Inspector.Log.Logger.Write("Executing 'SetStation'");
             SetStation(stationInst, serverInst);
         }
 
         private void GeneratePinPointLayer(IStation station)
         {
-            Log.Logger.Write(@"GeneratePinPointLayer");
+            Inspector.Log.Logger.Write(@"GeneratePinPointLayer");
             List<IServer> serverList;
             // The server list is copied under the station's lock so the loop below runs without
             // holding it.

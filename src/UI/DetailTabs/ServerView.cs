@@ -222,7 +222,7 @@ namespace BrileDor.UI.DetailTabs
                 }
                 catch (Exception exc)
                 {
-                    Logger.Write(exc, Verbosity.Trivial, string.Format("{0}:{1}", station.UniqueID, server.Address));
+                    Logger.Write(exc, Logger.TRACE, string.Format("{0}:{1}", station.UniqueID, server.Address));
                 }
                 return;
             }
@@ -306,7 +306,7 @@ namespace BrileDor.UI.DetailTabs
             }
             catch (Exception exc)
             {
-                Logger.Write(exc, Verbosity.Trivial);
+                Logger.Write(exc, Logger.TRACE);
             }
         }
 
@@ -337,7 +337,7 @@ namespace BrileDor.UI.DetailTabs
                 catch (Exception exc)
                 {
                     ServerChangedEventArgs args = (ServerChangedEventArgs)ea;
-                    Logger.Write(exc, Verbosity.Trivial, string.Format("{0}:{1}", ((IStation)sender).UniqueID, args.Server.Address));
+                    Logger.Write(exc, Logger.TRACE, string.Format("{0}:{1}", ((IStation)sender).UniqueID, args.Server.Address));
                 }
                 return;
             }

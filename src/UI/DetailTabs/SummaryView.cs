@@ -252,7 +252,7 @@ namespace BrileDor.UI.DetailTabs
                 }
                 catch (Exception e)
                 {
-                    Log.Logger.Write(e, 2);
+                    Inspector.Log.Logger.Write(e, 2);
                 }
                 return;
             }
@@ -388,7 +388,7 @@ namespace BrileDor.UI.DetailTabs
                 }
                 catch (Exception e)
                 {
-                    Log.Logger.Write(e);
+                    Inspector.Log.Logger.Write(e);
                 }
                 return;
             }
@@ -422,7 +422,7 @@ namespace BrileDor.UI.DetailTabs
                     ShowAlbumPicture(false);
 
                     // Log this error.
-                    Log.Logger.Write(e, 1);
+                    Inspector.Log.Logger.Write(e, 1);
                 }
             }
             else
@@ -488,7 +488,7 @@ namespace BrileDor.UI.DetailTabs
             catch (ArgumentException ae)
             {
                 // In this case, the image is corrupt, so forget about it and fail out.
-                Log.Logger.Write(ae);
+                Inspector.Log.Logger.Write(ae);
                 // The image is dropped so later resizes return early instead of failing again.
                 pictureAlbumArt.Image = null;
                 ShowAlbumPicture(false);
