@@ -349,5 +349,27 @@ namespace BrileDor.Properties {
                 this["notifyOnSilenceDetection"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://licence.product-site.example/refresh")]
+        public string licenseServerUrl {
+            get {
+                return ((string)(this["licenseServerUrl"]));
+            }
+            set {
+                this["licenseServerUrl"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://log.product-site.example/sync")]
+        public string onlineLogUrl {
+            get {
+                return ((string)(this["onlineLogUrl"]));
+            }
+            set {
+                this["onlineLogUrl"] = value;
+            }
+        }
     }
 }
