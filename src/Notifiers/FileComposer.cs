@@ -115,7 +115,7 @@ namespace BrileDor.Notifiers
             string compiled = new Templatizer(station, data.payload)
             {
                 EscapeSearch = data.escapeSearch,
-                EscapeMethod = data.escapeMode.Equals("Double") ? EscapeMode.Double : EscapeMode.CharBefore,
+                EscapeMethod = data.escapeMode.Equals("Double") ? EscapeMode.Double : EscapeMode.Before,
                 EscapeSequence = data.escapeSequence
             }.ToString();
 

@@ -84,6 +84,7 @@ namespace BrileDor.UI.Options
         public NotificationEditor(Notifiers.Notifier notifier)
         {
             this.notifier = notifier;
+            AutoValidate = AutoValidate.Disable;
             InitializeComponent();
 
             IsSaved = false;
@@ -227,6 +228,8 @@ namespace BrileDor.UI.Options
                 }
             }
             notifier.OnEditorClosing();
+            // The notifier outlives this window, so it must not be disposed with it.
+            typePanel.Controls.Clear();
         }
 
         private void comboNotifications_SelectedIndexChanged(object sender, EventArgs e)
@@ -336,7 +339,7 @@ namespace BrileDor.UI.Options
                     Inspector.Station tag = (Inspector.Station)station.Tag;
                     lock (tag)
                     {
-                        tag.NotificationList.Contains(notifier);
+                        tag.NotificationList.Remove(notifier);
                         if (station.Checked)
                         {
                             notifier.Stations.Add(tag);
