@@ -109,7 +109,7 @@ namespace BrileDor.UI.DetailTabs
             mapFiles.Add(@"timezones.shx");
 
             string mapDir = Path.Combine(Interface.ProfileDirectory, "maps");
-            string mapSrcDir = @"UI\Graphics\maps\";
+            string mapSrcDir = Path.Combine(Application.StartupPath, "UI", "Graphics", "maps");
 
             if (!Directory.Exists(mapDir))
             {
@@ -203,6 +203,8 @@ namespace BrileDor.UI.DetailTabs
                 catch (Exception e)
                 {
                     Inspector.Log.Logger.Write(e);
+                    // Without a window handle no refresh runs, so the waiters are released here.
+                    MapRefreshEvent.Set();
                 }
             }
         }
