@@ -105,6 +105,11 @@ namespace BrileDor.Inspector
         /// </summary>
         private ulong downCount;
 
+        /// <summary>
+        /// The status the previous poll ended with.
+        /// </summary>
+        private string lastStatus;
+
         #endregion Class Members
 
         #region Listener Classification
@@ -179,8 +184,7 @@ namespace BrileDor.Inspector
         /// <summary>
         /// Details of the individual users that are currently viewing this server.
         /// </summary>
-        [XmlArray("ListenerDetails")]
-        [XmlArrayItem("Listener")]
+        [XmlIgnore]
         public List<Listener> ListenerList
         {
             get
@@ -545,7 +549,6 @@ namespace BrileDor.Inspector
             {
                 foreach (string key in ServerParams.Keys)
                 {
-                    // This cast also throws on the DateTime value stored by UpdateStats.
                     returnee.Add(key, (string)ServerParams[key]);
                 }
             }
@@ -603,8 +606,7 @@ namespace BrileDor.Inspector
             string returnee = defaultValue;
             lock (ServerParams)
             {
-                // Values are cast to string, so a key holding another type, such as DateTime,
-                // would throw here.
+                // Values are cast to string, so a key holding another type would throw here.
                 if (ServerParams.ContainsKey(key) && ServerParams[key] != null)
                 {
                     returnee = (string)ServerParams[key];
@@ -740,13 +742,14 @@ namespace BrileDor.Inspector
 
             lock (ServerParams)
             {
+                lastStatus = (string)ServerParams["Status"];
                 ServerParams["Status"] = "Retrieving Info";
                 changed = false;
             }
 
             lock (ServerParams)
             {
-                ServerParams["DateTime"] = DateTime.Now;
+                ServerParams["DateTime"] = DateTime.Now.ToString();
             }
 
             // checkCount and downCount are updated outside any lock.
@@ -988,9 +991,9 @@ namespace BrileDor.Inspector
         /// </summary>
         private void SetChangedStatus(string status)
         {
-            // The comparison is against the stored status, so changed is set only when the text
-            // really differs; callers hold the ServerParams lock.
-            if (!status.Equals(ServerParams["Status"]))
+            // The comparison is against the status the previous poll ended with, so changed is set
+            // only when the text really differs; callers hold the ServerParams lock.
+            if (!status.Equals(lastStatus))
             {
                 changed = true;
             }
@@ -1284,7 +1287,7 @@ namespace BrileDor.Inspector
         /// <summary>
         /// The unique identifier of the server module.
         /// </summary>
-        public static string UniqueIdentifier { protected set; get; }
+        public string UniqueIdentifier { protected set; get; }
 
         /// <summary>
         /// Indicates whether the operation should use the x-forwarded-for header.

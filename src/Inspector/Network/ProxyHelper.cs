@@ -115,14 +115,13 @@ namespace BrileDor.Inspector.Network
 		public static string BASSConfiguration()
 		{
 			var selection = Settings.Default.proxySelection;
-			var url = new Uri($"http://{Settings.Default.httpProxyHost}:{Settings.Default.httpProxyPort}");
 			if (selection == ProxySelection.System && Settings.Default.proxyStreamsThroughSystem)
 			{
 				return "";
 			}
 			if (selection == ProxySelection.Manual && Settings.Default.proxyStreamsThroughHttp)
 			{
-				return url.AbsoluteUri;
+				return new Uri($"http://{Settings.Default.httpProxyHost}:{Settings.Default.httpProxyPort}").AbsoluteUri;
 			}
 			return null;
 		}

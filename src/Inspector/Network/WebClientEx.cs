@@ -96,7 +96,7 @@ namespace BrileDor.Inspector.Network
 				}
 				catch (Exception ex)
 				{
-					Logger.Write(LogLevel.Error, "Proxy Configuration failed: {0}", ex.Message);
+					Logger.Write(Logger.ERROR, "Proxy Configuration failed: {0}", ex.Message);
 				}
 			}
 		}

@@ -384,7 +384,7 @@ namespace BrileDor.UI.DetailTabs
                         }
                     }
                 }
-                else if (action == ServerAction.REMOVE)
+                else if (action == ServerAction.DELETE)
                 {
                     if (serverListViewItem != null)
                     {
