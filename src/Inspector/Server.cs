@@ -797,6 +797,14 @@ namespace BrileDor.Inspector
                     downCount++;
                 }
             }
+
+            // An online poll adds a sample of the listener count; samples older than the graphs'
+            // time range are dropped.
+            lock (historyList)
+            {
+                if (Active) historyList.Add(new SerializableHashtable { ["DateTime"] = DateTime.Now, ["Listeners"] = ListenerCount });
+                historyList.RemoveAll(h => (DateTime)h["DateTime"] < DateTime.Now.AddSeconds(-Properties.Settings.Default.timeRange));
+            }
         }
 
         /// <summary>
