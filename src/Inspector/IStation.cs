@@ -23,7 +23,7 @@ namespace BrileDor.Inspector
         float AudioDBMinLevel { get; set; }
         int AudioCheckInterval { get; set; }
         List<Server> ServerList { get; }
-        List<Notifier> NotificationList { get; }
+        List<Notifier> NotificationList { get; set; }
         Image? Icon { get; }
         bool HasIcon { get; }
         bool Playing { get; }
