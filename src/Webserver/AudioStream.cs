@@ -41,7 +41,7 @@ namespace BrileDor.Webserver
                             this.authenticatedUser = items[0];
                             this.isUser = true;
                         }
-                        if (this.isUser && (items[1] == EncryptionProvider.GetAccountPassword()) && API.Licensing.OBDATIALicensing.Validated)
+                        if (this.isUser && (items[1] == EncryptionProvider.GetAccountPassword()) && Inspector.API.Licensing.OBDATIALicensing.Validated)
                         {
                             this.isAuthenticated = true;
                         }
