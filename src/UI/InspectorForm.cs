@@ -21,7 +21,8 @@ namespace BrileDor.UI
         private const string SessionFilter = "BrileDor Session (*.rtbx)|*.rtbx|Playlist (*.pls)|*.pls|All Files (*.*)|*.*";
         private readonly string[] args;
         private readonly ListView stationListView = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true, LabelEdit = true, HideSelection = false, AllowDrop = true };
-        private readonly MegaTabControl tabs = new MegaTabControl { Dock = DockStyle.Fill };
+        private readonly MegaTabControl tabs = new MegaTabControl { Dock = DockStyle.Fill, ActiveTabColor = SystemColors.ActiveCaption, InactiveTabColor = SystemColors.InactiveCaption,
+            SizeMode = TabSizeMode.Fixed, ItemSize = new Size(110, 22) };
         private readonly ServerView serverView = new ServerView();
         private readonly AudioMeter audioMeter = new AudioMeter { Dock = DockStyle.Bottom, Height = 24, ChannelCount = 2 };
         private readonly ToolStripButton pauseButton = new ToolStripButton("Pause");
@@ -35,6 +36,8 @@ namespace BrileDor.UI
         public InspectorForm(string[] args)
         {
             this.args = args;
+            // The views read the profile folders as they are built.
+            Interface.Start(Application.LocalUserAppDataPath);
             Text = "BrileDor Inspector";
             Icon = Resources.rtb_icon;
             Size = new Size(1000, 640);
@@ -55,7 +58,7 @@ namespace BrileDor.UI
                 ("Server Graphs", new ServerGraph()), ("Track Graph", new TrackGraph()), ("Map", new Map()), ("Log", new LogWindow()) })
                 tabs.TabPages.Add(new MegaTabPage(page.Item1, page.Item2));
 
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 260 };
+            var split = new SplitContainer { Dock = DockStyle.Fill, Size = ClientSize, FixedPanel = FixedPanel.Panel1, SplitterDistance = 260 };
             split.Panel1.Controls.Add(stationListView);
             split.Panel1.Controls.Add(audioMeter);
             split.Panel2.Controls.Add(tabs);
@@ -78,6 +81,15 @@ namespace BrileDor.UI
             Controls.Add(status);
             Controls.Add(menu);
             MainMenuStrip = menu;
+
+            FileManagement.OpenFile(null);
+            foreach (string file in args)
+                FileManagement.OpenFile(null, file);
+            // The views show a station, so there is always one.
+            if (StationList.Count == 0) StationList.AddStation();
+            RefreshStations();
+            stationListView.Items[0].Selected = true;
+            SelectStation((IStation)stationListView.Items[0].Tag, null);
         }
 
         private static ToolStripMenuItem Menu(string text, params (string, EventHandler)[] items)
@@ -91,7 +103,6 @@ namespace BrileDor.UI
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            Interface.Start(Application.LocalUserAppDataPath);
             StationList.OnStationChanged += StationChanged;
             SequenceThread.OnUpdateServer += (station, server) => UI(() => UpdateStationItem(station));
             SequenceThread.OnUpdateState += (message, progress) => UI(() =>
@@ -104,12 +115,6 @@ namespace BrileDor.UI
             SequenceThread.OnLicenseRefresh += (code, message, active) => UI(() => licenseLabel.Text = message);
             SequenceThread.OnUpgradeAvailable += version => UI(() => upgradeLabel.Text = version == "" ? "" : $"Version {version} is available");
             SequenceThread.OnLicenseShutdown += () => UI(Close);
-
-            FileManagement.OpenFile(null);
-            foreach (string file in args)
-                FileManagement.OpenFile(null, file);
-            RefreshStations();
-            if (stationListView.Items.Count > 0) stationListView.Items[0].Selected = true;
 
             SequenceThread.UserAgent = VersionInfo.UserAgent;
             SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
@@ -154,6 +159,9 @@ namespace BrileDor.UI
             foreach (ControlForm form in tabs.DetachedControls.ToList())
                 if (form.SelectedTab.Controls.Count == 0 || form.SelectedTab.Controls[0] != source)
                     form.UpdateStation(station, server);
+            // ServerView's rows are rebuilt by its host.
+            if (source != serverView && serverView.IsHandleCreated)
+                serverView.UpdateView();
         }
 
         private void StationChanged(IStation station, IServer server, int action)

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using BrileDor.Inspector;
+
+namespace BrileDor.Tests
+{
+    /// <summary>
+    /// Starts the program's Interface once, with its profile in a folder of the test run's own.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "briledor-tests-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnvironment()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "data"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Folder, "config"));
+            // As Application.LocalUserAppDataPath does for the program, the folders exist before
+            // the first log line.
+            Directory.CreateDirectory(Path.Combine(Folder, "data", "BrileDor"));
+            Interface.Start(Directory.CreateDirectory(Path.Combine(Folder, "work")).FullName);
+        }
+
+        public static void Init() { }
+    }
+}
