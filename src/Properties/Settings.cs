@@ -9,6 +9,15 @@ namespace BrileDor.Properties {
             }
         }
 
+        // Mono writes a setting that was never assigned as an empty value, which then reads back
+        // as "" in place of its default; assigning each its own value first keeps them all.
+        public override void Save() {
+            foreach (global::System.Configuration.SettingsProperty property in this.Properties) {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string Username {

@@ -8,6 +8,7 @@ using BrileDor.Properties;
 using BrileDor.CustomControls;
 using BrileDor.UI.CustomControls;
 using BrileDor.UI.DetailTabs;
+using BrileDor.UI.Options;
 using BrileDor.UI.Windows;
 
 namespace BrileDor.UI
@@ -31,6 +32,7 @@ namespace BrileDor.UI
         private readonly ToolStripProgressBar timerBar = new ToolStripProgressBar { Size = new Size(60, 16) };
         private readonly ToolStripStatusLabel licenseLabel = new ToolStripStatusLabel();
         private readonly ToolStripStatusLabel upgradeLabel = new ToolStripStatusLabel();
+        private readonly NotifyIcon notifyIcon = new NotifyIcon { Text = "BrileDor Inspector", Icon = Resources.rtb_icon };
         private IStation playingStation;
 
         public InspectorForm(string[] args)
@@ -44,7 +46,7 @@ namespace BrileDor.UI
 
             stationListView.Columns.Add("Station", 180);
             stationListView.Columns.Add("Listeners", 70);
-            stationListView.SelectedIndexChanged += (s, e) => SelectStation(SelectedStation, null);
+            stationListView.SelectedIndexChanged += (s, e) => { if (SelectedStation != null) SelectStation(SelectedStation, null); };
             stationListView.AfterLabelEdit += StationListView_AfterLabelEdit;
             stationListView.DoubleClick += StationListView_DoubleClick;
             stationListView.ItemDrag += (s, e) => DoDragDrop(DragDropHelper.StationItemDrag(stationListView.SelectedItems), DragDropEffects.All);
@@ -75,7 +77,22 @@ namespace BrileDor.UI
             menu.Items.Add(Menu("Se&rver", ("&New Server", (s, e) => serverView.NewServer()), ("Cu&t", (s, e) => serverView.CutSelectedServers()),
                 ("&Copy", (s, e) => serverView.CopySelectedServers()), ("&Paste", (s, e) => serverView.PasteIntoServerView()),
                 ("&Delete", (s, e) => serverView.DeleteSelectedServers()), ("Select &All", (s, e) => serverView.SelectAll())));
-            menu.Items.Add(Menu("&Tools", ("&Pause Checking", (s, e) => SequenceThread.Suspend()), ("&Resume Checking", (s, e) => SequenceThread.Resume())));
+            menu.Items.Add(Menu("&Tools", ("&Pause Checking", (s, e) => SequenceThread.Suspend()), ("&Resume Checking", (s, e) => SequenceThread.Resume()),
+                (null, null), ("&Options...", (s, e) => ShowOptions())));
+            var notifications = new ToolStripMenuItem("&Notifications");
+            notifications.DropDownOpening += (s, e) => FillNotificationsMenu(notifications);
+            FillNotificationsMenu(notifications);
+            menu.Items.Add(notifications);
+
+            notifyIcon.Visible = Settings.Default.systemTrayIcon;
+            notifyIcon.DoubleClick += (s, e) =>
+            {
+                Show();
+                WindowState = FormWindowState.Normal;
+                Activate();
+            };
+            ShowInTaskbar = Settings.Default.showTaskbar || !Settings.Default.minimizeToTray;
+            if (Settings.Default.startMinimized) WindowState = FormWindowState.Minimized;
 
             Controls.Add(split);
             Controls.Add(status);
@@ -104,7 +121,14 @@ namespace BrileDor.UI
         {
             base.OnLoad(e);
             StationList.OnStationChanged += StationChanged;
-            SequenceThread.OnUpdateServer += (station, server) => UI(() => UpdateStationItem(station));
+            SequenceThread.OnUpdateServer += (station, server) => UI(() =>
+            {
+                UpdateStationItem(station);
+                if (!server.Active)
+                    Balloon(Settings.Default.notifyOnServerOutage, "Server Offline", $"{server.Address} of {station.Name} is offline.");
+                if (station.AudioCheckStatus == AudioCheckState.Started && !station.AudioCheckSuccess)
+                    Balloon(Settings.Default.notifyOnSilenceDetection, "Silence Detected", $"{station.Name} is silent.");
+            });
             SequenceThread.OnUpdateState += (message, progress) => UI(() =>
             {
                 stateLabel.Text = message;
@@ -112,13 +136,59 @@ namespace BrileDor.UI
                 pauseButton.Text = SequenceThread.Running ? "Pause" : "Resume";
             });
             SequenceThread.OnTimerUpdate += wait => UI(() => timerBar.Value = Math.Max(0, Math.Min(100, (int)(wait * 100))));
-            SequenceThread.OnLicenseRefresh += (code, message, active) => UI(() => licenseLabel.Text = message);
+            SequenceThread.OnLicenseRefresh += (code, message, active) => UI(() =>
+            {
+                licenseLabel.Text = message;
+                if (!active) Balloon(Settings.Default.notifyOnAccountProblems, "Account", message);
+            });
             SequenceThread.OnUpgradeAvailable += version => UI(() => upgradeLabel.Text = version == "" ? "" : $"Version {version} is available");
             SequenceThread.OnLicenseShutdown += () => UI(Close);
 
             SequenceThread.UserAgent = VersionInfo.UserAgent;
             SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
             SequenceThread.Start();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            // Minimized to the tray, the window leaves the desktop until the icon brings it back.
+            if (WindowState == FormWindowState.Minimized && Settings.Default.minimizeToTray && notifyIcon.Visible)
+                Hide();
+        }
+
+        private void Balloon(bool wanted, string title, string text)
+        {
+            if (wanted && notifyIcon.Visible)
+                notifyIcon.ShowBalloonTip(5000, title, text, ToolTipIcon.Warning);
+        }
+
+        private void ShowOptions()
+        {
+            using (var dialog = new OptionsDialog(notifyIcon))
+                dialog.ShowDialog(this);
+            ShowInTaskbar = Settings.Default.showTaskbar || !Settings.Default.minimizeToTray;
+        }
+
+        /// <summary>
+        /// New adds a notifier through the editor; each existing one can be edited or taken off
+        /// all its stations.
+        /// </summary>
+        private void FillNotificationsMenu(ToolStripMenuItem menu)
+        {
+            menu.DropDownItems.Clear();
+            menu.DropDownItems.Add("&New Notification...", null, (s, e) => { using (var editor = new NotificationEditor()) editor.ShowDialog(this); });
+            foreach (var notifier in StationList.NotifierList)
+            {
+                var item = new ToolStripMenuItem($"{notifier.Type}: {notifier.Name} ({notifier.ConditionsList})");
+                item.DropDownItems.Add("&Edit...", null, (s, e) => { using (var editor = new NotificationEditor(notifier)) editor.ShowDialog(this); });
+                item.DropDownItems.Add("&Remove", null, (s, e) =>
+                {
+                    foreach (var station in StationList.GetStationListCopy())
+                        lock (station) station.NotificationList.Remove(notifier);
+                });
+                menu.DropDownItems.Add(item);
+            }
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
@@ -129,6 +199,7 @@ namespace BrileDor.UI
             FileManagement.SaveFile();
             Settings.Default.Save();
             StationList.Dispose();
+            notifyIcon.Dispose();
         }
 
         private void UI(Action action)

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using BrileDor.Inspector;
+using Xunit;
+
+// The program's state (StationList, SequenceThread, Settings) is static, so tests run one by one.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrileDor.Tests
 {
@@ -19,6 +23,9 @@ namespace BrileDor.Tests
             // the first log line.
             Directory.CreateDirectory(Path.Combine(Folder, "data", "BrileDor"));
             Interface.Start(Directory.CreateDirectory(Path.Combine(Folder, "work")).FullName);
+            // Nothing answers here, so a run that reaches the licence or log service fails at once.
+            Properties.Settings.Default.licenseServerUrl = "http://127.0.0.1:9/";
+            Properties.Settings.Default.onlineLogUrl = "http://127.0.0.1:9/";
         }
 
         public static void Init() { }

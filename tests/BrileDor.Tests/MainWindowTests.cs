@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using BrileDor.Inspector;
+using BrileDor.UI;
+using BrileDor.UI.CustomControls;
+using BrileDor.UI.DetailTabs;
+using Xunit;
+
+namespace BrileDor.Tests
+{
+    public class MainWindowTests : IDisposable
+    {
+        private readonly InspectorForm form;
+
+        public MainWindowTests()
+        {
+            TestEnvironment.Init();
+            StationList.Set(new[] { new Station("First FM"), new Station("Second FM") }.ToList());
+            Interface.SaveFile();
+            StationList.Set(new System.Collections.Generic.List<Station>());
+            form = new InspectorForm(new string[0]);
+            form.Show();
+            Application.DoEvents();
+        }
+
+        public void Dispose()
+        {
+            form.Close();
+            StationList.Set(new System.Collections.Generic.List<Station>());
+        }
+
+        private T Find<T>(string name = null) where T : Control =>
+            All(form).OfType<T>().First(c => name == null || c.Name == name);
+
+        private static System.Collections.Generic.IEnumerable<Control> All(Control parent) =>
+            parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        private ListView StationListView => All(form).OfType<ListView>().First(l => l.Columns.Count > 0 && l.Columns[0].Text == "Station");
+
+        private void Click(string menu, string item)
+        {
+            var strip = form.MainMenuStrip.Items.Cast<ToolStripMenuItem>().First(m => m.Text.Replace("&", "") == menu);
+            strip.DropDownItems.Cast<ToolStripItem>().First(i => i.Text.Replace("&", "") == item).PerformClick();
+            Application.DoEvents();
+        }
+
+        [Fact]
+        public void SessionStationsAreListed()
+        {
+            var names = StationListView.Items.Cast<ListViewItem>().Select(i => i.Text);
+            Assert.Equal(new[] { "First FM", "Second FM" }, names);
+        }
+
+        [Fact]
+        public void NewStationCommandAddsAndSavesIt()
+        {
+            Click("Station", "New Station");
+            Assert.Contains(StationListView.Items.Cast<ListViewItem>(), i => i.Text == "New Station");
+            form.Close();
+            Assert.Contains("New Station", File.ReadAllText(Interface.DefaultFilePath));
+        }
+
+        [Fact]
+        public void NewServerCommandAddsServerToSelectedStation()
+        {
+            Click("Server", "New Server");
+            Assert.Equal(1, StationList.GetStationListCopy().First(s => s.Name == "First FM").ServerCount);
+        }
+
+        [Fact]
+        public void DetachedTabOpensControlFormOwnedByMainWindow()
+        {
+            var tabs = Find<MegaTabControl>();
+            var page = (MegaTabPage)tabs.TabPages[1];
+            var detached = tabs.DetachTab(page);
+            Assert.Same(form, detached.Owner);
+            Assert.Same(page, detached.SelectedTab);
+            Assert.DoesNotContain(page, tabs.TabPages.Cast<TabPage>());
+        }
+    }
+}
