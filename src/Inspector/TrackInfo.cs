@@ -332,7 +332,7 @@ namespace BrileDor.Inspector
         private void ProcessLastFmXmlReturn(WebClientEx lastFmRequest)
         {
             var lastFmInfoUrl =
-                    "https://ws.audioscrobbler.com/2.0/?method=track.getinfo&api_key=YOUR_LASTFM_API_KEY&artist="
+                    Properties.Settings.Default.trackInfoUrl + "?method=track.getinfo&api_key=YOUR_LASTFM_API_KEY&artist="
                     + HttpUtility.UrlEncode(artist) + "&track=" + HttpUtility.UrlEncode(title);
             // OpenRead is not expected to return null here; the throw turns that case into an
             // exception the retry chain catches.

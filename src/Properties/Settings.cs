@@ -371,5 +371,16 @@ namespace BrileDor.Properties {
                 this["onlineLogUrl"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://ws.audioscrobbler.com/2.0/")]
+        public string trackInfoUrl {
+            get {
+                return ((string)(this["trackInfoUrl"]));
+            }
+            set {
+                this["trackInfoUrl"] = value;
+            }
+        }
     }
 }
