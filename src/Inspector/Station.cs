@@ -496,6 +496,9 @@ namespace BrileDor.Inspector
                 if (track == null || track == GetTrack().Track) return;
                 info = this.track = new TrackInfo(track);
             }
+            // The views refresh on OnUpdateServer, which the pass raised before this title was
+            // taken, so it is raised again once the track's details are in.
+            info.OnUpdateTrack += t => SequenceThread.OnUpdateServer?.Invoke(this, PrimaryServer);
             info.FillDetails();
             Notify(Notifier.Conditions.TrackTitleChange);
         }

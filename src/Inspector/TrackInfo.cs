@@ -444,9 +444,10 @@ namespace BrileDor.Inspector
                     if (rawImage.Length == 0) return;
                     using (var ms = new MemoryStream(rawImage))
                     {
-                        // Image.FromStream needs its stream kept open while the image lives; here
-                        // it is closed right away.
-                        images[largestImageIndex] = Image.FromStream(ms);
+                        // Image.FromStream needs its stream kept open while the image lives, so a
+                        // copy is kept.
+                        using (var image = Image.FromStream(ms)) images[largestImageIndex] = new Bitmap(image);
+                        lastImageAccess = DateTime.Now;
                         OnUpdateImageDownloaded?.Invoke(this, images[largestImageIndex]);
                     }
                 }
@@ -478,8 +479,7 @@ namespace BrileDor.Inspector
                     {
                         if (images[largestImageIndex] != null)
                         {
-                            // lastImageAccess is only set when the image is handed out, so a
-                            // download that nobody asks for again is never purged.
+                            // lastImageAccess is set whenever the image is handed out.
                             lastImageAccess = DateTime.Now;
                         }
                         OnUpdateImageDownloaded(this, images[largestImageIndex]);
@@ -503,8 +503,9 @@ namespace BrileDor.Inspector
                             // call downloads again.
                             if (rawImage.Length == 0) return null;
                             using (var ms = new MemoryStream(rawImage))
+                            using (var image = Image.FromStream(ms))
                             {
-                                images[largestImageIndex] = Image.FromStream(ms);
+                                images[largestImageIndex] = new Bitmap(image);
                             }
                         }
                     }
