@@ -332,7 +332,7 @@ namespace BrileDor.Inspector
         private void ProcessLastFmXmlReturn(WebClientEx lastFmRequest)
         {
             var lastFmInfoUrl =
-                    "https://ws.audioscrobbler.com/2.0/?method=track.getinfo&api_key=YOUR_LASTFM_API_KEY&artist="
+                    Properties.Settings.Default.trackInfoUrl + "?method=track.getinfo&api_key=YOUR_LASTFM_API_KEY&artist="
                     + HttpUtility.UrlEncode(artist) + "&track=" + HttpUtility.UrlEncode(title);
             // OpenRead is not expected to return null here; the throw turns that case into an
             // exception the retry chain catches.
@@ -444,9 +444,10 @@ namespace BrileDor.Inspector
                     if (rawImage.Length == 0) return;
                     using (var ms = new MemoryStream(rawImage))
                     {
-                        // Image.FromStream needs its stream kept open while the image lives; here
-                        // it is closed right away.
-                        images[largestImageIndex] = Image.FromStream(ms);
+                        // Image.FromStream needs its stream kept open while the image lives, so a
+                        // copy is kept.
+                        using (var image = Image.FromStream(ms)) images[largestImageIndex] = new Bitmap(image);
+                        lastImageAccess = DateTime.Now;
                         OnUpdateImageDownloaded?.Invoke(this, images[largestImageIndex]);
                     }
                 }
@@ -478,8 +479,7 @@ namespace BrileDor.Inspector
                     {
                         if (images[largestImageIndex] != null)
                         {
-                            // lastImageAccess is only set when the image is handed out, so a
-                            // download that nobody asks for again is never purged.
+                            // lastImageAccess is set whenever the image is handed out.
                             lastImageAccess = DateTime.Now;
                         }
                         OnUpdateImageDownloaded(this, images[largestImageIndex]);
@@ -503,8 +503,9 @@ namespace BrileDor.Inspector
                             // call downloads again.
                             if (rawImage.Length == 0) return null;
                             using (var ms = new MemoryStream(rawImage))
+                            using (var image = Image.FromStream(ms))
                             {
-                                images[largestImageIndex] = Image.FromStream(ms);
+                                images[largestImageIndex] = new Bitmap(image);
                             }
                         }
                     }
