@@ -371,5 +371,27 @@ namespace BrileDor.Properties {
                 this["onlineLogUrl"] = value;
             }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string webServerAddress {
+            get {
+                return ((string)(this["webServerAddress"]));
+            }
+            set {
+                this["webServerAddress"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("4000")]
+        public int webServerPort {
+            get {
+                return ((int)(this["webServerPort"]));
+            }
+            set {
+                this["webServerPort"] = value;
+            }
+        }
     }
 }

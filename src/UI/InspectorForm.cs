@@ -32,6 +32,7 @@ namespace BrileDor.UI
         private readonly ToolStripStatusLabel licenseLabel = new ToolStripStatusLabel();
         private readonly ToolStripStatusLabel upgradeLabel = new ToolStripStatusLabel();
         private IStation playingStation;
+        private readonly Webserver.CoreServer webServer = new Webserver.CoreServer();
 
         public InspectorForm(string[] args)
         {
@@ -119,12 +120,14 @@ namespace BrileDor.UI
             SequenceThread.UserAgent = VersionInfo.UserAgent;
             SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
             SequenceThread.Start();
+            try { webServer.Start(Settings.Default.webServerPort); } catch (Exception ex) { Inspector.Log.Logger.Write(ex); }
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             base.OnFormClosing(e);
             SequenceThread.Stop();
+            webServer.Stop();
             StationList.OnStationChanged -= StationChanged;
             FileManagement.SaveFile();
             Settings.Default.Save();

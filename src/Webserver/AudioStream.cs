@@ -103,7 +103,7 @@ namespace BrileDor.Webserver
                                     }
                                     output.Append(request.Uri.Host);
                                     output.Append(":");
-                                    output.Append("4000");
+                                    output.Append(Properties.Settings.Default.webServerPort);
                                     output.Append("/sbin/play/stations/");
                                     output.Append(suid);
                                     output.Append("/stream/radio.mp3\r\nTitle1=FendaVelRadio\r\nLength1=-1\r\nNumberOfEntries=1\r\nVersion=2\r\n");
@@ -125,7 +125,7 @@ namespace BrileDor.Webserver
                                 lock (server) {
                                     response.AddHeader("icy-name", station.Name);
                                     response.AddHeader("icy-url", "https://www.station-tools.example/");
-                                    response.ContentLength = request.Headers["User-Agent"].StartsWith("WinampMPEG") ? 0 : 30000000000L;
+                                    response.ContentLength = request.Headers["User-Agent"]?.StartsWith("WinampMPEG") == true ? 0 : 30000000000L;
                                     response.ContentType = server.ContentType;
                                     address = server.Address;
                                 }

@@ -39,6 +39,7 @@ namespace BrileDor.Webserver
             if (listener == null)
             {
                 listener = new HttpServer.HttpServer();
+                listener.ExceptionThrown += new HttpServer.ExceptionHandler(OnException);
             }
         }
 
@@ -50,11 +51,9 @@ namespace BrileDor.Webserver
             }
 
             listener.Add(new AudioStream());
-            listener.Start(IPAddress.Any, port);
+            listener.Start(IPAddress.Parse(Settings.Default.webServerAddress), port);
             Logger.Write("Webserver started on port " + port);
             isStarted = true;
-
-            listener.ExceptionThrown += new HttpServer.ExceptionHandler(OnException);
         }
 
         private void ProcessAuthentication(IHttpRequest request)
