@@ -34,6 +34,7 @@ namespace BrileDor.UI
         private readonly ToolStripStatusLabel upgradeLabel = new ToolStripStatusLabel();
         private readonly NotifyIcon notifyIcon = new NotifyIcon { Text = "BrileDor Inspector", Icon = Resources.rtb_icon };
         private IStation playingStation;
+        private readonly Webserver.CoreServer webServer = new Webserver.CoreServer();
 
         public InspectorForm(string[] args)
         {
@@ -147,6 +148,7 @@ namespace BrileDor.UI
             SequenceThread.UserAgent = VersionInfo.UserAgent;
             SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
             SequenceThread.Start();
+            try { webServer.Start(Settings.Default.webServerPort); } catch (Exception ex) { Inspector.Log.Logger.Write(ex); }
         }
 
         protected override void OnResize(EventArgs e)
@@ -195,6 +197,7 @@ namespace BrileDor.UI
         {
             base.OnFormClosing(e);
             SequenceThread.Stop();
+            webServer.Stop();
             StationList.OnStationChanged -= StationChanged;
             FileManagement.SaveFile();
             Settings.Default.Save();
