@@ -337,9 +337,8 @@ namespace BrileDor.Inspector.Audio
 
             var devices = Bass.BASS_GetDeviceInfos();
 
-            // The counter starts at 1 while the enumeration starts at the first entry, so the
-            // device that is selected is one place after the entry being checked.
-            var i = 1;
+            // The position in the list is the BASS device number, as in DeviceToInt.
+            var i = 0;
             foreach (var d in devices)
             {
                 if (d.IsInitialized)
