@@ -243,7 +243,8 @@ namespace BrileDor.UI
             if (playingStation != null)
             {
                 playingStation.OnVUCallback -= Station_OnVUCallback;
-                playingStation.StopPlay(playingStation.ServerList.FirstOrDefault(s => s.Playing));
+                playingStation.OnMetaCallback -= Station_OnMetaCallback;
+                playingStation.StopPlay(playingStation.GetServerListCopy().FirstOrDefault(s => s.Playing));
                 playingStation = null;
                 audioMeter.SetChannelDBvLevel(0, -96);
                 audioMeter.SetChannelDBvLevel(1, -96);
@@ -251,7 +252,21 @@ namespace BrileDor.UI
             if (stopOnly) return;
             playingStation = station;
             station.OnVUCallback += Station_OnVUCallback;
+            station.OnMetaCallback += Station_OnMetaCallback;
             station.Play(server);
+        }
+
+        /// <summary>
+        /// A stream that ends or fails by itself sends no more levels, so the meter is cleared.
+        /// </summary>
+        private void Station_OnMetaCallback(object sender, EventArgs e)
+        {
+            if (((MetaUpdateEventArgs)e).Reason == Inspector.Audio.Player.PLAYER_STOPPED)
+                UI(() =>
+                {
+                    audioMeter.SetChannelDBvLevel(0, -96);
+                    audioMeter.SetChannelDBvLevel(1, -96);
+                });
         }
 
         private void Station_OnVUCallback(object sender, EventArgs e)
