@@ -428,11 +428,11 @@ namespace BrileDor.Inspector
             AddHistory();
             foreach (TrackInfo info in GetHistoryListCopy().Select(h => h.Track).Distinct()) info.PurgeImages();
 
-            if (AirCheckShouldRestart)
-            {
-                AirCheckStop();
-                AirCheckStart();
-            }
+            // The air check runs while a notifier watches its result; a broken one starts again.
+            bool airCheck;
+            lock (notificationList) airCheck = notificationList.Any(n => n.conditions?.Length > (int)Notifier.Conditions.AirCheckTrigger && n.conditions[(int)Notifier.Conditions.AirCheckTrigger]);
+            if (!airCheck || AirCheckShouldRestart) AirCheckStop();
+            if (airCheck) AirCheckStart();
             if (statusChanged) Notify(Notifier.Conditions.StationStatusChange);
             if (listenersChanged) Notify(Notifier.Conditions.ListenerCountChange);
             StationList.ServerEvent(this, null, StationList.EDIT);
