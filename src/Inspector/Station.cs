@@ -451,15 +451,23 @@ namespace BrileDor.Inspector
                 {
                     try
                     {
-                        using (WebClientEx wc = new WebClientEx(Properties.Settings.Default.requestTimeout * 1000,
-                            Properties.Settings.Default.recvTimeout * 1000))
+                        var request = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(page), "/favicon.ico"));
+                        using (WebClientEx wc = new WebClientEx()) request.Proxy = wc.Proxy;
+                        request.UserAgent = UserAgent;
+                        request.Timeout = Properties.Settings.Default.requestTimeout * 1000;
+                        request.ReadWriteTimeout = Properties.Settings.Default.recvTimeout * 1000;
+                        using (WebResponse response = request.GetResponse())
                         {
-                            wc.Headers.Add("user-agent", UserAgent);
-                            using (Stream stream = wc.OpenRead(new Uri(new Uri(page), "/favicon.ico")))
+                            // A stream server may answer any path with its endless stream, which is
+                            // dropped unread: closing it would read on for ever.
+                            if (response.ContentType.StartsWith("audio"))
+                            {
+                                request.Abort();
+                                continue;
+                            }
+                            using (Stream stream = response.GetResponseStream())
                             using (MemoryStream ms = new MemoryStream())
                             {
-                                // A stream server may answer any path with its endless stream.
-                                if (wc.ResponseHeaders[HttpResponseHeader.ContentType]?.StartsWith("audio") == true) continue;
                                 stream.CopyTo(ms);
                                 using (Image image = Image.FromStream(ms)) icon = new Bitmap(image);
                             }

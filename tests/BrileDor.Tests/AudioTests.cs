@@ -132,27 +132,5 @@ namespace BrileDor.Tests
             WaitFor(() => !station.Playing, 5, "the station to stop");
             Assert.False(server.Playing);
         }
-
-        [Fact]
-        public void AudioOptionsListDevicesAndKeepChoice()
-        {
-            string saved = Settings.Default.audioDevice;
-            try
-            {
-                using (var page = new AudioOptionsPage(Settings.Default.PropertyValues))
-                {
-                    var combo = (ComboBox)page.Controls[0].Controls[0];
-                    Assert.Equal(new[] { "System Default (Silent output)", "Silent output" }, combo.Items.Cast<object>().Select(i => i.ToString()));
-                    Assert.Equal(0, combo.SelectedIndex);
-                    combo.SelectedIndex = 1;
-                    Assert.True(page.OnApply());
-                }
-                Assert.Equal("silent", Settings.Default.audioDevice);
-            }
-            finally
-            {
-                Settings.Default.audioDevice = saved;
-            }
-        }
     }
 }

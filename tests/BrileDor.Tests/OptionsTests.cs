@@ -27,7 +27,8 @@ namespace BrileDor.Tests
                 Control<CheckBox>(dialog.Pages[0], "cancelCheckIfAllPingsFail").Checked = true;
                 Control<CheckBox>(dialog.Pages[1], "checkLockListenerColumn").Checked = !Settings.Default.lockListenerColumn;
                 var devices = Control<ComboBox>(dialog.Pages[2], "comboBoxAudioDevices");
-                devices.SelectedIndex = devices.Items.Count - 1;
+                Assert.Equal(new[] { "System Default (Silent output)", "Silent output" }, devices.Items.Cast<object>().Select(i => i.ToString()));
+                devices.SelectedIndex = 1;
                 bool locked = !Settings.Default.lockListenerColumn;
                 Settings.Default.checkInterval = 42; // the Advanced page's grid edits the settings object itself
                 Assert.True(dialog.Apply());
