@@ -79,11 +79,14 @@ namespace BrileDor.UI.Options
 
         public bool IsSaved { get; private set; }
 
+        // The notifier opened for editing; another kind chosen for it replaces it on the stations.
+        private readonly Notifiers.Notifier edited;
+
         private readonly System.Collections.Generic.List<Notifiers.Notifier> _notifytype_pages = new System.Collections.Generic.List<Notifiers.Notifier>();
 
         public NotificationEditor(Notifiers.Notifier notifier)
         {
-            this.notifier = notifier;
+            this.notifier = edited = notifier;
             AutoValidate = AutoValidate.Disable;
             InitializeComponent();
 
@@ -170,7 +173,6 @@ namespace BrileDor.UI.Options
             {
                 textHelp.Text = "Select the notification to be performed.";
                 buttonSave.Text = "Save";
-                buttonSave.DialogResult = System.Windows.Forms.DialogResult.OK;
                 buttonBack.Enabled = true;
                 buttonSave.Enabled = comboNotifications.SelectedIndex >= 0;
                 buttonSave.CausesValidation = true;
@@ -340,6 +342,7 @@ namespace BrileDor.UI.Options
                     lock (tag)
                     {
                         tag.NotificationList.Remove(notifier);
+                        tag.NotificationList.Remove(edited);
                         if (station.Checked)
                         {
                             notifier.Stations.Add(tag);
@@ -354,6 +357,8 @@ namespace BrileDor.UI.Options
                 notifier.Save();
 
                 IsSaved = true;
+                // Set only once saved: Mono raises FormClosing as soon as DialogResult is set.
+                DialogResult = DialogResult.OK;
             }
 
             UpdateHelp();
