@@ -57,8 +57,8 @@ namespace BrileDor.Inspector
         private static bool workerThreadBlocked = false;
         private static ManualResetEvent _doneEvent = null;
         /// <summary>
-        /// Counts pool tasks still outstanding in the current pass; it is set to the server total
-        /// before queuing and reaches zero when every DoTask has finished.
+        /// Counts pool tasks still outstanding in the current pass, plus one while tasks are being
+        /// queued; it reaches zero when every DoTask has finished.
         /// </summary>
         private static int threadsToComplete = 0;
 
@@ -319,10 +319,9 @@ namespace BrileDor.Inspector
                     {
                         UpdateState("Application Shutting down due to licensing");
                         OnLicenseShutdown?.Invoke();
-                        // Stop is called from the worker itself; the flag it sets is not cleared
-                        // here, so that wait runs its 30-second timeout and then aborts this
-                        // thread.
-                        Stop();
+                        // The worker ends itself as Stop would: Stop waits for the worker.
+                        stationWorkerThread = null;
+                        shutdownWorker = workerThreadStarted = false;
                         return;
                     }
                 }
@@ -345,18 +344,16 @@ namespace BrileDor.Inspector
 
                         // this limits the number of concurrent thread pool executions
                         ThreadPool.SetMaxThreads(totalServers, threadMax);
-                        // Must be set before any task is queued, since each finished task
-                        // decrements it and the last one sets the done event.
-                        threadsToComplete = totalServers;
+                        // Each queued task adds one; the queuing loop holds one more, so servers
+                        // removed since they were counted never keep the count above zero.
+                        threadsToComplete = 1;
                         using (_doneEvent = new ManualResetEvent(false))
                         {
                             UpdateState("Checking...", 0);
                             // this loop will continue until all servers have been processed.  OnTimerUpdate events will be
                             // marshalled up to keep the webbrowser updated with the status
                             bool stationStarted;
-                            // This repeats the whole scan until at least one server is queued; if
-                            // every server was marked for deletion, the counter never reaches zero
-                            // and the wait below only ends on shutdown.
+                            // This repeats the whole scan until at least one server is queued.
                             do
                             {
                                 stationStarted = false;
@@ -406,6 +403,7 @@ namespace BrileDor.Inspector
                                         ti.station = station;
                                         ti.server = server;
                                         // we use a thread pool thread for each station and server
+                                        Interlocked.Increment(ref threadsToComplete);
                                         ThreadPool.QueueUserWorkItem(DoTask, ti);
                                         // This pause of 30 ms spreads the start of the checks
                                         // instead of queuing them all at once.
@@ -416,7 +414,7 @@ namespace BrileDor.Inspector
                             while (!stationStarted && !shutdownWorker);
 
                             UpdateState("Waiting for final responses...");
-                            if(threadsToComplete != 0) 
+                            if(Interlocked.Decrement(ref threadsToComplete) != 0) 
                             {
                                 while (!shutdownWorker && !_doneEvent.WaitOne(50))
                                 {
