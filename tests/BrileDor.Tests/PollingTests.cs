@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BrileDor.Inspector;
+using BrileDor.UI.Windows;
+using StreamServerStub;
+using Xunit;
+
+namespace BrileDor.Tests
+{
+    /// <summary>
+    /// Stations polled as the sequence thread polls them, against stream servers started here.
+    /// </summary>
+    [Collection("StationList")]
+    public class PollingTests : IDisposable
+    {
+        private readonly List<Action> cleanup = new List<Action>();
+
+        public PollingTests()
+        {
+            TestEnvironment.Init();
+            SequenceThread.UserAgent = VersionInfo.UserAgent;
+            SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
+        }
+
+        public void Dispose()
+        {
+            cleanup.ForEach(a => a());
+            StationList.Clear();
+            StationList.CleanStaleStations();
+        }
+
+        internal static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        internal static void Until(Func<bool> done, int seconds = 15)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed.TotalSeconds < seconds, "Timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        internal static StreamServer Serve(string kind, List<Action> cleanup)
+        {
+            var srv = new StreamServer(kind, FreePort()) {Titles = new[] {"Artist - Song"}};
+            srv.Start();
+            cleanup.Add(srv.Stop);
+            return srv;
+        }
+
+        private static string Address(StreamServer srv) => $"http://127.0.0.1:{srv.Port}{srv.Mount}";
+
+        private static IServer Admin(IServer server, string pass = "secret")
+        {
+            server.IsAdmin = true;
+            server.StatsUser = "admin";
+            server.StatsPass = pass;
+            return server;
+        }
+
+        /// <summary>Listeners that hold the stream open until the test ends.</summary>
+        private void Listen(int port, string path, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                var client = new TcpClient("127.0.0.1", port);
+                byte[] request = Encoding.ASCII.GetBytes($"GET {path} HTTP/1.0\r\nUser-Agent: Test\r\n\r\n");
+                client.GetStream().Write(request, 0, request.Length);
+                cleanup.Add(client.Close);
+            }
+        }
+
+        /// <summary>One pass over the station, as SequenceThread.DoTask makes it.</summary>
+        private static void Pass(IStation station)
+        {
+            station.StatsLock();
+            foreach (IServer server in station.GetServerListCopy())
+            {
+                server.UpdateStats();
+                station.ServerStatsComplete();
+            }
+            station.StatsUnlock();
+        }
+
+        /// <summary>Polls until the server reports the count; the poll's own stream connection
+        /// may be counted at first.</summary>
+        private static void PollUntil(IStation station, int listeners, IServer server = null)
+        {
+            Until(() =>
+            {
+                Pass(station);
+                return server == null ? station.Listeners == listeners : server.ListenerCount == listeners.ToString() && server.Listeners.Count == listeners;
+            });
+        }
+
+        [Theory]
+        [InlineData("shoutcast1")]
+        [InlineData("shoutcast2")]
+        [InlineData("steamcast")]
+        [InlineData("wms")]
+        public void AdminPollShowsStatusListenersAndTitle(string kind)
+        {
+            StreamServer srv = Serve(kind, cleanup);
+            IStation station = StationList.AddStationFromServer(Address(srv));
+            IServer server = Admin(station.First());
+            Listen(srv.Port, srv.Mount, 2);
+
+            PollUntil(station, 2, kind == "wms" ? null : server);
+
+            Assert.Equal("Online", server.Status);
+            Assert.Equal("2", server.ListenerCount);
+            Assert.Equal(2, station.Listeners);
+            if (kind == "wms") return; // its stats page has neither addresses nor titles
+            Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
+            Assert.Equal("Artist - Song", server.Track);
+        }
+
+        [Fact]
+        public void Icecast2PollShowsStatusListenersAndTitle()
+        {
+            int port = FreePort();
+            string dir = Directory.CreateDirectory(Path.Combine(TestEnvironment.Folder, "icecast" + port)).FullName, config = Path.Combine(dir, "icecast.xml");
+            File.WriteAllText(config, "<icecast><authentication><source-password>source-pw</source-password><admin-user>admin</admin-user>" +
+                "<admin-password>secret</admin-password></authentication><hostname>127.0.0.1</hostname>" +
+                $"<listen-socket><port>{port}</port><bind-address>127.0.0.1</bind-address></listen-socket>" +
+                "<paths><logdir>/dev</logdir><webroot>/usr/share/icecast2/web</webroot><adminroot>/usr/share/icecast2/admin</adminroot></paths>" +
+                "<logging><errorlog>null</errorlog><accesslog>null</accesslog></logging>" +
+                // Icecast refuses to run as root unless it may drop to another user.
+                (Environment.UserName == "root" ? "<security><changeowner><user>icecast2</user><group>icecast</group></changeowner></security>" : "") + "</icecast>");
+            Start("icecast2", $"-c {config}");
+            Until(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } });
+            Start("ffmpeg", $"-nostdin -loglevel error -re -f lavfi -i sine=frequency=440 -f mp3 icecast://source:source-pw@127.0.0.1:{port}/live");
+            using (var wc = new WebClient {Credentials = new NetworkCredential("admin", "secret")})
+            {
+                Until(() => wc.DownloadString($"http://127.0.0.1:{port}/status-json.xsl").Contains("listenurl"));
+                wc.DownloadString($"http://127.0.0.1:{port}/admin/metadata?mount=/live&mode=updinfo&song=Artist%20-%20Song");
+            }
+            IStation station = StationList.AddStationFromServer($"http://127.0.0.1:{port}/live");
+            IServer server = Admin(station.First());
+            Listen(port, "/live", 2);
+
+            PollUntil(station, 2, server);
+
+            Assert.Equal("Online", server.Status);
+            Assert.Equal("ICECAST2", server.ServerTypeIdentifier);
+            Assert.Equal(2, station.Listeners);
+            Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
+            Assert.Equal("Artist - Song", server.Track);
+            // The public status (JSON) gives the same.
+            server.IsAdmin = false;
+            Pass(station);
+            Assert.Equal(new[] {"Online", "2", "Artist - Song"}, new[] {server.Status, server.ListenerCount, server.Track});
+        }
+
+        private void Start(string file, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(file, arguments) {UseShellExecute = false});
+            cleanup.Insert(0, () =>
+            {
+                process.Kill();
+                process.WaitForExit(5000);
+            });
+        }
+
+        [Fact]
+        public void StationSumsTheListenersOfItsServers()
+        {
+            StreamServer first = Serve("shoutcast1", cleanup), second = Serve("steamcast", cleanup);
+            IStation station = StationList.AddStationFromServer(Address(first));
+            station.AddServer(Address(second));
+            Listen(first.Port, first.Mount, 1);
+            Listen(second.Port, second.Mount, 2);
+
+            PollUntil(station, 3);
+
+            Assert.All(station.GetServerListCopy(), s => Assert.True(s.Active));
+            Assert.Equal(new[] {"1", "2"}, station.GetServerListCopy().Select(s => s.ListenerCount));
+        }
+
+        [Fact]
+        public void WrongAdminPasswordTurnsAdminModeOff()
+        {
+            StreamServer srv = Serve("shoutcast1", cleanup);
+            IStation station = StationList.AddStationFromServer(Address(srv));
+            IServer server = Admin(station.First(), "wrong");
+            Listen(srv.Port, srv.Mount, 1);
+
+            Pass(station);
+            Assert.False(server.IsAdmin);
+            PollUntil(station, 1);
+            Assert.Equal("Online", server.Status);
+        }
+
+        [Fact]
+        public void DeadAddressReportsTheServerDown()
+        {
+            IStation station = StationList.AddStationFromServer($"http://127.0.0.1:{FreePort()}/stream");
+            IServer server = station.First();
+
+            Pass(station);
+
+            Assert.False(server.Active);
+            Assert.StartsWith("Offline", server.Status);
+            Assert.Equal(0, station.Listeners);
+        }
+
+        [Fact]
+        public void SteamcastListenerIsKicked()
+        {
+            StreamServer srv = Serve("steamcast", cleanup);
+            IStation station = StationList.AddStationFromServer(Address(srv));
+            IServer server = Admin(station.First());
+            Listen(srv.Port, srv.Mount, 1);
+            PollUntil(station, 1, server);
+
+            Assert.True(server.ListenerAction(server.Listeners[0], 0));
+
+            Until(() => srv.ListenerCount == 0, 5);
+        }
+
+        [Fact]
+        public void ListenerIsLocatedWithZoneAndPartOfDay()
+        {
+            File.WriteAllText("GeoLiteCity.dat", "# test database\n127.0.0.0,127.255.255.255,JP,Japan,40,Tokyo,35.6895,139.6917,100-0001,Tokyo,0,0\n");
+            cleanup.Add(() => File.Delete("GeoLiteCity.dat"));
+            StreamServer srv = Serve("shoutcast1", cleanup);
+            IStation station = StationList.AddStationFromServer(Address(srv));
+            IServer server = Admin(station.First());
+            Listen(srv.Port, srv.Mount, 1);
+
+            PollUntil(station, 1, server);
+
+            IListener listener = server.Listeners[0];
+            Assert.Equal("Tokyo", listener.City);
+            Assert.Equal("Asia/Tokyo", listener.GetTimeZone());
+            double hour = DateTime.UtcNow.AddHours(9).TimeOfDay.TotalHours;
+            Assert.Equal(hour < 6 ? "Overnight" : hour < 10 ? "Morning" : hour < 15 ? "Midday" : hour < 19 ? "Afternoon" : "Evening", listener.GetDayPart());
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Threading.Tasks;
+using BrileDor.Inspector;
+using BrileDor.Inspector.API.Licensing;
+using BrileDor.Properties;
+using BrileDor.UI.Windows;
+using StreamServerStub;
+using Stubs;
+using Xunit;
+
+namespace BrileDor.Tests
+{
+    /// <summary>
+    /// The background worker run against the licence, online log and stream stand-ins.
+    /// </summary>
+    [Collection("StationList")]
+    public class WorkerTests : IDisposable
+    {
+        private readonly List<Action> cleanup = new List<Action>();
+        private readonly OnlineLog log = new OnlineLog();
+
+        public WorkerTests()
+        {
+            TestEnvironment.Init();
+            Settings.Default.checkInterval = 1;
+            log.Start();
+            Settings.Default.onlineLogUrl = log.Url;
+            SequenceThread.UserAgent = VersionInfo.UserAgent;
+            SequenceThread.UserAgentBrowser = VersionInfo.UserAgentMozilla;
+            // Each test starts as a new run of the program does: the licence is refreshed first.
+            typeof(SequenceThread).GetField("shutdownDate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.MinValue);
+        }
+
+        public void Dispose()
+        {
+            Assert.True(Task.Run(SequenceThread.Stop).Wait(35000), "Stop hangs");
+            SequenceThread.OnStatusComplete = null;
+            SequenceThread.OnUpdateServer = null;
+            SequenceThread.OnLicenseRefresh = null;
+            SequenceThread.OnLicenseShutdown = null;
+            SequenceThread.OnUpgradeAvailable = null;
+            SequenceThread.OnUpdateState = null;
+            log.Stop();
+            cleanup.ForEach(a => a());
+            StationList.Clear();
+            StationList.CleanStaleStations();
+        }
+
+        private LicenseServer Licence(X509Certificate2 certificate = null)
+        {
+            var licence = new LicenseServer(certificate);
+            licence.Start();
+            cleanup.Add(licence.Stop);
+            Settings.Default.licenseServerUrl = licence.Url;
+            return licence;
+        }
+
+        private IStation Station()
+        {
+            StreamServer srv = PollingTests.Serve("shoutcast1", cleanup);
+            return StationList.AddStationFromServer($"http://127.0.0.1:{srv.Port}{srv.Mount}");
+        }
+
+        [Fact]
+        public void PassOverTwoStationsReportsServersAndCompletes()
+        {
+            Licence();
+            IStation[] stations = {Station(), Station()};
+            var updated = new ConcurrentBag<IServer>();
+            var complete = new ManualResetEventSlim();
+            SequenceThread.OnUpdateServer = (station, server) => updated.Add(server);
+            SequenceThread.OnStatusComplete = complete.Set;
+
+            SequenceThread.Start();
+
+            Assert.True(complete.Wait(10000));
+            Assert.Equal(stations.Select(s => s.First()).OrderBy(s => s.Address), updated.OrderBy(s => s.Address));
+            Assert.All(updated, s => Assert.Equal("Online", s.Status));
+        }
+
+        [Fact]
+        public void StationRemovedAsThePassStartsDoesNotHoldIt()
+        {
+            Licence();
+            IStation removed = Station();
+            Station();
+            var complete = new ManualResetEventSlim();
+            SequenceThread.OnUpdateState = (message, progress) =>
+            {
+                if (progress == 0 && !removed.ToDelete) StationList.Remove(removed);
+            };
+            SequenceThread.OnStatusComplete = complete.Set;
+
+            SequenceThread.Start();
+
+            Assert.True(complete.Wait(10000));
+            Assert.DoesNotContain(removed, StationList.GetStationListCopy(true));
+        }
+
+        [Fact]
+        public void SuspendHoldsTheNextPassAndResumeLetsItRun()
+        {
+            Licence();
+            Station();
+            int passes = 0;
+            SequenceThread.OnStatusComplete = () => Interlocked.Increment(ref passes);
+            SequenceThread.Start();
+            PollingTests.Until(() => passes > 0, 10);
+
+            SequenceThread.Suspend();
+            int held = passes;
+            Thread.Sleep(2500);
+            Assert.Equal(held, passes);
+
+            SequenceThread.Resume();
+            PollingTests.Until(() => passes > held, 5);
+        }
+
+        [Fact]
+        public void RefusedLicenceLeavesItUnvalidated()
+        {
+            LicenseServer licence = Licence();
+            var refreshed = new ManualResetEventSlim();
+            bool? active = null;
+            SequenceThread.OnLicenseRefresh = (code, message, status) =>
+            {
+                active = status;
+                refreshed.Set();
+            };
+
+            SequenceThread.Start();
+
+            Assert.True(refreshed.Wait(10000));
+            Assert.Equal(1, licence.Requests);
+            Assert.False(active);
+            Assert.Equal(403, OBDATIALicensing.Status);
+            Assert.False(OBDATIALicensing.Validated);
+        }
+
+        [Fact]
+        public void UntrustedLicenceServerLeadsToShutdown()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(TestEnvironment.Folder, "cert")).FullName;
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -subj /CN=127.0.0.1 -days 1 -keyout {dir}/key.pem -out {dir}/cert.pem");
+            // Mono reads only the older PKCS#12 ciphers.
+            Run("openssl", $"pkcs12 -export -in {dir}/cert.pem -inkey {dir}/key.pem -out {dir}/cert.pfx -passout pass:test " +
+                           "-certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
+            LicenseServer licence = Licence(new X509Certificate2($"{dir}/cert.pfx", "test"));
+            var shutdown = new ManualResetEventSlim();
+            SequenceThread.OnLicenseShutdown = shutdown.Set;
+
+            SequenceThread.Start();
+
+            Assert.True(shutdown.Wait(10000));
+            PollingTests.Until(() => !SequenceThread.Started, 5);
+        }
+
+        private static void Run(string file, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(file, arguments) {UseShellExecute = false, RedirectStandardError = true}))
+            {
+                process.StandardError.ReadToEnd();
+                Assert.True(process.WaitForExit(20000) && process.ExitCode == 0, file + " failed");
+            }
+        }
+
+        [Fact]
+        public void SyncNamingANewerVersionOffersTheUpgrade()
+        {
+            Licence();
+            Station();
+            log.Version = "99.1.0.0";
+            var offered = new BlockingCollection<string>();
+            SequenceThread.OnUpgradeAvailable = offered.Add;
+
+            SequenceThread.Start();
+
+            Assert.True(offered.TryTake(out string version, 10000));
+            Assert.Equal("99.1.0.0", version);
+        }
+    }
+}
