@@ -465,9 +465,7 @@ namespace BrileDor.Inspector
 
             if (clientTimeZoneInfo != null)
             {
-                // The offset is the base offset, not the adjusted one. During daylight saving the
-                // clock time is correct but the stated offset is one hour short.
-                return new DateTimeOffset(TimeZoneInfo.ConvertTimeFromUtc(utcNow.DateTime, clientTimeZoneInfo), clientTimeZoneInfo.BaseUtcOffset);
+                return new DateTimeOffset(TimeZoneInfo.ConvertTimeFromUtc(utcNow.DateTime, clientTimeZoneInfo), clientTimeZoneInfo.GetUtcOffset(utcNow));
             }
             else
             {

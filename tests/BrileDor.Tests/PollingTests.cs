@@ -236,7 +236,10 @@ namespace BrileDor.Tests
         [Fact]
         public void ListenerIsLocatedWithZoneAndPartOfDay()
         {
-            File.WriteAllText("GeoLiteCity.dat", "# test database\n127.0.0.0,127.255.255.255,JP,Japan,40,Tokyo,35.6895,139.6917,100-0001,Tokyo,0,0\n");
+            // One of the two cities keeps summer time at any date, when the offset isn't the base one.
+            bool north = TimeZoneInfo.FindSystemTimeZoneById("Europe/London").IsDaylightSavingTime(DateTime.UtcNow);
+            string city = north ? "London" : "Sydney", zone = north ? "Europe/London" : "Australia/Sydney";
+            File.WriteAllText("GeoLiteCity.dat", north ? "127.0.0.0,127.255.255.255,GB,United Kingdom,H9,London,51.5142,-0.0931\n" : "127.0.0.0,127.255.255.255,AU,Australia,02,Sydney,-33.87,151.21\n");
             cleanup.Add(() => File.Delete("GeoLiteCity.dat"));
             StreamServer srv = Serve("shoutcast1", cleanup);
             IStation station = StationList.AddStationFromServer(Address(srv));
@@ -246,10 +249,11 @@ namespace BrileDor.Tests
             PollUntil(station, 1, server);
 
             IListener listener = server.Listeners[0];
-            Assert.Equal("Tokyo", listener.City);
-            Assert.Equal("Asia/Tokyo", listener.GetTimeZone());
-            double hour = DateTime.UtcNow.AddHours(9).TimeOfDay.TotalHours;
+            Assert.Equal(city, listener.City);
+            Assert.Equal(zone, listener.GetTimeZone());
+            double hour = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(zone)).TimeOfDay.TotalHours;
             Assert.Equal(hour < 6 ? "Overnight" : hour < 10 ? "Morning" : hour < 15 ? "Midday" : hour < 19 ? "Afternoon" : "Evening", listener.GetDayPart());
+            Assert.InRange(DateTimeOffset.Parse(listener.ClientTime) - DateTimeOffset.UtcNow, TimeSpan.FromMinutes(-1), TimeSpan.FromMinutes(1));
         }
     }
 }
