@@ -32,8 +32,6 @@ namespace BrileDor.Tests
         public void Dispose()
         {
             cleanup.ForEach(a => a());
-            StationList.Clear();
-            StationList.CleanStaleStations();
         }
 
         internal static int FreePort()
@@ -63,7 +61,19 @@ namespace BrileDor.Tests
             return srv;
         }
 
-        private static string Address(StreamServer srv) => $"http://127.0.0.1:{srv.Port}{srv.Mount}";
+        internal static string Address(StreamServer srv) => $"http://127.0.0.1:{srv.Port}{srv.Mount}";
+
+        /// <summary>A station added as the program adds one from an address, taken out when the test ends.</summary>
+        internal static IStation AddStation(string address, List<Action> cleanup)
+        {
+            IStation station = StationList.AddStationFromServer(address);
+            cleanup.Add(() =>
+            {
+                StationList.Remove(station);
+                StationList.Delete(station);
+            });
+            return station;
+        }
 
         private static IServer Admin(IServer server, string pass = "secret")
         {
@@ -116,7 +126,7 @@ namespace BrileDor.Tests
         public void AdminPollShowsStatusListenersAndTitle(string kind)
         {
             StreamServer srv = Serve(kind, cleanup);
-            IStation station = StationList.AddStationFromServer(Address(srv));
+            IStation station = AddStation(Address(srv), cleanup);
             IServer server = Admin(station.First());
             Listen(srv.Port, srv.Mount, 2);
 
@@ -150,7 +160,7 @@ namespace BrileDor.Tests
                 Until(() => wc.DownloadString($"http://127.0.0.1:{port}/status-json.xsl").Contains("listenurl"));
                 wc.DownloadString($"http://127.0.0.1:{port}/admin/metadata?mount=/live&mode=updinfo&song=Artist%20-%20Song");
             }
-            IStation station = StationList.AddStationFromServer($"http://127.0.0.1:{port}/live");
+            IStation station = AddStation($"http://127.0.0.1:{port}/live", cleanup);
             IServer server = Admin(station.First());
             Listen(port, "/live", 2);
 
@@ -181,7 +191,7 @@ namespace BrileDor.Tests
         public void StationSumsTheListenersOfItsServers()
         {
             StreamServer first = Serve("shoutcast1", cleanup), second = Serve("steamcast", cleanup);
-            IStation station = StationList.AddStationFromServer(Address(first));
+            IStation station = AddStation(Address(first), cleanup);
             station.AddServer(Address(second));
             Listen(first.Port, first.Mount, 1);
             Listen(second.Port, second.Mount, 2);
@@ -196,7 +206,7 @@ namespace BrileDor.Tests
         public void WrongAdminPasswordTurnsAdminModeOff()
         {
             StreamServer srv = Serve("shoutcast1", cleanup);
-            IStation station = StationList.AddStationFromServer(Address(srv));
+            IStation station = AddStation(Address(srv), cleanup);
             IServer server = Admin(station.First(), "wrong");
             Listen(srv.Port, srv.Mount, 1);
 
@@ -209,7 +219,7 @@ namespace BrileDor.Tests
         [Fact]
         public void DeadAddressReportsTheServerDown()
         {
-            IStation station = StationList.AddStationFromServer($"http://127.0.0.1:{FreePort()}/stream");
+            IStation station = AddStation($"http://127.0.0.1:{FreePort()}/stream", cleanup);
             IServer server = station.First();
 
             Pass(station);
@@ -223,7 +233,7 @@ namespace BrileDor.Tests
         public void SteamcastListenerIsKicked()
         {
             StreamServer srv = Serve("steamcast", cleanup);
-            IStation station = StationList.AddStationFromServer(Address(srv));
+            IStation station = AddStation(Address(srv), cleanup);
             IServer server = Admin(station.First());
             Listen(srv.Port, srv.Mount, 1);
             PollUntil(station, 1, server);
@@ -238,18 +248,18 @@ namespace BrileDor.Tests
         {
             // One of the two cities keeps summer time at any date, when the offset isn't the base one.
             bool north = TimeZoneInfo.FindSystemTimeZoneById("Europe/London").IsDaylightSavingTime(DateTime.UtcNow);
-            string city = north ? "London" : "Sydney", zone = north ? "Europe/London" : "Australia/Sydney";
+            string zone = north ? "Europe/London" : "Australia/Sydney";
             File.WriteAllText("GeoLiteCity.dat", north ? "127.0.0.0,127.255.255.255,GB,United Kingdom,H9,London,51.5142,-0.0931\n" : "127.0.0.0,127.255.255.255,AU,Australia,02,Sydney,-33.87,151.21\n");
             cleanup.Add(() => File.Delete("GeoLiteCity.dat"));
             StreamServer srv = Serve("shoutcast1", cleanup);
-            IStation station = StationList.AddStationFromServer(Address(srv));
+            IStation station = AddStation(Address(srv), cleanup);
             IServer server = Admin(station.First());
             Listen(srv.Port, srv.Mount, 1);
 
             PollUntil(station, 1, server);
 
             IListener listener = server.Listeners[0];
-            Assert.Equal(city, listener.City);
+            Assert.Equal(zone.Split('/')[1], listener.City);
             Assert.Equal(zone, listener.GetTimeZone());
             double hour = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(zone)).TimeOfDay.TotalHours;
             Assert.Equal(hour < 6 ? "Overnight" : hour < 10 ? "Morning" : hour < 15 ? "Midday" : hour < 19 ? "Afternoon" : "Evening", listener.GetDayPart());

@@ -50,8 +50,6 @@ namespace BrileDor.Tests
             SequenceThread.OnUpdateState = null;
             log.Stop();
             cleanup.ForEach(a => a());
-            StationList.Clear();
-            StationList.CleanStaleStations();
         }
 
         private LicenseServer Licence(X509Certificate2 certificate = null)
@@ -66,7 +64,7 @@ namespace BrileDor.Tests
         private IStation Station()
         {
             StreamServer srv = PollingTests.Serve("shoutcast1", cleanup);
-            return StationList.AddStationFromServer($"http://127.0.0.1:{srv.Port}{srv.Mount}");
+            return PollingTests.AddStation(PollingTests.Address(srv), cleanup);
         }
 
         [Fact]
@@ -82,8 +80,11 @@ namespace BrileDor.Tests
             SequenceThread.Start();
 
             Assert.True(complete.Wait(10000));
-            Assert.Equal(stations.Select(s => s.First()).OrderBy(s => s.Address), updated.OrderBy(s => s.Address));
-            Assert.All(updated, s => Assert.Equal("Online", s.Status));
+            Assert.All(stations.Select(s => s.First()), s =>
+            {
+                Assert.Contains(s, updated);
+                Assert.Equal("Online", s.Status);
+            });
         }
 
         [Fact]
@@ -153,7 +154,7 @@ namespace BrileDor.Tests
             // Mono reads only the older PKCS#12 ciphers.
             Run("openssl", $"pkcs12 -export -in {dir}/cert.pem -inkey {dir}/key.pem -out {dir}/cert.pfx -passout pass:test " +
                            "-certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
-            LicenseServer licence = Licence(new X509Certificate2($"{dir}/cert.pfx", "test"));
+            Licence(new X509Certificate2($"{dir}/cert.pfx", "test"));
             var shutdown = new ManualResetEventSlim();
             SequenceThread.OnLicenseShutdown = shutdown.Set;
 
