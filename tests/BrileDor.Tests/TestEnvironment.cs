@@ -26,6 +26,7 @@ namespace BrileDor.Tests
             // Nothing answers here, so a run that reaches the licence or log service fails at once.
             Properties.Settings.Default.licenseServerUrl = "http://127.0.0.1:9/";
             Properties.Settings.Default.onlineLogUrl = "http://127.0.0.1:9/";
+            Properties.Settings.Default.trackInfoUrl = "http://127.0.0.1:9/";
         }
 
         public static void Init() { }
