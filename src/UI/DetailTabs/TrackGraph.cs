@@ -41,7 +41,8 @@ namespace BrileDor.UI.DetailTabs
     {
       GridColor = Color.FromArgb(0, 51, 51);
       GraphColor = Color.FromArgb(0, 153, 153);
-      TrackColors = new List<Color>();
+      // Tracks are banded in turn with these shades of the background.
+      TrackColors = new List<Color> { Color.FromArgb(0, 77, 77), Color.FromArgb(0, 60, 102), Color.FromArgb(51, 77, 51) };
       MinimumGraphSize = 20;
 
       // Row height is the font's line spacing in points, scaled by 1.3. Horizontal units start at
