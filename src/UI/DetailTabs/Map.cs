@@ -466,8 +466,8 @@ namespace BrileDor.UI.DetailTabs
                 // Distance is measured in plain degrees, so the 2-degree radius covers less ground
                 // east-west away from the equator.
                 var distance = Math.Sqrt(Math.Pow(clickCoordinate.X - currentListener.Longitude, 2) + Math.Pow(clickCoordinate.Y - currentListener.Latitude, 2));
-                // Listeners without a country code still have coordinates here and can be matched.
-                if (distance < 2)
+                // Listeners that could not be placed have no point and are not matched.
+                if (currentListenerPair.Location != null && distance < 2)
                 {
                     listeners.Add(currentListener);
                     outString += String.Format(CultureInfo.CurrentCulture, "{0}: {1}{2}", currentListener.HostnameString, currentListener.LocationString, Environment.NewLine);
@@ -522,7 +522,7 @@ namespace BrileDor.UI.DetailTabs
             // 
             // lblUnknownCount
             // 
-            this.lblUnknownCount.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.lblUnknownCount.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.lblUnknownCount.AutoSize = true;
             this.lblUnknownCount.BackColor = System.Drawing.Color.Transparent;
             this.lblUnknownCount.Font = new System.Drawing.Font("Verdana", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
