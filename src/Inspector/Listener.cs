@@ -439,15 +439,14 @@ namespace BrileDor.Inspector
             // dtoNow.
             TimeSpan now = GetClientLocalTime().TimeOfDay;
 
-            // The bounds are exclusive, so times exactly on a boundary, such as 10:00:00 or
-            // 15:00:00, fall through to "Overnight". Times before 06:00 also end up there.
-            if ((now > morning) && (now < midday))
+            // Each part starts at its bound; times before 06:00 are "Overnight".
+            if ((now >= morning) && (now < midday))
                 return "Morning";
-            if ((now > midday) && (now < afternoon))
+            if ((now >= midday) && (now < afternoon))
                 return "Midday";
-            if ((now > afternoon) && (now < evening))
+            if ((now >= afternoon) && (now < evening))
                 return "Afternoon";
-            if ((now > evening) && (now < overnight))
+            if ((now >= evening) && (now < overnight))
                 return "Evening";
 
             return "Overnight";
@@ -465,9 +464,7 @@ namespace BrileDor.Inspector
 
             if (clientTimeZoneInfo != null)
             {
-                // The offset is the base offset, not the adjusted one. During daylight saving the
-                // clock time is correct but the stated offset is one hour short.
-                return new DateTimeOffset(TimeZoneInfo.ConvertTimeFromUtc(utcNow.DateTime, clientTimeZoneInfo), clientTimeZoneInfo.BaseUtcOffset);
+                return TimeZoneInfo.ConvertTime(utcNow, clientTimeZoneInfo);
             }
             else
             {
