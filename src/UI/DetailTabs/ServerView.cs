@@ -143,7 +143,7 @@ namespace BrileDor.UI.DetailTabs
             // The sorter is cleared so rows stay in the station's order and the placeholder stays
             // at the end.
             listViewServers.ListViewItemSorter = null;
-            foreach (IServer currentServer in stationInst.GetServerListCopy(false))
+            foreach (IServer currentServer in stationInst?.GetServerListCopy(false) ?? new List<IServer>())
             {
                 string listeners = "";
                 // Icon indices match the order of the image lists set in InitializeComponent;
