@@ -19,6 +19,9 @@ namespace BrileDor.Tests
             // the first log line.
             Directory.CreateDirectory(Path.Combine(Folder, "data", "BrileDor"));
             Interface.Start(Directory.CreateDirectory(Path.Combine(Folder, "work")).FullName);
+            // Mono's DPAPI makes the user's key on first use without a lock; tests that set
+            // passwords side by side would each make one.
+            EncryptionProvider.Encrypt("key");
         }
 
         public static void Init() { }
