@@ -61,6 +61,7 @@ namespace BrileDor.Inspector
         /// queued; it reaches zero when every DoTask has finished.
         /// </summary>
         private static int threadsToComplete = 0;
+        private static SemaphoreSlim pollSlots;
 
         public static bool Started
         {
@@ -336,14 +337,15 @@ namespace BrileDor.Inspector
                     if (totalServers > 0)
                     {
                         int threadMax = Properties.Settings.Default.threadLevel;
-                        // The pool is capped at 70% of the server count, rounded down; for
-                        // example, 10 servers give at most 7 threads, and 1 server gives 0.
+                        // Checks are capped at 70% of the server count, rounded down, and at
+                        // least one runs; for example, 10 servers give at most 7 at a time.
                         int absMax = Convert.ToInt32(Math.Floor(Convert.ToDouble(totalServers) * .7));
                         if (threadMax > absMax)
                             threadMax = absMax;
 
-                        // this limits the number of concurrent thread pool executions
-                        ThreadPool.SetMaxThreads(totalServers, threadMax);
+                        // this limits the number of concurrent checks. A cap on the whole thread
+                        // pool would also starve the web requests the checks wait on under Mono.
+                        pollSlots = new SemaphoreSlim(Math.Max(1, threadMax));
                         // Each queued task adds one; the queuing loop holds one more, so servers
                         // removed since they were counted never keep the count above zero.
                         threadsToComplete = 1;
@@ -540,7 +542,15 @@ namespace BrileDor.Inspector
                     }
                 }
 
-                server.UpdateStats();
+                pollSlots.Wait();
+                try
+                {
+                    server.UpdateStats();
+                }
+                finally
+                {
+                    pollSlots.Release();
+                }
 
                 // Changed is captured right after UpdateStats so the event reflects this check.
                 changed = server.Changed;

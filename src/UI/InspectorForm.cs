@@ -104,7 +104,7 @@ namespace BrileDor.UI
             foreach (string file in args)
                 FileManagement.OpenFile(null, file);
             // The views show a station, so there is always one.
-            if (StationList.Count == 0) StationList.AddStation();
+            if (StationList.GetStationListCopy().Count == 0) StationList.AddStation();
             RefreshStations();
             stationListView.Items[0].Selected = true;
             SelectStation((IStation)stationListView.Items[0].Tag, null);

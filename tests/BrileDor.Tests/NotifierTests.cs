@@ -180,7 +180,7 @@ namespace BrileDor.Tests
         }
 
         [Fact]
-        public async Task MailSendsSubjectAndBodyFilledFromStation()
+        public void MailSendsSubjectAndBodyFilledFromStation()
         {
             var smtp = new TcpListener(IPAddress.Loopback, 0);
             smtp.Start();
@@ -208,9 +208,10 @@ namespace BrileDor.Tests
                 Mail mail = NewMail(((IPEndPoint)smtp.LocalEndpoint).Port);
                 mail.Process(NewStation("Alpha Song"), TrackChange);
 
-                Assert.Same(received, await Task.WhenAny(received, Task.Delay(10000)));
-                Assert.Contains("Subject: Now on Test Radio", await received);
-                Assert.Contains("Test Radio/Alpha Song/", await received);
+                // Waited on, not awaited: a window made on this thread earlier leaves its context.
+                Assert.True(received.Wait(10000));
+                Assert.Contains("Subject: Now on Test Radio", received.Result);
+                Assert.Contains("Test Radio/Alpha Song/", received.Result);
                 Assert.Equal(Notifier.NotifierState.Success, mail.State);
             }
             finally
@@ -265,7 +266,7 @@ namespace BrileDor.Tests
         }
 
         [Fact]
-        public async Task FileTransportsUploadsComposedFileByFtp()
+        public void FileTransportsUploadsComposedFileByFtp()
         {
             var server = new TcpListener(IPAddress.Loopback, 0);
             server.Start();
@@ -317,7 +318,7 @@ namespace BrileDor.Tests
                 FileTransports ftp = NewFtp(((IPEndPoint)server.LocalEndpoint).Port, path);
                 ftp.Process(station, TrackChange);
 
-                Assert.True(served == await Task.WhenAny(served, Task.Delay(10000)), string.Join("|", commands));
+                Assert.True(served.Wait(10000), string.Join("|", commands));
                 Assert.Equal(new[] { "Log", "Test Radio/Alpha Song/" }, File.ReadAllLines(Path.Combine(folder, "up", "upload.txt")));
                 Assert.Equal(Notifier.NotifierState.Success, ftp.State);
             }
