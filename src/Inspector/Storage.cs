@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml;
 using System.Xml.Serialization;
 using BrileDor.Inspector.Log;
 using BrileDor.Inspector.Network;
@@ -187,10 +188,12 @@ namespace BrileDor.Inspector
                 mailNotifierDataLst = notifiers.OfType<Mail>().Select(n => n.GetData()).ToList(),
                 webNotifierDataLst = notifiers.OfType<WebScripting>().Select(n => n.GetData()).ToList()
             };
-            using (var writer = new StringWriter())
+            // Written through UTF-8, so the file says the encoding it is saved in.
+            using (var stream = new MemoryStream())
             {
-                new XmlSerializer(typeof(StorageData)).Serialize(writer, data);
-                contents = writer.ToString();
+                using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
+                    new XmlSerializer(typeof(StorageData)).Serialize(writer, data);
+                contents = Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 
