@@ -12,6 +12,8 @@ using StreamServerStub;
 using Stubs;
 using Xunit;
 
+using static BrileDor.Tests.TestEnvironment;
+
 namespace BrileDor.Tests
 {
     /// <summary>
@@ -66,19 +68,11 @@ namespace BrileDor.Tests
             station.StatsUnlock();
         }
 
-        // Runs the window's messages until the condition holds, for at most 15 s.
-        private static bool WaitFor(Func<bool> condition)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!condition() && clock.ElapsedMilliseconds < 15000) Application.DoEvents();
-            return condition();
-        }
-
         private TrackInfo ShowFirstSong()
         {
             stream.Titles = new[] {"Blue Lamp - First Song"};
             Poll();
-            Assert.True(WaitFor(() => PictureShown && Picture.Image.Width == 300), "the extralarge cover is shown");
+            Assert.True(WaitFor(() => PictureShown && Picture.Image.Width == 300, 15000), "the extralarge cover is shown");
             return station.GetTrack();
         }
 
@@ -104,7 +98,7 @@ namespace BrileDor.Tests
             {
                 stream.Titles = new[] {"Nobody - Unknown Song"};
                 Poll();
-                Assert.True(WaitFor(() => updated));
+                Assert.True(WaitFor(() => updated, 15000));
                 Application.DoEvents();
             }
             finally

@@ -14,6 +14,8 @@ using BrileDor.UI.Options;
 using StreamServerStub;
 using Xunit;
 
+using static BrileDor.Tests.TestEnvironment;
+
 namespace BrileDor.Tests
 {
     public class AudioTests : IDisposable
@@ -63,16 +65,6 @@ namespace BrileDor.Tests
             return (station, station.AddServer($"http://127.0.0.1:{stream.Port}/stream"), stream);
         }
 
-        static void WaitFor(Func<bool> done, int seconds, string what)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for " + what);
-                Thread.Sleep(50);
-            }
-        }
-
         [Fact]
         public void PlayShowsStreamTitleAndLevelsAndStopEndsStream()
         {
@@ -81,13 +73,13 @@ namespace BrileDor.Tests
             station.OnVUCallback += (s, e) => loudest = Math.Max(loudest, Math.Max(station.AudioDBLeft, station.AudioDBRight));
 
             station.Play(server);
-            WaitFor(() => station.GetTrack().Track == "Tester - Tone Song" && loudest > station.AudioDBMinLevel, 20, "title and levels");
+            Assert.True(WaitFor(() => station.GetTrack().Track == "Tester - Tone Song" && loudest > station.AudioDBMinLevel, 20000), "timed out waiting for title and levels");
             Assert.True(server.Playing);
             Assert.Equal(1, stream.ListenerCount);
 
             station.StopPlay(server);
             Assert.False(station.Playing || server.Playing);
-            WaitFor(() => stream.ListenerCount == 0, 10, "the stream to end");
+            Assert.True(WaitFor(() => stream.ListenerCount == 0, 10000), "timed out waiting for the stream to end");
         }
 
         class Recorder : Notifier
@@ -110,7 +102,7 @@ namespace BrileDor.Tests
 
             station.StatsLock();
             station.StatsUnlock();
-            WaitFor(() => { lock (recorder.Reports) return recorder.Reports.Count >= 2; }, 20, "a failure and a recovery");
+            Assert.True(WaitFor(() => { lock (recorder.Reports) return recorder.Reports.Count >= 2; }, 20000), "timed out waiting for a failure and a recovery");
 
             Assert.Equal(AudioCheckState.Started, station.AudioCheckStatus);
             var failure = recorder.Reports[0];
@@ -128,8 +120,8 @@ namespace BrileDor.Tests
             station.OnMetaCallback += (s, e) => { lock (messages) messages.Add(((MetaUpdateEventArgs)e).Payload); };
 
             station.Play(server);
-            WaitFor(() => { lock (messages) return messages.Any(m => m.StartsWith("Could not connect")); }, 20, "the error");
-            WaitFor(() => !station.Playing, 5, "the station to stop");
+            Assert.True(WaitFor(() => { lock (messages) return messages.Any(m => m.StartsWith("Could not connect")); }, 20000), "timed out waiting for the error");
+            Assert.True(WaitFor(() => !station.Playing, 5000), "timed out waiting for the station to stop");
             Assert.False(server.Playing);
         }
     }

@@ -12,6 +12,8 @@ using BrileDor.UI.DetailTabs;
 using StreamServerStub;
 using Xunit;
 
+using static BrileDor.Tests.TestEnvironment;
+
 namespace BrileDor.Tests
 {
     public class GraphTests
@@ -56,21 +58,9 @@ namespace BrileDor.Tests
                 server.StatsPass = s.Pass;
             }
             StationList.Add(station);
-            Poll(station);
+            Pass(station);
             for (int i = 0; i < 100 && servers.Any(s => s.ListenerCount > 0); i++) Thread.Sleep(50);
             return station;
-        }
-
-        /// <summary>A polling pass of the station, as SequenceThread.DoTask makes it.</summary>
-        internal static void Poll(IStation station)
-        {
-            station.StatsLock();
-            foreach (IServer server in station.GetServerListCopy(true))
-            {
-                server.UpdateStats();
-                station.ServerStatsComplete();
-            }
-            station.StatsUnlock();
         }
 
         internal static T Field<T>(object o, string name) =>
@@ -94,8 +84,8 @@ namespace BrileDor.Tests
                 foreach (StreamServer more in new[] { a2, a2 })
                 {
                     Tune(more, clients);
-                    Poll(a);
-                    Poll(b);
+                    Pass(a);
+                    Pass(b);
                     polledA.Add(a.GetListeners());
                     polledB.Add(b.GetListeners());
                     SequenceThread.OnStatusComplete?.Invoke();
@@ -130,9 +120,9 @@ namespace BrileDor.Tests
             try
             {
                 graph.SetStation(station);
-                Poll(station);
+                Pass(station);
                 s.Titles = new[] { "Two" };
-                Poll(station);
+                Pass(station);
                 SequenceThread.OnStatusComplete?.Invoke();
 
                 // The bands reach the right edge: one run of a track colour per track.

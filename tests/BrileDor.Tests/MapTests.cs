@@ -13,6 +13,7 @@ using SharpMap.Forms;
 using StreamServerStub;
 using Xunit;
 using static BrileDor.Tests.GraphTests;
+using static BrileDor.Tests.TestEnvironment;
 
 namespace BrileDor.Tests
 {
@@ -55,7 +56,7 @@ namespace BrileDor.Tests
             {
                 foreach (string from in new[] { "127.0.0.1", "127.0.0.1", "127.0.0.2", "127.0.0.3" })
                     Tune(s, clients, from);
-                Poll(station);
+                Pass(station);
                 form.Show();
                 Pump();
                 map.SetStation(station);

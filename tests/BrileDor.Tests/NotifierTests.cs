@@ -14,6 +14,8 @@ using BrileDor.UI.Options;
 using StreamServerStub;
 using Xunit;
 
+using static BrileDor.Tests.TestEnvironment;
+
 namespace BrileDor.Tests
 {
     public class NotifierTests
@@ -37,12 +39,6 @@ namespace BrileDor.Tests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
-        }
-
-        static bool WaitFor(Func<bool> done, int ms = 10000)
-        {
-            for (DateTime end = DateTime.Now.AddMilliseconds(ms); !done() && DateTime.Now < end;) Thread.Sleep(20);
-            return done();
         }
 
         static T Attach<T>(Station station, T notifier) where T : Notifier

@@ -12,6 +12,8 @@ using BrileDor.UI.Windows;
 using StreamServerStub;
 using Xunit;
 
+using static BrileDor.Tests.TestEnvironment;
+
 namespace BrileDor.Tests
 {
     /// <summary>
@@ -93,18 +95,6 @@ namespace BrileDor.Tests
                 client.GetStream().Write(request, 0, request.Length);
                 cleanup.Add(client.Close);
             }
-        }
-
-        /// <summary>One pass over the station, as SequenceThread.DoTask makes it.</summary>
-        private static void Pass(IStation station)
-        {
-            station.StatsLock();
-            foreach (IServer server in station.GetServerListCopy())
-            {
-                server.UpdateStats();
-                station.ServerStatsComplete();
-            }
-            station.StatsUnlock();
         }
 
         /// <summary>Polls until the server reports the count; the poll's own stream connection

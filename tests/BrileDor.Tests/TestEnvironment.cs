@@ -33,5 +33,29 @@ namespace BrileDor.Tests
         }
 
         public static void Init() { }
+
+        /// <summary>One polling pass over the station, as SequenceThread.DoTask makes it.</summary>
+        public static void Pass(IStation station)
+        {
+            station.StatsLock();
+            foreach (IServer server in station.GetServerListCopy())
+            {
+                server.UpdateStats();
+                station.ServerStatsComplete();
+            }
+            station.StatsUnlock();
+        }
+
+        /// <summary>Runs this thread's window messages until the condition holds, for at most ms.</summary>
+        public static bool WaitFor(Func<bool> done, int ms = 10000)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.ElapsedMilliseconds < ms)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return done();
+        }
     }
 }
