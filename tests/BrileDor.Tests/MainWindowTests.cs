@@ -6,6 +6,7 @@ using BrileDor.Inspector;
 using BrileDor.UI;
 using BrileDor.UI.CustomControls;
 using BrileDor.UI.DetailTabs;
+using BrileDor.UI.Windows;
 using Xunit;
 
 namespace BrileDor.Tests
@@ -78,6 +79,24 @@ namespace BrileDor.Tests
             Assert.Same(form, detached.Owner);
             Assert.Same(page, detached.SelectedTab);
             Assert.DoesNotContain(page, tabs.TabPages.Cast<TabPage>());
+        }
+
+        [Fact]
+        public void SecondStartBringsTheFirstWindowBack()
+        {
+            form.WindowState = FormWindowState.Minimized;
+            Application.DoEvents();
+            Assert.True(SingleInstance.Start());
+            try
+            {
+                Assert.False(SingleInstance.Start());
+                SingleInstance.ShowFirstInstance();
+                Assert.True(TestEnvironment.WaitFor(() => form.WindowState == FormWindowState.Normal));
+            }
+            finally
+            {
+                SingleInstance.Stop();
+            }
         }
     }
 }

@@ -17,16 +17,16 @@ namespace BrileDor.UI.Windows
 
         public static bool Start()
         {
+            var first = new TcpListener(IPAddress.Loopback, Port);
             try
             {
-                listener = new TcpListener(IPAddress.Loopback, Port);
-                listener.Start();
+                first.Start();
             }
             catch (SocketException)
             {
-                listener = null;
                 return false;
             }
+            listener = first;
             new Thread(Listen) { IsBackground = true, Name = "SingleInstance" }.Start();
             return true;
         }
