@@ -63,18 +63,7 @@ namespace BrileDor.Notifiers
                 data = composerData;
             }
 
-            lock (stationLst)
-            {
-                foreach (Station station in stationLst)
-                {
-                    lock (station)
-                    {
-                        // Skips IDs already present, so repeated calls don't duplicate entries.
-                        if (!data.stationGuid.Contains(station.UniqueID))
-                            data.stationGuid.Add(station.UniqueID);
-                    }
-                }
-            }
+            AddStationGuids(data.stationGuid);
 
             return data;
         }

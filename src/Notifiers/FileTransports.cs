@@ -55,17 +55,7 @@ namespace BrileDor.Notifiers
                 data = fileData;
             }
 
-            lock (stationLst)
-            {
-                foreach (Station station in stationLst)
-                {
-                    lock (station)
-                    {
-                        if (!data.stationGuid.Contains(station.UniqueID))
-                            data.stationGuid.Add(station.UniqueID);
-                    }
-                }
-            }
+            AddStationGuids(data.stationGuid);
 
             return data;
         }

@@ -54,17 +54,7 @@ namespace BrileDor.Notifiers
                 data = mailData;
             }
 
-            lock (stationLst)
-            {
-                foreach (Station station in stationLst)
-                {
-                    lock (station)
-                    {
-                        if (!data.stationGuid.Contains(station.UniqueID))
-                            data.stationGuid.Add(station.UniqueID);
-                    }
-                }
-            }
+            AddStationGuids(data.stationGuid);
 
             return data;
         }

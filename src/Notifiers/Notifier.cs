@@ -145,6 +145,25 @@ namespace BrileDor.Notifiers
         }
 
         public virtual void Process(Station station, Conditions cond) { }
+
+        /// <summary>
+        /// Adds the Guid of each of the notifier's stations that the list lacks, so repeated calls
+        /// don't duplicate entries.
+        /// </summary>
+        protected void AddStationGuids(List<Guid> stationGuids)
+        {
+            lock (stationLst)
+            {
+                foreach (Station station in stationLst)
+                {
+                    lock (station)
+                    {
+                        if (!stationGuids.Contains(station.UniqueID))
+                            stationGuids.Add(station.UniqueID);
+                    }
+                }
+            }
+        }
         #endregion
 
         #region Notifier Functions
