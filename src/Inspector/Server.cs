@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
@@ -1258,6 +1260,25 @@ namespace BrileDor.Inspector
         /// </summary>
         /// <returns>True if retrieved, false otherwise.</returns>
         public abstract bool GetStats();
+
+        /// <summary>
+        /// Downloads a page from the server's root (scheme, host and port of the address), with
+        /// Basic auth when a user is given. The agent must look like a browser, or a SHOUTcast
+        /// server sends the stream instead of the page.
+        /// </summary>
+        protected string Download(string path, string user = null, string password = null)
+        {
+            Uri tmpAddress = new Uri(parent.Address);
+            using (WebClientEx wc = new WebClientEx(Properties.Settings.Default.requestTimeout*1000,
+                Properties.Settings.Default.recvTimeout*1000, false))
+            {
+                wc.Encoding = Encoding.UTF8;
+                wc.Headers.Add("user-agent", UserAgent);
+                if (user != null)
+                    wc.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+                return wc.DownloadString(tmpAddress.Scheme + "://" + tmpAddress.Host + ":" + tmpAddress.Port + path);
+            }
+        }
 
         /// <summary>
         /// Returns a list of the listener actions that are supported by this type of endpoint.

@@ -50,23 +50,6 @@ namespace BrileDor.Inspector.ServerParsers
             }
         }
 
-        /// <summary>
-        /// Downloads a page from the server's root (scheme, host and port of the address), with
-        /// Basic auth when a user is given.
-        /// </summary>
-        private string Download(string path, string user = null, string password = null)
-        {
-            Uri tmpAddress = new Uri(parent.Address);
-            using (WebClientEx wc = new WebClientEx(Properties.Settings.Default.requestTimeout*1000,
-                Properties.Settings.Default.recvTimeout*1000, false))
-            {
-                wc.Encoding = Encoding.UTF8;
-                wc.Headers.Add("user-agent", UserAgent);
-                if (user != null)
-                    wc.Headers.Add(HttpRequestHeader.Authorization, "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
-                return wc.DownloadString(tmpAddress.Scheme + "://" + tmpAddress.Host + ":" + tmpAddress.Port + path);
-            }
-        }
 
         public override bool GetStats()
         {
