@@ -380,7 +380,9 @@ namespace BrileDor.UI.DetailTabs
                             // Sorting is paused while the label is edited so the row being renamed
                             // does not move under the edit box.
                             lvwColumnSorter.PauseSort = true;
-                            viewItem.BeginEdit();
+                            // Started once a menu's click has been handled, or the edit box
+                            // takes no keys under Mono.
+                            BeginInvoke(new Action(viewItem.BeginEdit));
                         }
                     }
                 }
@@ -747,8 +749,10 @@ namespace BrileDor.UI.DetailTabs
             // selected server.
             if ((listViewServers.SelectedItems.Count == 1) && (listViewServers.SelectedItems[0].Tag == null))
             {
-                listViewServers.SelectedItems[0].BeginEdit();
-                listViewServers.SelectedItems[0].Selected = false;
+                // Under Mono the cancelled edit empties the selection, so the row is kept here.
+                var placeholder = listViewServers.SelectedItems[0];
+                placeholder.BeginEdit();
+                placeholder.Selected = false;
             }
             else
             {
