@@ -47,7 +47,7 @@ namespace BrileDor.UI
 
             stationListView.Columns.Add("Station", 180);
             stationListView.Columns.Add("Listeners", 70);
-            stationListView.SelectedIndexChanged += (s, e) => { if (SelectedStation != null) SelectStation(SelectedStation, null); };
+            stationListView.SelectedIndexChanged += (s, e) => SelectStation(SelectedStation, null);
             stationListView.AfterLabelEdit += StationListView_AfterLabelEdit;
             stationListView.DoubleClick += StationListView_DoubleClick;
             stationListView.ItemDrag += (s, e) => DoDragDrop(DragDropHelper.StationItemDrag(stationListView.SelectedItems), DragDropEffects.All);

@@ -71,6 +71,15 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void ClearedSelectionShowsTheOverallHistory()
+        {
+            StationListView.SelectedItems.Clear();
+            Application.DoEvents();
+            var chart = GraphTests.Field<System.Windows.Forms.DataVisualization.Charting.Chart>(Find<ServerGraph>(), "chart1");
+            Assert.True(chart.Titles["Listeners"].Visible);
+        }
+
+        [Fact]
         public void DetachedTabOpensControlFormOwnedByMainWindow()
         {
             var tabs = Find<MegaTabControl>();

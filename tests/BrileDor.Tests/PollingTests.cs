@@ -193,6 +193,24 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void ListenerCountChangedBetweenPollsIsAChange()
+        {
+            StreamServer srv = Serve("shoutcast1", cleanup);
+            IStation station = AddStation(Address(srv), cleanup);
+            IServer server = station.First();
+            Until(() =>
+            {
+                Pass(station);
+                return !server.Changed;
+            });
+            Listen(srv.Port, srv.Mount, 1);
+
+            PollUntil(station, 1);
+
+            Assert.True(server.Changed);
+        }
+
+        [Fact]
         public void WrongAdminPasswordTurnsAdminModeOff()
         {
             StreamServer srv = Serve("shoutcast1", cleanup);

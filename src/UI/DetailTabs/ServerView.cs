@@ -22,6 +22,7 @@ namespace BrileDor.UI.DetailTabs
         private readonly bool hasIntegratedPlayer;
 
         private bool BeginNewServerEdit;
+        private ListViewItem newServerItem;
         private ListViewItem primaryServer;
         private delegate void UpdateInterfaceDelegate(IStation station, IServer server);
         private delegate void UpdateStationStatusDelegate(object sender, EventArgs ea);
@@ -382,6 +383,7 @@ namespace BrileDor.UI.DetailTabs
                             lvwColumnSorter.PauseSort = true;
                             // Started once a menu's click has been handled, or the edit box
                             // takes no keys under Mono.
+                            newServerItem = viewItem;
                             BeginInvoke(new Action(viewItem.BeginEdit));
                         }
                     }
@@ -507,9 +509,13 @@ namespace BrileDor.UI.DetailTabs
             if (serverToBeEdited == null)
             {
                 e.CancelEdit = true;
+                // Under Mono the placeholder's cancelled edit ends after a double-click on it has
+                // begun the new server's, and drops that one, so it is begun again.
+                newServerItem?.BeginEdit();
             }
             else
             {
+                newServerItem = null;
                 // An empty label cancels the edit; a null label means the user left the text
                 // unchanged and needs no action.
                 if (!string.IsNullOrEmpty(e.Label))
