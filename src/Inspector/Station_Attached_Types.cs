@@ -413,11 +413,11 @@ namespace BrileDor.Inspector
                 while (HasNamedStation(newStation.Name)) newStation.Name = string.Format("Copy of {0}", newStation.Name);
                 try
                 {
-                    // The station is taken out of remaining before Add, so when Add throws, the
+                    // The station is taken out of remaining after Add, so when Add throws, the
                     // list attached to the exception still holds that station. The stations left
                     // out of remaining are the ones that were already added.
-                    remaining.Remove(newStation);
                     Add(newStation);
+                    remaining.Remove(newStation);
                 }
                 catch (ArgumentException ar)
                 {

@@ -94,7 +94,23 @@ namespace BrileDor.Inspector
                             stationInst.AddServer(server.Address);
             }
             else if (merge || Ext(filePath) == ".pls")
-                StationList.CopyFrom(stations.Cast<IStation>().ToList());
+            {
+                var remaining = stations.Cast<IStation>().ToList();
+                while (remaining.Count > 0)
+                    try
+                    {
+                        StationList.CopyFrom(remaining);
+                        remaining.Clear();
+                    }
+                    catch (ArgumentException e) when (e.Data["Remaining"] is List<IStation> rest)
+                    {
+                        // As the message says, the duplicate is pasted as a new station, then the
+                        // rest after it.
+                        Logger.Write(e.Message);
+                        rest[0].UniqueID = Guid.NewGuid();
+                        remaining = rest;
+                    }
+            }
             else
                 StationList.Set(stations);
             Logger.Write($"Opened {filePath}: {stations.Count} stations");
@@ -170,10 +186,10 @@ namespace BrileDor.Inspector
             var stations = stationInst != null ? new List<IStation> { stationInst } : StationList.GetStationListCopy();
             if (ext == ".pls")
             {
-                var servers = stations.SelectMany(s => s.GetServerListCopy()).ToList();
+                var servers = stations.SelectMany(s => s.GetServerListCopy().Select(server => (server.Address, s.Name))).ToList();
                 var builder = new StringBuilder("[playlist]\r\n");
                 for (int i = 0; i < servers.Count; i++)
-                    builder.Append($"File{i + 1}={servers[i].Address}\r\nTitle{i + 1}={stations[0].Name}\r\nLength{i + 1}=-1\r\n");
+                    builder.Append($"File{i + 1}={servers[i].Address}\r\nTitle{i + 1}={servers[i].Name}\r\nLength{i + 1}=-1\r\n");
                 builder.Append($"NumberOfEntries={servers.Count}\r\nVersion=2\r\n");
                 contents = builder.ToString();
                 return;

@@ -218,7 +218,7 @@ namespace BrileDor.UI
         private IStation StationAt(int screenX, int screenY)
         {
             return (IStation)stationListView.GetItemAt(stationListView.PointToClient(new Point(screenX, screenY)).X,
-                stationListView.PointToClient(new Point(screenX, screenY)).Y)?.Tag ?? SelectedStation;
+                stationListView.PointToClient(new Point(screenX, screenY)).Y)?.Tag;
         }
 
         /// <summary>

@@ -56,16 +56,31 @@ namespace BrileDor.Tests
         }
 
         [Fact]
-        public void MergeAddsToWhatIsLoaded()
+        public void MergeAddsToWhatIsLoadedAndPastesAStationAlreadyThereAsNew()
         {
-            StationList.Set(new List<Station> { Station("Saved", "http://127.0.0.1:8000/") });
+            var alpha = Station("Alpha", "http://127.0.0.1:8000/");
+            StationList.Set(new List<Station> { alpha, Station("Gamma", "http://127.0.0.1:8002/") });
             string path = TempFile(".rtbx");
             Interface.SaveFile(path);
-            StationList.Set(new List<Station> { Station("Loaded", "http://127.0.0.1:8004/") });
+            StationList.Set(new List<Station> { Station("Loaded", "http://127.0.0.1:8004/"), alpha.Copy(false) });
 
             Interface.OpenFile(path, null, true);
 
-            Assert.Equal(new[] { "Loaded", "Saved" }, StationList.GetStationListCopy().Select(s => s.Name).OrderBy(n => n));
+            var stations = StationList.GetStationListCopy();
+            Assert.Equal(new[] { "Alpha", "Copy of Alpha", "Gamma", "Loaded" }, stations.Select(s => s.Name).OrderBy(n => n));
+            Assert.Equal(4, stations.Select(s => s.UniqueID).Distinct().Count());
+        }
+
+        [Fact]
+        public void SessionSavedAsPlaylistTitlesEachServerWithItsStation()
+        {
+            StationList.Set(new List<Station> { Station("Rock", "http://127.0.0.1:8000/"), Station("Jazz", "http://127.0.0.1:8002/") });
+            string path = TempFile(".pls");
+
+            Interface.SaveFile(path);
+
+            Assert.Contains("Title1=Rock\r\n", File.ReadAllText(path));
+            Assert.Contains("Title2=Jazz\r\n", File.ReadAllText(path));
         }
 
         [Fact]

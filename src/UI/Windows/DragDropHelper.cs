@@ -225,6 +225,8 @@ namespace BrileDor.UI.Windows
             if (guidStream != null && guidStream.Count > 0)
             {
                 List<IStation> stationSrcs = RetrieveSourceStations(guidStream);
+                // A station dropped onto itself is left as it is.
+                stationSrcs.Remove(stationInst);
                 DoStationMoves(stationInst, serverList, stationSrcs);
             }
         }
