@@ -280,8 +280,10 @@ namespace BrileDor.Notifiers
             this.tabFiles.Controls.Add(this.listFiles);
             this.tabFiles.Controls.Add(this.buttonAdd);
             this.tabFiles.Controls.Add(this.buttonRemove);
+            this.tabFiles.Location = new System.Drawing.Point(4, 22);
             this.tabFiles.Name = "tabFiles";
             this.tabFiles.Padding = new System.Windows.Forms.Padding(3);
+            this.tabFiles.Size = new System.Drawing.Size(270, 154);
             this.tabFiles.Text = "Files";
             this.tabFiles.UseVisualStyleBackColor = true;
             // 
@@ -298,8 +300,10 @@ namespace BrileDor.Notifiers
             this.tabDestination.Controls.Add(this.label5);
             this.tabDestination.Controls.Add(this.textKeyPath);
             this.tabDestination.Controls.Add(this.buttonBrowse);
+            this.tabDestination.Location = new System.Drawing.Point(4, 22);
             this.tabDestination.Name = "tabDestination";
             this.tabDestination.Padding = new System.Windows.Forms.Padding(3);
+            this.tabDestination.Size = new System.Drawing.Size(270, 154);
             this.tabDestination.Text = "Destination";
             this.tabDestination.UseVisualStyleBackColor = true;
             // 

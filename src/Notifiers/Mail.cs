@@ -247,8 +247,10 @@ namespace BrileDor.Notifiers
             this.tabMessage.Controls.Add(this.textSubject);
             this.tabMessage.Controls.Add(this.label4);
             this.tabMessage.Controls.Add(this.textTemplate);
+            this.tabMessage.Location = new System.Drawing.Point(4, 22);
             this.tabMessage.Name = "tabMessage";
             this.tabMessage.Padding = new System.Windows.Forms.Padding(3);
+            this.tabMessage.Size = new System.Drawing.Size(270, 154);
             this.tabMessage.Text = "Message";
             this.tabMessage.UseVisualStyleBackColor = true;
             // 
@@ -264,8 +266,10 @@ namespace BrileDor.Notifiers
             this.tabServer.Controls.Add(this.label8);
             this.tabServer.Controls.Add(this.textPassword);
             this.tabServer.Controls.Add(this.checkSSL);
+            this.tabServer.Location = new System.Drawing.Point(4, 22);
             this.tabServer.Name = "tabServer";
             this.tabServer.Padding = new System.Windows.Forms.Padding(3);
+            this.tabServer.Size = new System.Drawing.Size(270, 154);
             this.tabServer.Text = "Server";
             this.tabServer.UseVisualStyleBackColor = true;
             // 
