@@ -725,21 +725,23 @@ namespace BrileDor.Inspector
 
         /// <summary>
         /// Runs, each on its own thread, the station's notifiers that watch this condition. With
-        /// suppressDuplicates a notifier still running for the condition is not started again.
+        /// suppressDuplicates a notifier still running for the condition is not started again. The
+        /// File Transports wait for the condition's File Composers, so they send the new files.
         /// </summary>
         private void Notify(Notifier.Conditions cond)
         {
             List<Notifier> notifiers;
             lock (notificationList) notifiers = new List<Notifier>(notificationList);
-            foreach (Notifier notifier in notifiers)
+            foreach (Notifier notifier in notifiers.OrderBy(n => n is FileTransports))
             {
                 if (notifier.conditions == null || notifier.conditions.Length <= (int)cond || !notifier.conditions[(int)cond]) continue;
                 lock (notifierThreads)
                 {
                     notifierThreads.RemoveAll(t => !t.thread.IsAlive);
                     if (notifier.suppressDuplicates && notifierThreads.Exists(t => t.notifier == notifier && t.cond == cond)) continue;
+                    Thread[] composers = notifierThreads.Where(t => notifier is FileTransports && t.cond == cond && t.notifier is FileComposer).Select(t => t.thread).ToArray();
                     NotifierThreadData data = new NotifierThreadData { notifier = notifier, cond = cond, start = DateTime.Now };
-                    data.thread = new Thread(() => RunNotifier(notifier, cond)) { IsBackground = true, Name = "Notifier" };
+                    data.thread = new Thread(() => { Array.ForEach(composers, t => t.Join()); RunNotifier(notifier, cond); }) { IsBackground = true, Name = "Notifier" };
                     notifierThreads.Add(data);
                     data.thread.Start();
                 }

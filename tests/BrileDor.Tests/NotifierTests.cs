@@ -325,6 +325,21 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void FileTransportsCopiesTheFileItsComposerWroteForTheChange()
+        {
+            Station station = NewStation();
+            string path = Path.Combine(TestEnvironment.Folder, "composed.txt"), folder = Directory.CreateDirectory(Path.Combine(TestEnvironment.Folder, "copies")).FullName;
+            // The transport comes first in the list, so only the wait keeps it from copying too early.
+            FileTransports copy = Attach(station, new FileTransports());
+            copy.SetData(new FileNotifierData { conditions = Ticked(TrackChange), stationGuid = new List<Guid>(), fileList = new List<string> { path }, protocol = "File", address = folder });
+            Attach(station, NewComposer(path));
+            station.SetTrack("Alpha Song");
+
+            Assert.True(WaitFor(() => copy.State != Notifier.NotifierState.Never));
+            Assert.Equal(new[] { "Log", "Test Radio/Alpha Song/" }, File.ReadAllLines(Path.Combine(folder, "composed.txt")));
+        }
+
+        [Fact]
         public void RefusedDeliverySetsFailure()
         {
             int closed = FreePort();
