@@ -46,6 +46,23 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void CancelDropsWhatWasNotApplied()
+        {
+            int saved = Settings.Default.checkInterval;
+            using (var icon = new NotifyIcon())
+            using (var dialog = new OptionsDialog(icon))
+            {
+                dialog.Shown += (s, e) =>
+                {
+                    Settings.Default.checkInterval = saved + 1; // as the Advanced page's grid sets it
+                    ((Button)dialog.CancelButton).PerformClick();
+                };
+                dialog.ShowDialog();
+            }
+            Assert.Equal(saved, Settings.Default.checkInterval);
+        }
+
+        [Fact]
         public void ConnectionPageRefusesStoredPortOutOfRange()
         {
             Settings.Default.httpProxyPort = 70000;

@@ -7,7 +7,7 @@ namespace BrileDor.UI.Options
 {
     /// <summary>
     /// Lists the option pages by their Text and Image and shows the chosen one; OK and Apply call
-    /// every page's OnApply and save the settings.
+    /// every page's OnApply and save the settings; Cancel drops what wasn't saved.
     /// </summary>
     public class OptionsDialog : Form
     {
@@ -44,6 +44,7 @@ namespace BrileDor.UI.Options
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             var ok = new Button { Text = "OK" };
             apply.Click += (s, e) => Apply();
+            FormClosed += (s, e) => { if (DialogResult != DialogResult.OK) Settings.Default.Reload(); };
             ok.Click += (s, e) =>
             {
                 if (Apply()) DialogResult = DialogResult.OK;
