@@ -106,19 +106,18 @@ namespace BrileDor.Webserver
                                     output.Append(Properties.Settings.Default.webServerPort);
                                     output.Append("/sbin/play/stations/");
                                     output.Append(suid);
-                                    output.Append("/stream/radio.mp3\r\nTitle1=FendaVelRadio\r\nLength1=-1\r\nNumberOfEntries=1\r\nVersion=2\r\n");
+                                    output.Append("/stream/radio.mp3\r\nTitle1=" + station.Name + "\r\nLength1=-1\r\nNumberOfEntries=1\r\nVersion=2\r\n");
                                 } else {
                                     output = new StringBuilder(Interface.SaveFileToString(station, "pls"));
                                 }
                                 byte[] bytes = Encoding.UTF8.GetBytes(output.ToString());
                                 response.Body.Write(bytes, 0, bytes.Length);
                                 response.Send();
+                            } else if (items[5].StartsWith("stream") && Properties.Settings.Default.proxyStreams && this.isUser && !this.isAuthenticated) {
+                                response.Status = System.Net.HttpStatusCode.Unauthorized;
+                                response.AddHeader("WWW-Authenticate", "Basic realm=\"BrileDor v" + VersionInfo.VersionMajor + "\"");
+                                output.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>401 Not Authorized</div>");
                             } else if (items[5].StartsWith("stream") && Properties.Settings.Default.proxyStreams) {
-                                if (this.isUser && !this.isAuthenticated) {
-                                    response.Status = System.Net.HttpStatusCode.Unauthorized;
-                                    response.AddHeader("WWW-Authenticate", "Basic realm=\"BrileDor v" + VersionInfo.VersionMajor + "\"");
-                                    output.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>401 Not Authorized</div>");
-                                }
                                 int metaint = 0;
                                 string address;
                                 IServer server = station.GetLowListenerServer();

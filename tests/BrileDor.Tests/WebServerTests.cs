@@ -130,6 +130,28 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void RelayAnswersTheAccountsUserWithoutLicenceWithA401Only()
+        {
+            Settings.Default.proxyStreams = true;
+            string user = Settings.Default.Username;
+            Settings.Default.Username = "webtester";
+            try
+            {
+                string auth = "Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("webtester:wrong")) + "\r\n";
+                using (var reader = new StreamReader(Open("http://127.0.0.1:" + Settings.Default.webServerPort + "/sbin/play/stations/" + station.UniqueID + "/stream/radio.mp3", auth, out string head)))
+                {
+                    Assert.StartsWith("HTTP/1.1 401", head);
+                    Assert.Contains("Content-Type: text/html", head);
+                    Assert.EndsWith(Resources.footer_html, reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                Settings.Default.Username = user;
+            }
+        }
+
+        [Fact]
         public void UnknownPathIsNotFoundAndAdminStaysBehindLicence()
         {
             Assert.StartsWith("HTTP/1.1 404", Get("/no/such/page"));
