@@ -655,7 +655,7 @@ namespace BrileDor.Inspector
             {
                 audioDBLeft = ToDB(meter.LevelL);
                 audioDBRight = ToDB(meter.LevelR);
-                OnVUCallback?.Invoke(this, new VUUpdateEventArgs(meter));
+                if (newPlayer == player) OnVUCallback?.Invoke(this, new VUUpdateEventArgs(meter));
                 if (newPlayer == checkPlayer) AirCheckLevel();
             };
             return newPlayer;

@@ -317,7 +317,7 @@ namespace BrileDor.UI
             if (playingStation != null)
             {
                 playingStation.OnVUCallback -= Station_OnVUCallback;
-                playingStation.OnMetaCallback -= Station_OnMetaCallback;
+                playingStation.OnServerChange -= Station_OnServerChange;
                 playingStation.StopPlay(playingStation.GetServerListCopy().FirstOrDefault(s => s.Playing));
                 playingStation = null;
                 audioMeter.SetChannelDBvLevel(0, -96);
@@ -326,18 +326,23 @@ namespace BrileDor.UI
             if (stopOnly) return;
             playingStation = station;
             station.OnVUCallback += Station_OnVUCallback;
-            station.OnMetaCallback += Station_OnMetaCallback;
+            station.OnServerChange += Station_OnServerChange;
             station.Play(server);
         }
 
         /// <summary>
-        /// A stream that ends or fails by itself sends no more levels, so the meter is cleared.
+        /// A stream that ends or fails by itself sends no more levels, so the meter is cleared and
+        /// stops listening to the station.
         /// </summary>
-        private void Station_OnMetaCallback(object sender, EventArgs e)
+        private void Station_OnServerChange(object sender, EventArgs e)
         {
-            if (((MetaUpdateEventArgs)e).Reason == Inspector.Audio.Player.PLAYER_STOPPED)
+            if (((ServerChangedEventArgs)e).ActionTaken == ServerAction.STOP)
                 UI(() =>
                 {
+                    if (playingStation != sender || playingStation.Playing) return;
+                    playingStation.OnVUCallback -= Station_OnVUCallback;
+                    playingStation.OnServerChange -= Station_OnServerChange;
+                    playingStation = null;
                     audioMeter.SetChannelDBvLevel(0, -96);
                     audioMeter.SetChannelDBvLevel(1, -96);
                 });
@@ -345,11 +350,12 @@ namespace BrileDor.UI
 
         private void Station_OnVUCallback(object sender, EventArgs e)
         {
-            var station = (IStation)sender;
+            // The played stream's own meter: the station's levels are also the air check's.
+            var meter = ((VUUpdateEventArgs)e).Meter;
             UI(() =>
             {
-                audioMeter.SetChannelDBvLevel(0, station.AudioDBLeft);
-                audioMeter.SetChannelDBvLevel(1, station.AudioDBRight);
+                audioMeter.SetChannelDBvLevel(0, meter.LevelL_dBV);
+                audioMeter.SetChannelDBvLevel(1, meter.LevelR_dBV);
             });
         }
 
