@@ -27,8 +27,6 @@ namespace BrileDor.Tests
             Properties.Settings.Default.licenseServerUrl = "http://127.0.0.1:9/";
             Properties.Settings.Default.onlineLogUrl = "http://127.0.0.1:9/";
             Properties.Settings.Default.trackInfoUrl = "http://127.0.0.1:9/";
-            // Saved, so a Reload (the Options dialog's Cancel) keeps them.
-            Properties.Settings.Default.Save();
             // Mono's DPAPI makes the user's key on first use without a lock; tests that set
             // passwords side by side would each make one.
             EncryptionProvider.Encrypt("key");

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Configuration;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -7,13 +9,15 @@ namespace BrileDor.UI.Options
 {
     /// <summary>
     /// Lists the option pages by their Text and Image and shows the chosen one; OK and Apply call
-    /// every page's OnApply and save the settings; Cancel drops what wasn't saved.
+    /// every page's OnApply and save the settings; Cancel drops what wasn't applied.
     /// </summary>
     public class OptionsDialog : Form
     {
         private readonly ListView pageList = new ListView { Dock = DockStyle.Left, Width = 140, View = View.SmallIcon, MultiSelect = false, HideSelection = false };
         private readonly Panel pageHost = new Panel { Dock = DockStyle.Fill };
         public readonly PropertyPage[] Pages;
+        // The settings as last applied: the Advanced page's grid edits them in place.
+        private Dictionary<string, object> lastApplied = Current();
 
         public OptionsDialog(NotifyIcon notifyIcon)
         {
@@ -44,7 +48,7 @@ namespace BrileDor.UI.Options
             var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
             var ok = new Button { Text = "OK" };
             apply.Click += (s, e) => Apply();
-            FormClosed += (s, e) => { if (DialogResult != DialogResult.OK) Settings.Default.Reload(); };
+            FormClosed += (s, e) => { if (DialogResult != DialogResult.OK) foreach (var setting in lastApplied) Settings.Default[setting.Key] = setting.Value; };
             ok.Click += (s, e) =>
             {
                 if (Apply()) DialogResult = DialogResult.OK;
@@ -62,7 +66,10 @@ namespace BrileDor.UI.Options
             // Every page has a handle, so a page that applies through Invoke can do so unseen.
             bool applied = Pages.All(page => page.Handle != System.IntPtr.Zero && page.OnApply());
             Settings.Default.Save();
+            lastApplied = Current();
             return applied;
         }
+
+        private static Dictionary<string, object> Current() => Settings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p.Name, p => Settings.Default[p.Name]);
     }
 }
