@@ -40,6 +40,7 @@ namespace StreamServerStub
         readonly byte[] audio;
         readonly List<Client> clients = new List<Client>();
         readonly List<TcpListener> sockets = new List<TcpListener>();
+        readonly HashSet<string> banned = new HashSet<string>();
         DateTime started = DateTime.UtcNow;
         int nextId;
 
@@ -183,8 +184,9 @@ namespace StreamServerStub
             if (k == "shoutcast1/admin.cgi" || k == "shoutcast2/admin.cgi" || k == "steamcast/admin.cgi")
             {
                 q.TryGetValue("mode", out string mode);
-                if (admin && mode != null && mode.StartsWith("kick") && q.TryGetValue(mode, out string who))
+                if (admin && mode != null && (mode.StartsWith("kick") || mode == "bandst") && q.TryGetValue(mode, out string who))
                 {
+                    if (mode == "bandst") lock (clients) banned.Add(who); // refused from now on
                     int kicked = 0;
                     foreach (var c in list.Where(c => who == "all" || c.Address == who || c.Id.ToString() == who)) { c.Tcp.Close(); kicked++; }
                     return $"<html><body>Kicked {kicked}</body></html>";
@@ -230,6 +232,7 @@ namespace StreamServerStub
             lock (clients)
             {
                 if (clients.Count >= MaxListeners) { Write(s, status + " 400 Server Full\r\n" + Ident + "\r\n"); return; }
+                if (banned.Contains(c.Address)) { Write(s, status + " 403 Forbidden\r\n" + Ident + "\r\n"); return; }
                 clients.Add(c);
                 Hits++;
                 PeakListeners = Math.Max(PeakListeners, clients.Count);
