@@ -7,7 +7,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using BrileDor.Inspector;
+using BrileDor.UI.DetailTabs;
 using BrileDor.UI.Windows;
 using StreamServerStub;
 using Xunit;
@@ -204,6 +206,65 @@ namespace BrileDor.Tests
             Assert.False(server.IsAdmin);
             PollUntil(station, 1);
             Assert.Equal("Online", server.Status);
+        }
+
+        [Fact]
+        public void SelectedServerAsksForItsAdminLogin()
+        {
+            StreamServer srv = Serve("shoutcast1", cleanup);
+            IStation station = AddStation(Address(srv), cleanup);
+            IServer server = station.First();
+            Listen(srv.Port, srv.Mount, 2);
+            Pass(station); // its kind is known once polled
+            using (var form = new Form())
+            {
+                form.Controls.Add(new ServerView(station) {Dock = DockStyle.Fill});
+                form.Show();
+                var list = (ListView)form.Controls.Find("listViewServers", true).Single();
+
+                SelectAnswering(list, login => Click(login, "cancel"));
+                Assert.True(server.IsAdminCancelled);
+                list.ContextMenuStrip.Show(list, 0, 0); // its opening enables Clear Credentials
+                list.ContextMenuStrip.Items.Cast<ToolStripItem>().First(i => i.Text == "Clear Credentials").PerformClick();
+                list.ContextMenuStrip.Close();
+                Assert.False(server.IsAdminCancelled);
+
+                bool refused = false;
+                SelectAnswering(list, login =>
+                {
+                    login.Controls.Find("password", true)[0].Text = "wrong";
+                    Click(login, "ok");
+                    refused = login.Visible && !server.IsAdmin;
+                    login.Controls.Find("password", true)[0].Text = "secret";
+                    Click(login, "ok");
+                });
+                Assert.True(refused);
+                Assert.True(server.IsAdmin);
+            }
+            PollUntil(station, 2, server);
+            Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
+        }
+
+        private static void Click(Form form, string button) => ((Button)form.Controls.Find(button, true)[0]).PerformClick();
+
+        /// <summary>Selects the one server row as a click does, and answers the admin prompt
+        /// from inside its modal loop once it is open.</summary>
+        private static void SelectAnswering(ListView list, Action<Form> answer)
+        {
+            bool answered = false;
+            using (var timer = new System.Windows.Forms.Timer {Interval = 50, Enabled = true})
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form login = Application.OpenForms.OfType<AdminLoginWindow>().FirstOrDefault(f => f.Visible);
+                    if (login == null || answered) return;
+                    answered = true;
+                    answer(login);
+                };
+                list.SelectedItems.Clear();
+                list.Items[0].Selected = true;
+                Assert.True(WaitFor(() => answered && Application.OpenForms.OfType<AdminLoginWindow>().All(f => !f.Visible)));
+            }
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace BrileDor.UI.DetailTabs
         private readonly bool hasIntegratedPlayer;
 
         private bool BeginNewServerEdit;
+        private bool askingAdminLogin;
         private ListViewItem primaryServer;
         private delegate void UpdateInterfaceDelegate(IStation station, IServer server);
         private delegate void UpdateStationStatusDelegate(object sender, EventArgs ea);
@@ -772,6 +773,30 @@ namespace BrileDor.UI.DetailTabs
                     }
                 }
                 SelectServer?.Invoke(this, new StationServerListEventArgs(stationInst, genericsList.AsReadOnly()));
+                // One server selected, and no row's address being typed, is asked for its admin
+                // login once the selection has settled (a dialog opened in here upsets the list).
+                if ((genericsList.Count == 1) && !lvwColumnSorter.PauseSort)
+                {
+                    BeginInvoke(new Action<IServer>(AskAdminLogin), genericsList[0]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Only while the server is still the one selected and has neither an admin login nor a
+        /// cancelled prompt; its kind must be known, since only its parser can check the login.
+        /// Calls queued while the prompt is open run inside its modal loop and are dropped.
+        /// </summary>
+        private void AskAdminLogin(IServer server)
+        {
+            if (!askingAdminLogin && (GetSelectedServers().Count == 1) && (GetSelectedServers()[0] == server) && !server.IsAdmin && !server.IsAdminCancelled && (server.Type != null))
+            {
+                askingAdminLogin = true;
+                using (var login = new AdminLoginWindow(server))
+                {
+                    login.ShowDialog(this);
+                }
+                askingAdminLogin = false;
             }
         }
 
