@@ -203,7 +203,7 @@ namespace BrileDor.Tests
             Until(() =>
             {
                 Pass(station);
-                return !server.Changed;
+                return !server.Changed && server.ListenerCount == "0";
             });
             Listen(srv.Port, srv.Mount, 1);
 
