@@ -102,9 +102,15 @@ namespace BrileDor.Inspector
         public int AudioCheckInterval { get; set; } = 30;
 
         /// <summary>
-        /// The live list, for serialization; everyone else uses GetServerListCopy.
+        /// For serialization: the servers not flagged ToDelete; everyone else uses GetServerListCopy.
         /// </summary>
-        public List<Server> ServerList => servers;
+        public Server[] ServerList
+        {
+            get { lock (servers) return servers.Where(s => !s.ToDelete).ToArray(); }
+            set { lock (servers) servers.AddRange(value); }
+        }
+
+        List<Server> IStation.ServerList => servers;
 
         [XmlIgnore]
         public List<Notifier> NotificationList

@@ -72,6 +72,22 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void ServerRemovedBeforeTheNextPassIsNotSaved()
+        {
+            var station = Station("Jazz FM", "http://127.0.0.1:8000/", "http://127.0.0.1:8002/");
+            station.Remove(station.Last());
+            StationList.Set(new List<Station> { station });
+            string path = TempFile(".rtbx");
+
+            Interface.SaveFile(path);
+
+            Assert.DoesNotContain("8002", File.ReadAllText(path));
+            StationList.Set(new List<Station>());
+            Interface.OpenFile(path);
+            Assert.Equal("http://127.0.0.1:8000/", StationList.GetStationListCopy().Single().GetServerListCopy().Single().Address);
+        }
+
+        [Fact]
         public void SessionSavedAsPlaylistTitlesEachServerWithItsStation()
         {
             StationList.Set(new List<Station> { Station("Rock", "http://127.0.0.1:8000/"), Station("Jazz", "http://127.0.0.1:8002/") });
