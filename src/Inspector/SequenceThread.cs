@@ -542,6 +542,7 @@ namespace BrileDor.Inspector
                     }
                 }
 
+                string lastTrack = server.Track;
                 pollSlots.Wait();
                 try
                 {
@@ -552,8 +553,9 @@ namespace BrileDor.Inspector
                     pollSlots.Release();
                 }
 
-                // Changed is captured right after UpdateStats so the event reflects this check.
-                changed = server.Changed;
+                // Changed is captured right after UpdateStats so the event reflects this check; the
+                // views also follow a new listener count or title.
+                changed = server.Changed || server.GetListenerChange() != 0 || server.Track != lastTrack;
                 lock (station)
                 {
                     station.ServerStatsComplete();

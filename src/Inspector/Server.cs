@@ -741,7 +741,6 @@ namespace BrileDor.Inspector
             // Capture the count before any stats are refreshed so GetListenerChange compares
             // against the previous poll.
             lastListeners = GetServerParamInteger("Listeners");
-            string lastTrack = Track;
 
             lock (ServerParams)
             {
@@ -788,12 +787,6 @@ namespace BrileDor.Inspector
                     SetChangedStatus("Offline (" + e.Message + ")");
                     active = false;
                 }
-            }
-
-            // A poll whose listener count or title differs from the last one is a change too.
-            if (GetListenerChange() != 0 || Track != lastTrack)
-            {
-                changed = true;
             }
 
             // If station is down, mark as such.

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using BrileDor.Inspector;
 using BrileDor.Inspector.API.Licensing;
+using BrileDor.Notifiers;
 using BrileDor.Properties;
 using BrileDor.UI.Windows;
 using StreamServerStub;
@@ -85,6 +86,32 @@ namespace BrileDor.Tests
                 Assert.Contains(s, updated);
                 Assert.Equal("Online", s.Status);
             });
+        }
+
+        [Fact]
+        public void TitleChangeTellsTheViewsButOnlyAnOutageIsAServerStatusChange()
+        {
+            Licence();
+            StreamServer srv = PollingTests.Serve("shoutcast1", cleanup);
+            srv.Titles = new[] {"A - One", "B - Two"};
+            srv.TitleSeconds = 2;
+            var station = (Station)PollingTests.AddStation(PollingTests.Address(srv), cleanup);
+            string path = Path.Combine(TestEnvironment.Folder, Path.GetRandomFileName());
+            var composer = new FileComposer();
+            composer.SetData(new ComposerNotifierData {conditions = new[] {true, false, false, false, false}, stationGuid = new List<Guid>(), fileName = path,
+                fileMode = "Append", header = "Log", payload = "%_STATION_NAME_%", escapeSearch = "", escapeMode = "Double", escapeSequence = ""});
+            composer.Stations.Add(station);
+            station.NotificationList.Add(composer);
+            var titles = new ConcurrentBag<string>();
+            SequenceThread.OnUpdateServer = (s, server) => titles.Add(server.Track);
+
+            SequenceThread.Start();
+
+            PollingTests.Until(() => titles.Contains("B - Two"));
+            Thread.Sleep(500);
+            Assert.Equal(2, File.ReadAllLines(path).Length); // the header and the first time online
+            srv.Stop();
+            PollingTests.Until(() => File.ReadAllLines(path).Length == 3);
         }
 
         [Fact]

@@ -256,7 +256,8 @@ namespace BrileDor.UI.Windows
                 FileManagement.MergeStations(stationSrcs, stationInst);
                 return;
             }
-            if (stationSrcs.Count == 1 && serverList.Count > 0)
+            // A drop on no station moves nothing, as MergeStations does.
+            if (stationSrcs.Count == 1 && serverList.Count > 0 && stationInst != null)
             {
                 MoveServer(stationInst, serverList, stationSrcs);
             }
