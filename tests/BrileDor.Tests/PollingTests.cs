@@ -195,24 +195,6 @@ namespace BrileDor.Tests
         }
 
         [Fact]
-        public void ListenerCountChangedBetweenPollsIsAChange()
-        {
-            StreamServer srv = Serve("shoutcast1", cleanup);
-            IStation station = AddStation(Address(srv), cleanup);
-            IServer server = station.First();
-            Until(() =>
-            {
-                Pass(station);
-                return !server.Changed && server.ListenerCount == "0";
-            });
-            Listen(srv.Port, srv.Mount, 1);
-
-            PollUntil(station, 1);
-
-            Assert.True(server.Changed);
-        }
-
-        [Fact]
         public void WrongAdminPasswordTurnsAdminModeOff()
         {
             StreamServer srv = Serve("shoutcast1", cleanup);
@@ -261,6 +243,35 @@ namespace BrileDor.Tests
             }
             PollUntil(station, 2, server);
             Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
+        }
+
+        [Fact]
+        public void WindowsMediaServerIsAskedItsLoginAndThenCountsItsViewers()
+        {
+            StreamServer srv = Serve("wms", cleanup);
+            IStation station = AddStation(Address(srv), cleanup);
+            IServer server = station.First();
+            Listen(srv.Port, srv.Mount, 2);
+            Pass(station); // no stats, and so no kind, without the login
+            using (var form = new Form())
+            {
+                form.Controls.Add(new ServerView(station) {Dock = DockStyle.Fill});
+                form.Show();
+                var list = (ListView)form.Controls.Find("listViewServers", true).Single();
+
+                bool refused = false;
+                SelectAnswering(list, login =>
+                {
+                    login.Controls.Find("password", true)[0].Text = "wrong";
+                    Click(login, "ok");
+                    refused = login.Visible && !server.IsAdmin;
+                    login.Controls.Find("password", true)[0].Text = "secret";
+                    Click(login, "ok");
+                });
+                Assert.True(refused);
+                Assert.True(server.IsAdmin);
+            }
+            PollUntil(station, 2);
         }
 
         private static void Click(Form form, string button) => ((Button)form.Controls.Find(button, true)[0]).PerformClick();

@@ -382,10 +382,15 @@ namespace BrileDor.UI.DetailTabs
                             // Sorting is paused while the label is edited so the row being renamed
                             // does not move under the edit box.
                             lvwColumnSorter.PauseSort = true;
-                            // Started once a menu's click has been handled, or the edit box
-                            // takes no keys under Mono.
+                            // Started once a menu's click has been handled, with the list
+                            // focused, or the edit box takes no keys under Mono (and a station
+                            // label edit still open takes the focus back and ends it).
                             newServerItem = viewItem;
-                            BeginInvoke(new Action(viewItem.BeginEdit));
+                            BeginInvoke(new Action(() =>
+                            {
+                                listViewServers.Focus();
+                                viewItem.BeginEdit();
+                            }));
                         }
                     }
                 }
@@ -791,18 +796,26 @@ namespace BrileDor.UI.DetailTabs
         /// <summary>
         /// Only while the server is still the one selected and has neither an admin login nor a
         /// cancelled prompt; its kind must be known, since only its parser can check the login.
-        /// Calls queued while the prompt is open run inside its modal loop and are dropped.
+        /// A Windows Media server keeps no kind without its login, as its stats need it, so its
+        /// Server header names it. Calls queued while the prompt is open run inside its modal
+        /// loop and are dropped.
         /// </summary>
         private void AskAdminLogin(IServer server)
         {
-            if (!askingAdminLogin && (GetSelectedServers().Count == 1) && (GetSelectedServers()[0] == server) && !server.IsAdmin && !server.IsAdminCancelled && (server.Type != null))
+            ServerType kind = server.Type;
+            if (kind == null && server.GetAllAttributes().TryGetValue("HTTP_HEADER_SERVER", out string header) && header.StartsWith("cougar", StringComparison.OrdinalIgnoreCase))
+            {
+                kind = new Inspector.ServerParsers.WindowsMedia((Server)server);
+            }
+            if (!askingAdminLogin && (GetSelectedServers().Count == 1) && (GetSelectedServers()[0] == server) && !server.IsAdmin && !server.IsAdminCancelled && (kind != null))
             {
                 askingAdminLogin = true;
-                using (var login = new AdminLoginWindow(server))
+                using (var login = new AdminLoginWindow(server, kind))
                 {
                     login.ShowDialog(this);
                 }
                 askingAdminLogin = false;
+                listViewServers.Focus();
             }
         }
 

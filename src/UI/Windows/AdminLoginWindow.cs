@@ -15,7 +15,8 @@ namespace BrileDor.UI.Windows
         private readonly TextBox password = new TextBox { Name = "password", Width = 200, UseSystemPasswordChar = true };
         private readonly Label refused = new Label { Name = "refused", AutoSize = true, ForeColor = Color.Red };
 
-        public AdminLoginWindow(IServer server)
+        /// <param name="kind">The server's parser, which checks the login.</param>
+        public AdminLoginWindow(IServer server, ServerType kind)
         {
             Text = "Admin Login - " + server.Address;
             Size = new Size(380, 190);
@@ -30,7 +31,7 @@ namespace BrileDor.UI.Windows
             var ok = new Button { Name = "ok", Text = "OK" };
             ok.Click += (s, e) =>
             {
-                if (server.VerifyCredentials(user.Text, password.Text))
+                if (kind.VerifyCredentials(user.Text, password.Text))
                 {
                     server.StatsUser = user.Text;
                     server.StatsPass = password.Text;
