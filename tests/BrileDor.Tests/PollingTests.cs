@@ -229,17 +229,7 @@ namespace BrileDor.Tests
                 list.ContextMenuStrip.Close();
                 Assert.False(server.IsAdminCancelled);
 
-                bool refused = false;
-                SelectAnswering(list, login =>
-                {
-                    login.Controls.Find("password", true)[0].Text = "wrong";
-                    Click(login, "ok");
-                    refused = login.Visible && !server.IsAdmin;
-                    login.Controls.Find("password", true)[0].Text = "secret";
-                    Click(login, "ok");
-                });
-                Assert.True(refused);
-                Assert.True(server.IsAdmin);
+                LogInWrongThenRight(list, server);
             }
             PollUntil(station, 2, server);
             Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
@@ -257,21 +247,25 @@ namespace BrileDor.Tests
             {
                 form.Controls.Add(new ServerView(station) {Dock = DockStyle.Fill});
                 form.Show();
-                var list = (ListView)form.Controls.Find("listViewServers", true).Single();
-
-                bool refused = false;
-                SelectAnswering(list, login =>
-                {
-                    login.Controls.Find("password", true)[0].Text = "wrong";
-                    Click(login, "ok");
-                    refused = login.Visible && !server.IsAdmin;
-                    login.Controls.Find("password", true)[0].Text = "secret";
-                    Click(login, "ok");
-                });
-                Assert.True(refused);
-                Assert.True(server.IsAdmin);
+                LogInWrongThenRight((ListView)form.Controls.Find("listViewServers", true).Single(), server);
             }
             PollUntil(station, 2);
+        }
+
+        /// <summary>Answers the admin prompt with a wrong password, refused, then the right one.</summary>
+        private static void LogInWrongThenRight(ListView list, IServer server)
+        {
+            bool refused = false;
+            SelectAnswering(list, login =>
+            {
+                login.Controls.Find("password", true)[0].Text = "wrong";
+                Click(login, "ok");
+                refused = login.Visible && !server.IsAdmin;
+                login.Controls.Find("password", true)[0].Text = "secret";
+                Click(login, "ok");
+            });
+            Assert.True(refused);
+            Assert.True(server.IsAdmin);
         }
 
         private static void Click(Form form, string button) => ((Button)form.Controls.Find(button, true)[0]).PerformClick();
