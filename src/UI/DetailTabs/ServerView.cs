@@ -802,12 +802,16 @@ namespace BrileDor.UI.DetailTabs
         /// </summary>
         private void AskAdminLogin(IServer server)
         {
+            if (askingAdminLogin || (GetSelectedServers().Count != 1) || (GetSelectedServers()[0] != server) || server.IsAdmin || server.IsAdminCancelled)
+            {
+                return;
+            }
             ServerType kind = server.Type;
             if (kind == null && server.GetAllAttributes().TryGetValue("HTTP_HEADER_SERVER", out string header) && header.StartsWith("cougar", StringComparison.OrdinalIgnoreCase))
             {
                 kind = new Inspector.ServerParsers.WindowsMedia((Server)server);
             }
-            if (!askingAdminLogin && (GetSelectedServers().Count == 1) && (GetSelectedServers()[0] == server) && !server.IsAdmin && !server.IsAdminCancelled && (kind != null))
+            if (kind != null)
             {
                 askingAdminLogin = true;
                 using (var login = new AdminLoginWindow(server, kind))
