@@ -20,12 +20,13 @@ namespace BrileDor.Webserver
 {
     class AudioStream : HttpModule
     {
-        private bool isAuthenticated = false;
-        private bool isUser = false;
-        private string authenticatedUser = "";
+        // Per request: requests run at the same time, each on a thread of its own, all through this one module.
+        [ThreadStatic] private static bool isAuthenticated;
+        [ThreadStatic] private static bool isUser;
+        [ThreadStatic] private static string authenticatedUser;
         private void ProcessAuthentication(IHttpRequest request)
         {
-            this.authenticatedUser = "";
+            authenticatedUser = "";
             if (request.Headers.AllKeys.Contains("Authorization"))
             {
                 try
@@ -38,12 +39,12 @@ namespace BrileDor.Webserver
                         Inspector.Log.Logger.Write(items[0]);
                         if (items[0].ToUpper() == Properties.Settings.Default.Username.ToUpper())
                         {
-                            this.authenticatedUser = items[0];
-                            this.isUser = true;
+                            authenticatedUser = items[0];
+                            isUser = true;
                         }
-                        if (this.isUser && (items[1] == EncryptionProvider.GetAccountPassword()) && Inspector.API.Licensing.OBDATIALicensing.Validated)
+                        if (isUser && (items[1] == EncryptionProvider.GetAccountPassword()) && Inspector.API.Licensing.OBDATIALicensing.Validated)
                         {
-                            this.isAuthenticated = true;
+                            isAuthenticated = true;
                         }
                     }
                 }
@@ -56,8 +57,8 @@ namespace BrileDor.Webserver
 
         public override bool Process(IHttpRequest request, IHttpResponse response, IHttpSession session)
         {
-            this.isUser = false;
-            this.isAuthenticated = false;
+            isUser = false;
+            isAuthenticated = false;
             this.ProcessAuthentication(request);
             string filepath = "/";
             if (request.Uri != null)
@@ -75,7 +76,7 @@ namespace BrileDor.Webserver
                 output.Append("<table width=\"100%\"><tr><th>Station Name</th><th>Track</th><th>Listeners</th></tr>");
                 foreach (IStation station in StationList.GetStationListCopy(false)) {
                     lock(station) {
-                        output.Append("<tr onClick=\"parent.location='/sbin/play/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/listen.pls'\" class=\"stationRow\"><td><img src=\"/sbin/images/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/favicon.png\" width=16 height=16 />" + station.Name + "</td><td>" + station.GetTrack().Track + "</td><td>" + station.FormatListeners + "</td></tr>");
+                        output.Append("<tr onClick=\"parent.location='/sbin/play/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/listen.pls'\" class=\"stationRow\"><td><img src=\"/sbin/images/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/favicon.png\" width=16 height=16 />" + System.Net.WebUtility.HtmlEncode(station.Name) + "</td><td>" + System.Net.WebUtility.HtmlEncode(station.GetTrack().Track) + "</td><td>" + station.FormatListeners + "</td></tr>");
                     }
                 }
                 output.Append("</table>");
@@ -97,8 +98,8 @@ namespace BrileDor.Webserver
                                 response.ContentType = "audio/x-scpls";
                                 if (Properties.Settings.Default.proxyStreams) {
                                     output = new StringBuilder("[playlist]\r\nFile1=http://");
-                                    if (this.isAuthenticated) {
-                                        output.Append(this.authenticatedUser);
+                                    if (isAuthenticated) {
+                                        output.Append(authenticatedUser);
                                         output.Append("@");
                                     }
                                     output.Append(request.Uri.Host);
@@ -113,7 +114,7 @@ namespace BrileDor.Webserver
                                 byte[] bytes = Encoding.UTF8.GetBytes(output.ToString());
                                 response.Body.Write(bytes, 0, bytes.Length);
                                 response.Send();
-                            } else if (items[5].StartsWith("stream") && Properties.Settings.Default.proxyStreams && this.isUser && !this.isAuthenticated) {
+                            } else if (items[5].StartsWith("stream") && Properties.Settings.Default.proxyStreams && isUser && !isAuthenticated) {
                                 response.Status = System.Net.HttpStatusCode.Unauthorized;
                                 response.AddHeader("WWW-Authenticate", "Basic realm=\"BrileDor v" + VersionInfo.VersionMajor + "\"");
                                 output.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>401 Not Authorized</div>");
@@ -160,7 +161,7 @@ namespace BrileDor.Webserver
                                             if (metaint > 0)
                                             {
                                                 String title = stream.Title;
-                                                if (this.isAuthenticated)
+                                                if (isAuthenticated)
                                                 {
                                                     String trend = "-";
                                                     if (station.GetTrend() > 0)
@@ -212,10 +213,14 @@ namespace BrileDor.Webserver
                     }
                 }
             } else if (request.Uri.PathAndQuery.StartsWith("/admin")) {    // Web interface
-                if (!this.isAuthenticated) {
+                if (!isAuthenticated) {
                     response.Status = System.Net.HttpStatusCode.Unauthorized;
                     response.AddHeader("WWW-Authenticate", "Basic realm=\"BrileDor v" + VersionInfo.VersionMajor + "\"");
                     output.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>401 Not Authorized</div>");
+                } else if ((request.QueryString["action"].Value != null || request.Uri.AbsolutePath.StartsWith("/admin/process/")) && !(Uri.TryCreate(request.Headers["Referer"], UriKind.Absolute, out Uri referer) && referer.Authority == request.Uri.Authority)) {
+                    // Actions come only from this server's own admin pages (a foreign page could send the browser's login along).
+                    response.Status = System.Net.HttpStatusCode.Forbidden;
+                    output.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>403 Forbidden</div>");
                 } else {
                     if (request.Uri.PathAndQuery.Equals("/admin/process/suspend")) {
                         SequenceThread.Suspend();
@@ -250,7 +255,7 @@ namespace BrileDor.Webserver
                         output.Append("<form method=\"GET\"><table width=\"100%\"><tr><th>Station Name</th><th>Track</th><th>Listeners</th></tr>");
                         foreach (IStation station in stationList) {
                             lock(station) {
-                                output.Append("<tr onClick=\"parent.location = '/admin/play/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/listen.pls'\" class=\"stationRow\"><td><input type=\"checkbox\" name=\"" + Uri.EscapeUriString(station.UniqueID.ToString()) + "\"><img src=\"/sbin/images/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/favicon.png\" width=16 height=16 /><a href=\"/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/\">" + station.Name + "</a></td><td>" + station.GetTrack().Track + "</td><td>" + station.FormatListeners + "</td></tr>");
+                                output.Append("<tr onClick=\"parent.location = '/admin/play/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/listen.pls'\" class=\"stationRow\"><td><input type=\"checkbox\" name=\"" + Uri.EscapeUriString(station.UniqueID.ToString()) + "\"><img src=\"/sbin/images/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/favicon.png\" width=16 height=16 /><a href=\"/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/\">" + System.Net.WebUtility.HtmlEncode(station.Name) + "</a></td><td>" + System.Net.WebUtility.HtmlEncode(station.GetTrack().Track) + "</td><td>" + station.FormatListeners + "</td></tr>");
                             }
                         }
                         output.Append("<tr class=\"stationRow\"><td colspan=\"3\"><input type=\"submit\" name=\"action\" value=\"Delete\"> | Add: <input type=\"text\" name=\"name\"> <input type=\"submit\" name=\"action\" value=\"Add\"></td></tr>");
@@ -284,11 +289,11 @@ namespace BrileDor.Webserver
                                             }
                                             response.Redirect("/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()));
                                         }
-                                        output = new StringBuilder("<div class=\"messageBox\"><h2>" + station.Name + "</h2>");
+                                        output = new StringBuilder("<div class=\"messageBox\"><h2>" + System.Net.WebUtility.HtmlEncode(station.Name) + "</h2>");
                                         output.Append("<form method=\"GET\"><table width=\"100%\"><tr><th>ServerAddress</th><th>Listeners</th></tr>");
                                         foreach (IServer server in serverList) {
                                             lock(server) {
-                                                output.Append("<tr class=\"serverRow\"><td><input type=\"checkbox\" name=\"" + Uri.EscapeUriString(server.Address) + "\"><img src=\"/sbin/images/servertypes/" + server.Type?.ToString() + ".png\" width=16 height=16 /><a href=\"" + server.Address + "\">" + server.Address + "</a></td><td>" + server.ListenerCount + "</td></tr>");
+                                                output.Append("<tr class=\"serverRow\"><td><input type=\"checkbox\" name=\"" + Uri.EscapeUriString(server.Address) + "\"><img src=\"/sbin/images/servertypes/" + server.Type?.ToString() + ".png\" width=16 height=16 /><a href=\"" + System.Net.WebUtility.HtmlEncode(server.Address) + "\">" + System.Net.WebUtility.HtmlEncode(server.Address) + "</a></td><td>" + server.ListenerCount + "</td></tr>");
                                             }
                                         }
                                         output.Append("<tr class=\"stationRow\"><td colspan=\"3\"><input type=\"submit\" name=\"action\" value=\"Delete\"> | Add: <input type=\"text\" name=\"uri\"> <input type=\"submit\" name=\"action\" value=\"Add\"></td></tr>");

@@ -21,7 +21,8 @@ namespace BrileDor.Webserver
     {
         private readonly HttpServer.HttpServer listener;
         private bool isStarted;
-        private bool isAuthenticated;
+        // Per request: requests run at the same time, each on a thread of its own.
+        [ThreadStatic] private static bool isAuthenticated;
 
         public bool Started { get { return isStarted; } }
         
@@ -123,6 +124,12 @@ namespace BrileDor.Webserver
                     response.Status = HttpStatusCode.Unauthorized;
                     response.AddHeader("WWW-Authenticate", "Basic realm=\"BrileDor v" + VersionInfo.VersionMajor + "\"");
                     builder.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>401 Not Authorized</div>");
+                }
+                else if ((e.Request.QueryString["action"].Value != null || e.Request.Uri.AbsolutePath.StartsWith("/admin/process/")) && !(Uri.TryCreate(e.Request.Headers["Referer"], UriKind.Absolute, out Uri referer) && referer.Authority == e.Request.Uri.Authority))
+                {
+                    // Actions come only from this server's own admin pages (a foreign page could send the browser's login along).
+                    response.Status = HttpStatusCode.Forbidden;
+                    builder.Append("<div class=\"messageBox\"><h2>Oops, there was an error</h2>403 Forbidden</div>");
                 }
                 else
                 {

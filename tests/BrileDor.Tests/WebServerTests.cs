@@ -28,7 +28,7 @@ namespace BrileDor.Tests
             Settings.Default.webServerPort = FreePort();
             web.Start(Settings.Default.webServerPort);
             source.Start();
-            station = StationList.AddStation("Web Test " + Guid.NewGuid().ToString("N").Substring(0, 8));
+            station = StationList.AddStation("Web <b>Test</b> " + Guid.NewGuid().ToString("N").Substring(0, 8));
             station.AddServer("http://127.0.0.1:" + source.Port + "/stream");
         }
 
@@ -87,7 +87,7 @@ namespace BrileDor.Tests
                 string page = Get("/");
                 Assert.StartsWith("HTTP/1.1 200", page);
                 Assert.Contains("<link rel=\"stylesheet\" href=\"/stylesheets/main.css\">", page);
-                Assert.Matches(station.Name + "</td><td>[^<]*</td><td>2</td>", page);
+                Assert.Matches(WebUtility.HtmlEncode(station.Name) + "</td><td>[^<]*</td><td>2</td>", page);
                 Assert.Contains("/sbin/play/stations/" + station.UniqueID + "/listen.pls", page);
             }
             finally
