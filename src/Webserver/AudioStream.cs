@@ -150,13 +150,16 @@ namespace BrileDor.Webserver
                                     bool streamCanRead = true;
                                     while (stream.CanRead && (streamCanRead))
                                     {
-                                        if (stream.Read(buffer, 0, buffer.Length) < 1)
+                                        // Fill the block, so the metadata goes out after exactly metaint bytes.
+                                        int read = 0, got;
+                                        while (read < buffer.Length && (got = stream.Read(buffer, read, buffer.Length - read)) > 0) read += got;
+                                        if (read < 1)
                                         {
                                             break;
                                         }
                                         else
                                         {
-                                            response.SendBody(buffer);
+                                            response.SendBody(buffer.Take(read).ToArray());
                                             streamCanRead = response.Sent;
                                             if (metaint > 0)
                                             {
@@ -287,7 +290,7 @@ namespace BrileDor.Webserver
                                                     }
                                                 }
                                             }
-                                            response.Redirect("/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()));
+                                            response.Redirect("/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/");
                                         }
                                         output = new StringBuilder("<div class=\"messageBox\"><h2>" + System.Net.WebUtility.HtmlEncode(station.Name) + "</h2>");
                                         output.Append("<form method=\"GET\"><table width=\"100%\"><tr><th>ServerAddress</th><th>Listeners</th></tr>");

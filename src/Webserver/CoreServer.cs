@@ -230,7 +230,7 @@ namespace BrileDor.Webserver
                                                 }
                                             }
 
-                                            response.Redirect("/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()));
+                                            response.Redirect("/admin/stations/" + Uri.EscapeUriString(station.UniqueID.ToString()) + "/");
                                         }
 
                                         builder = new StringBuilder("<div class=\"messageBox\"><h2>" + WebUtility.HtmlEncode(station.Name) + "</h2>");
@@ -469,16 +469,18 @@ namespace BrileDor.Webserver
                                         }
                                         response.SendHeaders();
 
-                                        byte[] buffer = new byte[metaInt];
+                                        byte[] buffer = new byte[metaInt > 0 ? metaInt : 8192];
                                         string streamTitle = "";
                                         while (stream.CanRead)
                                         {
-                                            int readData = stream.Read(buffer, 0, buffer.Length);
+                                            // Fill the block, so the metadata goes out after exactly metaInt bytes.
+                                            int readData = 0, got;
+                                            while (readData < buffer.Length && (got = stream.Read(buffer, readData, buffer.Length - readData)) > 0) readData += got;
                                             if (readData < 1)
                                             {
                                                 break;
                                             }
-                                            response.SendBody(buffer);
+                                            response.SendBody(buffer.Take(readData).ToArray());
                                             Logger.Write(readData);
 
                                             if (metaInt > 0)
