@@ -283,7 +283,7 @@ namespace BrileDor.Webserver
                                                 {
                                                     lock (server)
                                                     {
-                                                        if (request.QueryString.ToString().Contains(server.Address))
+                                                        if (request.QueryString[Uri.EscapeUriString(server.Address)].Value != null)
                                                         {
                                                             station.Remove(server);
                                                         }

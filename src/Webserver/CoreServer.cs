@@ -222,7 +222,7 @@ namespace BrileDor.Webserver
                                                 {
                                                     lock (server)
                                                     {
-                                                        if (e.Request.QueryString.ToString().Contains(server.Address))
+                                                        if (e.Request.QueryString[Uri.EscapeUriString(server.Address)].Value != null)
                                                         {
                                                             station.Remove(server);
                                                         }
