@@ -9,6 +9,8 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BrileDor.Inspector;
+using BrileDor.Inspector.Network;
+using BrileDor.Inspector.ServerParsers;
 using BrileDor.UI.DetailTabs;
 using BrileDor.UI.Windows;
 using StreamServerStub;
@@ -288,6 +290,44 @@ namespace BrileDor.Tests
                 list.Items[0].Selected = true;
                 Assert.True(WaitFor(() => answered && Application.OpenForms.OfType<AdminLoginWindow>().All(f => !f.Visible)));
             }
+        }
+
+        [Fact]
+        public void StreamHeadersSplitOverShortReadsAndAStreamWithoutMetadataAreRead()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            cleanup.Add(listener.Stop);
+            // A full first read, then a shorter one; no icy-metaint, so the body is plain audio.
+            new Thread(() =>
+            {
+                using (Socket s = listener.AcceptSocket())
+                    foreach (string chunk in new[] {"HTTP/1.0 200 OK\r\nX-Pad: " + new string('a', 998) + "\r\n", "X-Chunk: 2345\r\n", "Content-Type: audio/mpeg\r\n\r\naudio"})
+                    {
+                        s.Send(Encoding.ASCII.GetBytes(chunk));
+                        Thread.Sleep(300);
+                    }
+            }) {IsBackground = true}.Start();
+
+            using (var stream = new HTTPStream($"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/stream"))
+            {
+                Assert.Equal("audio/mpeg", stream.Headers["Content-Type"]);
+                var audio = new byte[5];
+                Assert.Equal(5, stream.Read(audio, 0, 5));
+                Assert.Equal("audio", Encoding.ASCII.GetString(audio));
+            }
+            Assert.Empty(new byte[1].StartingIndex(new byte[3]));
+        }
+
+        [Fact]
+        public void SteamcastNamedOnlyInItsNoticeGivesItsVersion()
+        {
+            StreamServer srv = Serve("steamcast", cleanup);
+            var server = new Server(Address(srv));
+            server.ServerParams["HTTP_HEADER_ICY-NOTICE2"] = "Steamcast/0.9.75";
+
+            Assert.True(new Steamcast(server).GetStats());
+            Assert.Equal("0.9.75", server.ServerParams["Version"]);
         }
 
         [Fact]

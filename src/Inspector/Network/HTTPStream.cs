@@ -176,7 +176,7 @@ namespace BrileDor.Inspector.Network
 				
 				// Header processing
 
-				headerText += encoding.GetString(readBuf);
+				headerText += encoding.GetString(readBuf, 0, bytes);
 			}
             string[] tmp = headerText.Split('\0');
             headerText = string.Join("", tmp);
@@ -334,6 +334,10 @@ namespace BrileDor.Inspector.Network
         // Override main Stream Read function to account for metadata packets
         public override int Read(byte[] buffer, int offset, int count)
 		{
+			// Without a metadata interval the stream is audio only
+			if (metaInterval == 0)
+				return AsyncRead(buffer, offset, count);
+
 			int trueBytes = 0, bytesRead = 0, len = count, ofs = offset, toRet = 0;
 			int toread = (metaInterval - receivedBytes) > count ? count : metaInterval - receivedBytes;
 

@@ -114,15 +114,16 @@ namespace BrileDor.Inspector.ServerParsers
                 parent.ServerParams["Public"] = "1" == (string) parent.ServerParams["HTTP_HEADER_ICE-PUBLIC"] ? "Yes" : "No";
 
             // Version is the text after the last "/" in the Server header, e.g. "Steamcast/0.9.75"
-            // gives "0.9.75". Without that header, icy-notice2 is used up to its last "<BR>". If
-            // neither header is present, this throws.
+            // gives "0.9.75". Without that header, icy-notice2 is used up to its last "<BR>", or
+            // to its end when it has none. If neither header is present, this throws.
             if (parent.ServerParams["HTTP_HEADER_SERVER"] != null)
                 parent.ServerParams["Version"] = ((string) parent.ServerParams["HTTP_HEADER_SERVER"])
                     .Substring(((string) parent.ServerParams["HTTP_HEADER_SERVER"]).LastIndexOf("/", StringComparison.Ordinal) + 1).Trim();
             else
                 parent.ServerParams["Version"] = ((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"])
                     .Substring(((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/", StringComparison.Ordinal) + 1,
-                        ((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("<BR>", StringComparison.Ordinal) -
+                        (((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("<BR>", StringComparison.Ordinal) is int end && end >= 0
+                            ? end : ((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).Length) -
                         (((string) parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/", StringComparison.Ordinal) + 1)).Trim();
             parent.ServerParams["Meta Interval"] = parent.ServerParams["HTTP_HEADER_ICY-METAINT"];
             // The admin branch also fills in per-listener details. The public branch only reads
@@ -139,14 +140,12 @@ namespace BrileDor.Inspector.ServerParsers
                         string credentials = parent.StatsUser + ":" + parent.StatsPassPlain;
                         credentials = Convert.ToBase64String(Encoding.Default.GetBytes(credentials));
                         wc.Headers.Add(HttpRequestHeader.Authorization, "Basic " + credentials);
-                        // The reader is disposed by hand rather than with using, so an exception
-                        // while reading skips the Dispose call.
-                        StreamReader sr =
+                        string text;
+                        using (StreamReader sr =
                             new StreamReader(wc.OpenRead(tmpAddress.Scheme + "://" + tmpAddress.Host + ":" + tmpAddress.Port +
                                                          "/admin/status.xml") ??
-                                             throw new InvalidOperationException("Failed Opening Stats Page Location"));
-                        string text = sr.ReadToEnd();
-                        sr.Dispose();
+                                             throw new InvalidOperationException("Failed Opening Stats Page Location")))
+                            text = sr.ReadToEnd();
 
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(text);
@@ -233,12 +232,12 @@ namespace BrileDor.Inspector.ServerParsers
                         Properties.Settings.Default.recvTimeout*1000, false))
                     {
                         wc.Headers.Add("user-agent", UserAgent);
-                        StreamReader sr =
+                        string text;
+                        using (StreamReader sr =
                             new StreamReader(wc.OpenRead(tmpAddress.Scheme + "://" + tmpAddress.Host + ":" + tmpAddress.Port +
                                                          "/status.xml") ??
-                                             throw new InvalidOperationException("Failed Opening Stats Page Location"));
-                        string text = sr.ReadToEnd();
-                        sr.Dispose();
+                                             throw new InvalidOperationException("Failed Opening Stats Page Location")))
+                            text = sr.ReadToEnd();
 
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(text);

@@ -100,14 +100,14 @@ namespace BrileDor.Inspector.ServerParsers
                         Properties.Settings.Default.recvTimeout*1000, true))
                     {
                         wc.Headers.Add("user-agent", UserAgent);
-                        StreamReader sr =
+                        string text;
+                        using (StreamReader sr =
                             new StreamReader(wc.OpenRead(tmpAddress.Scheme + "://" + tmpAddress.Host + ":8008" +
                                                          "/xml/stats.xml?username=" + HttpUtility.UrlEncode(parent.StatsUser) +
                                                          "&password=" + HttpUtility.UrlEncode(parent.StatsPassPlain) + "&alias=" +
                                                          HttpUtility.UrlEncode(tmpAddress.AbsolutePath.Substring(1))) ??
-                                             throw new InvalidOperationException("Failed Opening Stats Page Location"), encoding);
-                        string text = sr.ReadToEnd();
-                        sr.Close();
+                                             throw new InvalidOperationException("Failed Opening Stats Page Location"), encoding))
+                            text = sr.ReadToEnd();
 
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(text);
