@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using BrileDor.Inspector;
+using BrileDor.Inspector.Audio;
 using BrileDor.Notifiers;
 using BrileDor.Properties;
 using BrileDor.UI.Options;
@@ -80,6 +81,20 @@ namespace BrileDor.Tests
             station.StopPlay(server);
             Assert.False(station.Playing || server.Playing);
             Assert.True(WaitFor(() => stream.ListenerCount == 0, 10000), "timed out waiting for the stream to end");
+        }
+
+        [Fact]
+        public void PlayerOfAnAddressPlaysAndAnUnplayedPlayerLeavesTheStationPlaying()
+        {
+            var (station, server, stream) = Serve();
+            station.Play(server);
+            Assert.True(WaitFor(() => stream.ListenerCount == 1, 20000), "timed out waiting for the stream");
+
+            new Player(server.Address, Player.SOUNDCARD_SILENT).Dispose(); // never played
+            using (var player = new Player(server.Address) {OnMetaCallback = (reason, payload) => { }})
+                Assert.True(player.Play());
+            Thread.Sleep(2000);
+            Assert.Equal(1, stream.ListenerCount);
         }
 
         class Recorder : Notifier

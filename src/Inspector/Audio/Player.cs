@@ -88,6 +88,9 @@ namespace BrileDor.Inspector.Audio
         private readonly IStation      playingStation;
         private readonly IServer       playingServer;
 
+        // How many times this player's Play counted it in playerCount; Dispose takes them all back.
+        private int loads;
+
         private static readonly object _syncLock = new object();
         /// <summary>
         /// Pinned for the process lifetime because BASS keeps the pointer given for
@@ -159,7 +162,7 @@ namespace BrileDor.Inspector.Audio
                 mySync = null;
                 myStallSync = null;
                 myStopSync = null;
-                playerCount--;
+                playerCount -= loads;
             }
 
             // Dispose of unmanaged resources.
@@ -202,7 +205,8 @@ namespace BrileDor.Inspector.Audio
             lock (_syncLock)
             {
                 // Every Play call counts a player, even when loading fails or when it is repeated
-                // on the same instance, while Dispose lowers the count only once.
+                // on the same instance; Dispose lowers the count by as many as the player's Play
+                // calls.
                 playerCount++;
                 if (!IsLoaded)
                     // This must only be called once
@@ -309,7 +313,7 @@ namespace BrileDor.Inspector.Audio
         private static bool Initialize(int device)
         {
             // I know it is not a good practice, but we need the handler to be persistent
-            userAgentBytes = Encoding.ASCII.GetBytes(UserAgent);
+            userAgentBytes = Encoding.ASCII.GetBytes(UserAgent + "\0");
 
             // The array must stay pinned while BASS can read the agent string, since a moving GC
             // would leave BASS holding a stale address.
@@ -419,6 +423,7 @@ namespace BrileDor.Inspector.Audio
         /// <returns></returns>
         public bool Play()
         {
+            loads++;
             if (!Load())
             {
                 Logger.Write("Failed to load BASS");
@@ -427,7 +432,7 @@ namespace BrileDor.Inspector.Audio
 
             SetDevice(soundCardId);
 
-            OnMetaCallback?.Invoke(PLAYER_INITIATED, string.Format("Initiating a connection to {0}.", playingServer.Address));
+            OnMetaCallback?.Invoke(PLAYER_INITIATED, string.Format("Initiating a connection to {0}.", uri));
 
             // We must keep a reference to the DOWNLOADPROC alive so the GC does not collect it
 
@@ -438,7 +443,7 @@ namespace BrileDor.Inspector.Audio
             {
                 // With a silent card the station is not marked as playing, so monitoring does not
                 // change its broadcasting status.
-                if (soundCardMode != 0)
+                if (soundCardMode != 0 && playingStation != null)
                 {
                     lock (playingStation)
                     {
@@ -480,7 +485,7 @@ namespace BrileDor.Inspector.Audio
                 if (stream == 0)
                 {
                     Logger.Write(2, "Stream error: {0} {1}", Bass.BASS_ErrorGetCode(), uri);
-                    OnMetaCallback?.Invoke(PLAYER_STOPPED, string.Format("Could not connect to {0}", playingServer.Address));
+                    OnMetaCallback?.Invoke(PLAYER_STOPPED, string.Format("Could not connect to {0}", uri));
                     return false;
                 }
 
@@ -533,6 +538,7 @@ namespace BrileDor.Inspector.Audio
 
                         OnMetaCallback?.Invoke(PLAYER_META_CHANGE, s);
 
+                        if (playingStation != null)
                         lock (playingStation)
                         {
                             if (playingStation.Playing) playingStation.SetTrack(s);
@@ -593,6 +599,7 @@ namespace BrileDor.Inspector.Audio
                 {
                     OnMetaCallback?.Invoke(PLAYER_META_CHANGE, s);
 
+                    if (playingStation != null)
                     lock (playingStation)
                     {
                         if (playingStation.Playing) playingStation.SetTrack(s);
@@ -608,6 +615,7 @@ namespace BrileDor.Inspector.Audio
                 {
                     OnMetaCallback?.Invoke(PLAYER_META_CHANGE, s);
 
+                    if (playingStation != null)
                     lock (playingStation)
                     {
                         if (playingStation.Playing) playingStation.SetTrack(s);
@@ -650,6 +658,7 @@ namespace BrileDor.Inspector.Audio
                 if (s != address.Port.ToString())
                 {
                     Logger.Write("Playing: " + s);
+                    if (playingStation != null)
                     lock (playingStation)
                     {
                         if (playingStation.Playing) playingStation.SetTrack(s);
@@ -690,7 +699,7 @@ namespace BrileDor.Inspector.Audio
                 Logger.Write("Player Destroyed.");
                 Bass.BASS_StreamFree(stream);
 
-                if (soundCardMode != 0)
+                if (soundCardMode != 0 && playingStation != null)
                 {
                     lock (playingStation)
                     {
