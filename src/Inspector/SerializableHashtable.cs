@@ -57,7 +57,9 @@ namespace BrileDor.Inspector
 				// read past the wrapping element
 				reader.Read();
 
-				// read <Hashtable>
+				// read <Hashtable>; an empty table is a lone <Hashtable /> with no end tag
+				reader.MoveToContent();
+				bool empty = reader.IsEmptyElement;
 				reader.ReadStartElement("Hashtable");
 			
 				// iterate over our serialized dictionary 'til we 
@@ -81,7 +83,8 @@ namespace BrileDor.Inspector
 					this.Add(skey,sval);
 				}
 
-				// read </Hashtable>
+				// read </Hashtable>, then the wrapping element's end tag
+				if (!empty) reader.ReadEndElement();
 				reader.ReadEndElement();
 			}
 		#endregion

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using BrileDor.Inspector;
 using BrileDor.Notifiers;
 using Xunit;
@@ -123,6 +124,22 @@ namespace BrileDor.Tests
             Assert.False(Storage.ValidFile(TempFile(".pls")));
             Assert.True(Storage.ValidFile("http://127.0.0.1/listen.pls?sid=1"));
             Assert.Throws<InvalidDataException>(() => Interface.OpenFile(text));
+        }
+
+        public class Holder { public SerializableHashtable Table = new SerializableHashtable(); public string After; }
+
+        [Fact]
+        public void TableReadBackKeepsTheMemberAfterIt()
+        {
+            var xml = new XmlSerializer(typeof(Holder));
+            foreach (var holder in new[] { new Holder { Table = { ["key"] = "value" }, After = "kept" }, new Holder { After = "kept" } })
+            {
+                var writer = new StringWriter();
+                xml.Serialize(writer, holder);
+                var read = (Holder)xml.Deserialize(new StringReader(writer.ToString()));
+                Assert.Equal(holder.Table.Count == 0 ? null : "value", read.Table["key"]);
+                Assert.Equal("kept", read.After);
+            }
         }
     }
 }
