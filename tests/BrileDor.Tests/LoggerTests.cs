@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using BrileDor.Inspector;
 using BrileDor.Inspector.Log;
 using Xunit;
@@ -31,6 +32,30 @@ namespace BrileDor.Tests
             string log = File.ReadAllText(Path.Combine(Interface.CompanyDirectory, "log.txt"));
             Assert.Contains("written at info", log);
             Assert.DoesNotContain("written at debug", log);
+        }
+
+        [Fact]
+        public void FailedTrimIsLoggedAndFileLoggingGoesOn()
+        {
+            Logger.Write("written before the trim", Logger.INFO);
+            string log = Path.Combine(Interface.CompanyDirectory, "log.txt");
+            long max = Properties.Settings.Default.maxLogFileSize;
+            Directory.CreateDirectory(log + ".tmp"); // the trimmed copy cannot be written
+            Properties.Settings.Default.maxLogFileSize = 1;
+            try
+            {
+                typeof(Logger).GetMethod("LogService", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            }
+            finally
+            {
+                Properties.Settings.Default.maxLogFileSize = max;
+                Directory.Delete(log + ".tmp");
+            }
+
+            Logger.Write("written after the trim", Logger.INFO);
+            string text = File.ReadAllText(log);
+            Assert.Contains("We can't take control of the Log file", text);
+            Assert.Contains("written after the trim", text);
         }
     }
 }

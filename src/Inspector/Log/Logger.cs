@@ -153,7 +153,9 @@ namespace BrileDor.Inspector.Log
                 }
                 catch (Exception e)
                 {
-                    Write("We can't take control of the Log file: " + e.Message);
+                    // The writer closed for trimming is opened again, so file logging goes on.
+                    if (!fileOpen) Initialize();
+                    Write(e, "We can't take control of the Log file");
                 }
                 finally
                 {
