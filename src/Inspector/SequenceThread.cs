@@ -167,7 +167,9 @@ namespace BrileDor.Inspector
                     if(abortTime.AddSeconds(30) < DateTime.Now) {
                         aborted = true;
 
-                        if(stationWorkerThread != null)
+                        // An abort outside the pass's try ends the worker without clearing the
+                        // flag, so a worker no longer alive counts as gone.
+                        if(stationWorkerThread != null && stationWorkerThread.IsAlive)
                         {
                             Logger.Write("Worker Thread being Abruptly aborted due to timeout condition");
                             stationWorkerThread.Abort();
@@ -355,7 +357,8 @@ namespace BrileDor.Inspector
                             // this loop will continue until all servers have been processed.  OnTimerUpdate events will be
                             // marshalled up to keep the webbrowser updated with the status
                             bool stationStarted;
-                            // This repeats the whole scan until at least one server is queued.
+                            // This repeats the whole scan until at least one server is queued,
+                            // while a station of the copy still has a server to poll.
                             do
                             {
                                 stationStarted = false;
@@ -413,7 +416,7 @@ namespace BrileDor.Inspector
                                     } // foreach server
                                 } // foreach station
                             } // do
-                            while (!stationStarted && !shutdownWorker);
+                            while (!stationStarted && !shutdownWorker && myStationCopy.Any(s => !s.ToDelete && s.ServerCount > 0));
 
                             UpdateState("Waiting for final responses...");
                             if(Interlocked.Decrement(ref threadsToComplete) != 0) 

@@ -118,19 +118,38 @@ namespace BrileDor.Tests
         public void StationRemovedAsThePassStartsDoesNotHoldIt()
         {
             Licence();
-            IStation removed = Station();
-            Station();
-            var complete = new ManualResetEventSlim();
+            IStation removed = Station(), last = Station();
+            int passes = 0;
             SequenceThread.OnUpdateState = (message, progress) =>
             {
                 if (progress == 0 && !removed.ToDelete) StationList.Remove(removed);
+                else if (progress == 0 && passes == 1 && !last.ToDelete) StationList.Remove(last); // nothing is left to poll
             };
-            SequenceThread.OnStatusComplete = complete.Set;
+            SequenceThread.OnStatusComplete = () => Interlocked.Increment(ref passes);
 
             SequenceThread.Start();
 
-            Assert.True(complete.Wait(10000));
+            PollingTests.Until(() => passes > 0, 10);
             Assert.DoesNotContain(removed, StationList.GetStationListCopy(true));
+            PollingTests.Until(() => passes > 1, 10);
+        }
+
+        [Fact]
+        public void StopEndsAWorkerAbortedInAHungLicenceRefresh()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); // takes the request, never answers
+            silent.Start();
+            cleanup.Add(silent.Stop);
+            Settings.Default.licenseServerUrl = $"http://127.0.0.1:{((System.Net.IPEndPoint)silent.LocalEndpoint).Port}/refresh";
+            int timeout = Settings.Default.requestTimeout, recv = Settings.Default.recvTimeout;
+            Settings.Default.requestTimeout = Settings.Default.recvTimeout = 60;
+            cleanup.Add(() => { Settings.Default.requestTimeout = timeout; Settings.Default.recvTimeout = recv; });
+            var refreshing = new ManualResetEventSlim();
+            SequenceThread.OnUpdateState = (message, progress) => { if (message == "Logging into BrileDor") refreshing.Set(); };
+
+            SequenceThread.Start();
+
+            Assert.True(refreshing.Wait(10000)); // Dispose then asserts that Stop returns
         }
 
         [Fact]
