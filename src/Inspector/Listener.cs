@@ -487,10 +487,16 @@ namespace BrileDor.Inspector
                 if (field.Length > 0)
                 {
 
-                    Location l1 = cl.getLocation(field);
-                    // Closed right after the query. If getLocation throws, the outer catch runs
-                    // and close is not called.
-                    cl.close();
+                    Location l1;
+                    try
+                    {
+                        l1 = cl.getLocation(field);
+                    }
+                    finally
+                    {
+                        // Closed right after the query, also when getLocation throws.
+                        cl.close();
+                    }
 
                     if (l1 != null)
                     {

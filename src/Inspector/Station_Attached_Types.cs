@@ -572,10 +572,9 @@ namespace BrileDor.Inspector
 
             BaseFilePath = path;
             FileName = path.Substring(path.LastIndexOf("/", StringComparison.Ordinal) + 1);
-            // Throws when the file name has no dot, because LastIndexOf returns -1 and Substring
-            // rejects that length. For "a/b/Jazz.pls?x=1" the query is cut first, giving FileName
-            // "Jazz.pls" and StationName "Jazz".
-            StationName = FileName.Substring(0, FileName.LastIndexOf('.'));
+            // A file name with no dot is the station name as it is. For "a/b/Jazz.pls?x=1" the
+            // query is cut first, giving FileName "Jazz.pls" and StationName "Jazz".
+            StationName = FileName.LastIndexOf('.') < 0 ? FileName : FileName.Substring(0, FileName.LastIndexOf('.'));
             ServerUrls = new List<string>();
         }
     }

@@ -155,11 +155,12 @@ namespace BrileDor.Inspector
             GC.SuppressFinalize(this);
 
             // Join blocks until the lookup thread ends, so Dispose can wait on a network call that
-            // takes up to the request timeouts.
-            while (processTrackInfoWorker != null && processTrackInfoWorker.IsAlive)
+            // takes up to the request timeouts. The thread clears the field as it ends, so each use
+            // allows for null.
+            while (processTrackInfoWorker?.IsAlive == true)
             {
                 Log.Logger.Write("Track Info Thread Join in process.");
-                processTrackInfoWorker.Join();
+                processTrackInfoWorker?.Join();
                 processTrackInfoWorker = null;
             }
         }
