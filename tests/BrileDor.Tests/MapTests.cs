@@ -86,6 +86,18 @@ namespace BrileDor.Tests
 
                 Assert.Equal("2 Users", Click(map, box, At(2.35, 48.85) + new Size(2, 2)));
                 Assert.Null(Click(map, box, At(0, 0)));
+
+                // A refresh queued behind this thread holds up neither losing the licence nor
+                // getting it back (both wait on this thread for redraws in flight).
+                var refresh = typeof(Map).GetField("MapRefreshEvent", BindingFlags.NonPublic | BindingFlags.Static);
+                foreach (bool active in new[] { false, true })
+                {
+                    map.SetStation(station);
+                    Thread.Sleep(300);
+                    Assert.True(((ManualResetEvent)refresh.GetValue(null)).WaitOne(0));
+                    SequenceThread.OnLicenseRefresh(0, "", active);
+                }
+                Pump();
             }
             finally
             {

@@ -185,14 +185,10 @@ namespace BrileDor.UI.DetailTabs
         {
             Inspector.Log.Logger.Write("Waiting to Refresh State");
 
-            // WaitOne blocks until the previous refresh's MapRefreshed handler sets the event; the
+            // WaitOne blocks until a redraw in flight has reported through MapRefreshed; the
             // event starts signalled so the first refresh proceeds at once.
             if (MapRefreshEvent.WaitOne()) //Wait for anything else to finish!
             {
-                // The event is replaced with a new unsignalled one rather than reset, so ClearMap
-                // and AddUserPointsLayer block until MapRefreshComplete sets this new instance.
-                MapRefreshEvent = new ManualResetEvent(false);
-
                 try
                 {
                     Inspector.Log.Logger.Write("Refresh UI Invoked!");
@@ -203,7 +199,7 @@ namespace BrileDor.UI.DetailTabs
                 catch (Exception e)
                 {
                     Inspector.Log.Logger.Write(e);
-                    // Without a window handle no refresh runs, so the waiters are released here.
+                    // Without a window handle no refresh runs; the waiters stay released.
                     MapRefreshEvent.Set();
                 }
             }
@@ -216,14 +212,18 @@ namespace BrileDor.UI.DetailTabs
             lock (MapLock)
             {
                 Inspector.Log.Logger.Write("Refresh Map");
+                // Reset only once the redraw runs, on the UI thread, so ClearMap and
+                // AddUserPointsLayer block only while a redraw is in flight, never on one still
+                // queued behind them.
+                MapRefreshEvent.Reset();
                 mapBox1.Refresh();
             }
         }
 
         private void AddUserPointsLayer()
         {
-            // Blocks the calling thread until any pending refresh has completed, so the layer list
-            // is not changed while a redraw is in flight.
+            // Blocks the calling thread until a redraw in flight has completed, so the layer list
+            // is not changed during it.
             if (MapRefreshEvent.WaitOne()) //Wait for anything else to finish!
             {
                 lock (MapLock)
