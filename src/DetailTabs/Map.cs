@@ -231,6 +231,7 @@ namespace BrileDor.DetailTabs
             // The ellipse starts at 1,1 with size 7 in an 8 by 8 bitmap, so the dot is inset by
             // one pixel on the top and left only.
             g.FillEllipse(Brushes.White, 1, 1, 7, 7);
+            g.Dispose();
 
             return bmp;
         }

@@ -432,6 +432,7 @@ namespace BrileDor.UI.DetailTabs
             Bitmap pinPointSymbol = new Bitmap(8, 8);
             Graphics pinPointGraphics = Graphics.FromImage(pinPointSymbol);
             pinPointGraphics.FillEllipse(Brushes.White, 1, 1, 7, 7);
+            pinPointGraphics.Dispose();
 
             return pinPointSymbol;
         }
