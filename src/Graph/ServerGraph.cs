@@ -287,6 +287,7 @@ namespace BrileDor.Graph
 
         protected override void Dispose(bool disposing)
         {
+            SequenceThread.OnStatusComplete -= UpdateUI;
             if (disposing && (components != null))
             {
                 components.Dispose();

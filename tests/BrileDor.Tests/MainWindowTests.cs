@@ -91,6 +91,15 @@ namespace BrileDor.Tests
         }
 
         [Fact]
+        public void ClosedWindowsViewsHearNoMoreUpdates()
+        {
+            var views = All(form).Where(c => c is SummaryView || c is ServerGraph || c is TrackGraph).ToList();
+            form.Close();
+            var handlers = new Delegate[] { SequenceThread.OnStatusComplete, SequenceThread.OnUpdateServer }.Where(d => d != null).SelectMany(d => d.GetInvocationList());
+            Assert.DoesNotContain(handlers, h => views.Contains(h.Target as Control));
+        }
+
+        [Fact]
         public void SecondStartBringsTheFirstWindowBack()
         {
             form.WindowState = FormWindowState.Minimized;

@@ -371,6 +371,7 @@ namespace BrileDor.UI.DetailTabs
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            SequenceThread.OnStatusComplete -= UpdateUI;
             if (disposing && (components != null))
             {
                 components.Dispose();

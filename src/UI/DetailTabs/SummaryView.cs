@@ -511,6 +511,7 @@ namespace BrileDor.UI.DetailTabs
 
         protected override void Dispose(bool disposing)
         {
+            SequenceThread.OnUpdateServer -= UpdateServer;
             if (disposing && (components != null))
             {
                 components.Dispose();

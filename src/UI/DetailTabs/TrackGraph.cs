@@ -581,6 +581,7 @@ namespace BrileDor.UI.DetailTabs
 
     protected override void Dispose(bool disposing)
     {
+      Inspector.SequenceThread.OnStatusComplete -= UpdateUI;
       if (disposing && (components != null))
       {
         mBuffer.Dispose();
