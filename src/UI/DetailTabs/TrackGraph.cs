@@ -455,7 +455,7 @@ namespace BrileDor.UI.DetailTabs
               {
                 h = HistoryWorkList.Length - 1 + (invertedScrollValueY() / LineHeight);
                 current = HistoryWorkList.Last();
-                current.Track.Track = "";
+                current.Track = new Inspector.TrackInfo(string.Empty);
                 if (h != HistoryWorkList.Length - 1)
                 {
                   current = HistoryWorkList[h];
