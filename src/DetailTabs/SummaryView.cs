@@ -151,7 +151,10 @@ namespace BrileDor.DetailTabs
 					// 400-high cover becomes 126.
 					float f = (float)pictureAlbumArt.Width / (float)albumCover.Width;
 					pictureAlbumArt.Height = (int)((float)albumCover.Height * f);
+					Image oldImage = pictureAlbumArt.Image;
 					pictureAlbumArt.Image = new Bitmap(albumCover);
+					if (oldImage != null)
+						oldImage.Dispose();
 					ShowAlbumPicture(true);
 				}
 				catch (ArgumentException e)

@@ -410,8 +410,10 @@ namespace BrileDor.UI.DetailTabs
                     // height is 126.
                     pictureAlbumArt.Height = (int)(albumCover.Height * aspectRatio);
 
-                    // Set the picture itself.
+                    // Set the picture itself, and free the one it replaces.
+                    Image oldImage = pictureAlbumArt.Image;
                     pictureAlbumArt.Image = new Bitmap(albumCover);
+                    oldImage?.Dispose();
 
                     // Show the picture.
                     ShowAlbumPicture(true);
