@@ -251,6 +251,9 @@ namespace BrileDor.UI.DetailTabs
                         type = server.Type;
                         serverUptime = server.Uptime;
                     }
+                    // A server whose ADD change is still queued has no row yet; that ADD builds it.
+                    if (serverListViewItem == null)
+                        return;
 
                     string serverUptimeString = serverUptime.ToString("p");
                     int stationIconIndex = 0;
