@@ -100,9 +100,11 @@ namespace BrileDor.UI.DetailTabs
             {
                 Size s = this.Size;
                 // LParam packs x in the low word and y in the high word, which this Point
-                // constructor splits.
-                Point mousePositionAbsolute = new Point(m.LParam.ToInt32());
-                Point mousePositionRelative = this.PointToClient(mousePositionAbsolute);
+                // constructor splits. A 64-bit process gets them zero-extended, so a negative y
+                // is cut back to its low 32 bits rather than range-checked.
+                Point mousePositionAbsolute = new Point((int)m.LParam.ToInt64());
+                // WM_MOUSEMOVE already carries client coordinates; only the hit test's are screen ones.
+                Point mousePositionRelative = m.Msg == 0x0200 ? mousePositionAbsolute : this.PointToClient(mousePositionAbsolute);
                 // Edge strips leave out the 10px corners. For the 474x215 default size,
                 // bottom-right covers x 464-473 and y 205-214.
                 Dictionary<uint, Rectangle> resizeCodes = new Dictionary<uint, Rectangle>
