@@ -455,7 +455,7 @@ namespace BrileDor.UI.DetailTabs
               {
                 h = HistoryWorkList.Length - 1 + (invertedScrollValueY() / LineHeight);
                 current = HistoryWorkList.Last();
-                current.Track.Track = "";
+                current.Track = new Inspector.TrackInfo(string.Empty);
                 if (h != HistoryWorkList.Length - 1)
                 {
                   current = HistoryWorkList[h];
@@ -581,6 +581,7 @@ namespace BrileDor.UI.DetailTabs
 
     protected override void Dispose(bool disposing)
     {
+      Inspector.SequenceThread.OnStatusComplete -= UpdateUI;
       if (disposing && (components != null))
       {
         mBuffer.Dispose();
