@@ -1,6 +1,8 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using BrileDor.Inspector;
 using BrileDor.UI;
@@ -88,6 +90,40 @@ namespace BrileDor.Tests
             Assert.Same(form, detached.Owner);
             Assert.Same(page, detached.SelectedTab);
             Assert.DoesNotContain(page, tabs.TabPages.Cast<TabPage>());
+        }
+
+        [Fact]
+        public void DetachedWindowsDockBackThroughTheTabStrip()
+        {
+            var tabs = Find<MegaTabControl>();
+            tabs.Dock = DockStyle.None;
+            tabs.Bounds = new Rectangle(40, 30, 700, 400);
+            foreach (MegaTabPage page in new[] { tabs.TabPages[1], tabs.TabPages[2] })
+            {
+                var window = tabs.DetachTab(page);
+                tabs.ControlFormMoveBeginRequest(window, new Point(5, 5));
+                tabs.ControlFormMoveRequest(window, null, tabs.PointToScreen(new Point(20, 5)));
+                Assert.Equal(tabs.Size, window.Size); // the dock preview covers the tabs
+                tabs.ControlFormMoveStopRequest(window);
+                Assert.Contains(page, tabs.TabPages.Cast<TabPage>());
+            }
+        }
+
+        [Fact]
+        public void CloseButtonClosesTheStripsOwnTabWhileAWindowIsSelected()
+        {
+            var tabs = Find<MegaTabControl>();
+            var local = (MegaTabPage)tabs.SelectedTab;
+            var page = (MegaTabPage)tabs.TabPages[1];
+            tabs.Closeable = local.IsCloseable = page.IsCloseable = true;
+            tabs.SelectedWindow = tabs.DetachTab(page);
+            StationListView.Focus();
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var x = (Rectangle)typeof(MegaTabControl).GetMethod("GetCloseButtonRect", flags).Invoke(tabs, new object[] { tabs.SelectedIndex });
+            Cursor.Position = tabs.PointToScreen(new Point(x.X + x.Width / 2, x.Y + x.Height / 2));
+            typeof(MegaTabControl).GetMethod("WndProc", flags).Invoke(tabs, new object[] { Message.Create(tabs.Handle, 0x201, IntPtr.Zero, IntPtr.Zero) });
+            Assert.True(local.IsDisposed);
+            Assert.False(page.IsDisposed);
         }
 
         [Fact]

@@ -162,9 +162,12 @@ namespace BrileDor.UI.CustomControls
             {
                 if (value)
                 {
-                    // restore everything
-                    ItemSize = _defaultSize;
-                    SizeMode = _defaultSizeMode;
+                    // restore everything, once hidden
+                    if (ItemSize.Width <= 1)
+                    {
+                        ItemSize = _defaultSize;
+                        SizeMode = _defaultSizeMode;
+                    }
                 }
                 else
                 {
@@ -389,7 +392,9 @@ namespace BrileDor.UI.CustomControls
             // allow the user to click off the bea to circumnavigate the x button
             if (m.Msg == NativeMethods.WM_MOUSEDOWN)
             {
-                if (!DesignMode && SelectedIndex > -1 && SelectedTab.IsCloseable && Closeable)
+                // base.SelectedTab: the X belongs to this strip's own selected tab, even while the
+                // SelectedTab property answers for a selected detached window.
+                if (!DesignMode && SelectedIndex > -1 && ((MegaTabPage)base.SelectedTab).IsCloseable && Closeable)
                 {
                     // Uses the cursor position instead of decoding lParam, so the hit test matches
                     // the one used for hover and tooltip in OnMouseMove.
@@ -398,7 +403,7 @@ namespace BrileDor.UI.CustomControls
                     // close the tab if they click over the X
                     if (GetCloseButtonRect(SelectedIndex).Contains(clickCoords))
                     {
-                        this.closeTab(this, new MegaTabEventArgs(SelectedTab));
+                        this.closeTab(this, new MegaTabEventArgs((MegaTabPage)base.SelectedTab));
                         m.Msg = NativeMethods.WM_NULL;
                     }
                 }
@@ -933,13 +938,14 @@ namespace BrileDor.UI.CustomControls
 
                 if (couldDrag)
                 {
-                    Rectangle TabsRectangle = Bounds;
+                    // Client coordinates, as mouseLocation is.
+                    Rectangle TabsRectangle = ClientRectangle;
 
                     // The drop zone for docking back is the tab strip height. When the header is
                     // hidden, 20 pixels are added so there is still a target.
                     TabsRectangle.Height = GetTabRect(0).Height + 3;
                     if (!HeaderVisible) TabsRectangle.Height += 20;
-                    Rectangle ControlsRectangle = Bounds;
+                    Rectangle ControlsRectangle = ClientRectangle;
                     ControlsRectangle.Height -= TabsRectangle.Height;
                     ControlsRectangle.Y += TabsRectangle.Height;
 
@@ -1032,6 +1038,8 @@ namespace BrileDor.UI.CustomControls
             if (!CanTabIn) return;
 
             DragOut = false;
+            // The preview is over; the next drag previews again.
+            CanTabIn = false;
             System.Console.WriteLine("We are dragging in...");
             if (dragOutDest != null)
             {
