@@ -32,6 +32,7 @@ namespace BrileDor.Tests
                 bool locked = !Settings.Default.lockListenerColumn;
                 Settings.Default.checkInterval = 42; // the Advanced page's grid edits the settings object itself
                 Assert.True(dialog.Apply());
+                Assert.True(dialog.Pages[3].Enabled); // the Advanced page's grid stays editable
 
                 Settings.Default.Reload();
                 Assert.Equal("127.0.0.1;127.0.0.2", Settings.Default.pingIPs);

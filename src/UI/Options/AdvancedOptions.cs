@@ -65,13 +65,14 @@ namespace BrileDor.UI.Options
         public override bool OnApply()
         {
             // Runs on the control's UI thread through Invoke because OnApply can be called from
-            // another thread; the page stays disabled afterwards.
+            // another thread; the page is disabled while the settings are saved.
             Invoke(new MethodInvoker(()=>
                                          {
                                              this.Enabled = false;
                                          }));
 
             ((Settings) appSettings).Save();
+            Invoke(new MethodInvoker(() => this.Enabled = true));
             return true;
         }
         /// <summary>
