@@ -96,7 +96,7 @@ namespace BrileDor.Tests
         }
 
         /// <summary>
-        /// Runs the editor as the program does, ticking the station and Track Title Change, picking
+        /// Runs the editor as the program does, ticking only the station and Track Title Change, picking
         /// the kind and filling its page.
         /// </summary>
         static DialogResult Edit(Station station, Notifier existing, string kind, params string[] fields)
@@ -107,7 +107,7 @@ namespace BrileDor.Tests
             var save = (Button)Find("buttonSave");
             editor.Shown += (s, e) =>
             {
-                ((ListView)Find("listStations")).Items.Cast<ListViewItem>().Single(i => i.Tag == station).Checked = true;
+                foreach (ListViewItem item in ((ListView)Find("listStations")).Items) item.Checked = item.Tag == station;
                 save.PerformClick();
                 ((ListView)Find("listCondtions")).Items.Cast<ListViewItem>().Single(i => i.Text == "Track Title Change").Checked = true;
                 save.PerformClick();
@@ -173,6 +173,25 @@ namespace BrileDor.Tests
             Mail mail = Attach(station, NewMail(25));
             Assert.Equal(DialogResult.OK, Edit(station, mail, "Web Scripting", "textAddress", "http://127.0.0.1:1/hook"));
             Assert.IsType<WebScripting>(station.NotificationList.Single());
+        }
+
+        [Fact]
+        public void EditorUncheckedStationDropsTheNotifier()
+        {
+            Station station = NewStation(), other = new Station("Other Radio");
+            Mail mail = Attach(other, Attach(station, NewMail(25)));
+            StationList.Add(other);
+            try
+            {
+                Assert.Equal(DialogResult.OK, Edit(station, mail, "Mail"));
+                Assert.Empty(other.NotificationList);
+                Assert.Same(mail, station.NotificationList.Single());
+            }
+            finally
+            {
+                StationList.Remove(other);
+                StationList.Delete(other);
+            }
         }
 
         [Fact]
