@@ -111,29 +111,35 @@ namespace BrileDor.Notifiers
             try
             {
                 // When no entry matches, Find returns a default pair with a null key and null
-                // value. That is why the result is compared with a new, empty pair.
-                var fileLock = fileLockList.Find(x => x.Key == data.fileName);
-                if (fileLock.Equals(new KeyValuePair<string, object>()))
+                // value. That is why the result is compared with a new, empty pair. The list is
+                // locked until a new path's lock is added and its file created, so notifiers on the
+                // same new path share one lock and truncate it once.
+                KeyValuePair<string, object> fileLock;
+                lock (fileLockList)
                 {
-                    // Create the lock.
-                    fileLock = new KeyValuePair<string, object>(data.fileName, new object());
-                    fileLockList.Add(fileLock);
-
-                    // This runs only the first time a path is seen in this process. Session always
-                    // truncates the file and writes the header. Append and Update create the file
-                    // only if it is missing, so existing content survives a restart.
-                    if ((data.fileMode.Equals("Session") ||
-                         !File.Exists(data.fileName)))
+                    fileLock = fileLockList.Find(x => x.Key == data.fileName);
+                    if (fileLock.Equals(new KeyValuePair<string, object>()))
                     {
-                        lock (fileLock.Value)
+                        // Create the lock.
+                        fileLock = new KeyValuePair<string, object>(data.fileName, new object());
+                        fileLockList.Add(fileLock);
+
+                        // This runs only the first time a path is seen in this process. Session always
+                        // truncates the file and writes the header. Append and Update create the file
+                        // only if it is missing, so existing content survives a restart.
+                        if ((data.fileMode.Equals("Session") ||
+                             !File.Exists(data.fileName)))
                         {
-                            using (var file = File.CreateText(data.fileName)
-                                              ?? throw new InvalidOperationException("Failed opening " + data.fileName))
+                            lock (fileLock.Value)
                             {
-                                // An empty header writes no line at all, not a blank line.
-                                if (data.header.Length > 0)
-                                    file.WriteLine(data.header);
-                                file.Close();
+                                using (var file = File.CreateText(data.fileName)
+                                                  ?? throw new InvalidOperationException("Failed opening " + data.fileName))
+                                {
+                                    // An empty header writes no line at all, not a blank line.
+                                    if (data.header.Length > 0)
+                                        file.WriteLine(data.header);
+                                    file.Close();
+                                }
                             }
                         }
                     }
