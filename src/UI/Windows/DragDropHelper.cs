@@ -368,7 +368,15 @@ namespace BrileDor.UI.Windows
             Thread.Sleep(10000);
             foreach (string filepath in files)
             {
-                File.Delete(filepath);
+                // A file still open where it was dropped can't be deleted; it is left in place
+                // rather than ending the program from this thread.
+                try
+                {
+                    File.Delete(filepath);
+                }
+                catch (IOException)
+                {
+                }
             }
         }
 
@@ -448,23 +456,17 @@ namespace BrileDor.UI.Windows
             contents[4] = 0x40;
             contents[5] = 0x80;
             contents[72] = 0x78;
-            // The streams are disposed on return, before the data object is read.
-            using (var descriptorStream = new MemoryStream(contents))
-            {
-                using (var urlStream = new MemoryStream(Encoding.ASCII.GetBytes(url)))
-                {
-                    string formattedString = $@"[InternetShortcut]{Environment.NewLine}URL={url}{Environment.NewLine}";
+            // The streams stay open: the data object hands them out when the drag is read.
+            var descriptorStream = new MemoryStream(contents);
+            var urlStream = new MemoryStream(Encoding.ASCII.GetBytes(url));
+            string formattedString = $@"[InternetShortcut]{Environment.NewLine}URL={url}{Environment.NewLine}";
 
-                    using (var textStream = new MemoryStream(Encoding.ASCII.GetBytes(formattedString)))
-                    {
-                        dataObject.SetData(@"FileGroupDescriptor", descriptorStream);
-                        dataObject.SetData("FileContents", textStream);
-                        dataObject.SetData("UniformResourceLocator", urlStream);
-                        dataObject.SetData(DataFormats.StringFormat, true, url);
-                        return dataObject;
-                    }
-                }
-            }
+            var textStream = new MemoryStream(Encoding.ASCII.GetBytes(formattedString));
+            dataObject.SetData(@"FileGroupDescriptor", descriptorStream);
+            dataObject.SetData("FileContents", textStream);
+            dataObject.SetData("UniformResourceLocator", urlStream);
+            dataObject.SetData(DataFormats.StringFormat, true, url);
+            return dataObject;
         }
 
         public static void DragOver(DragEventArgs e, IStation stationInst)
