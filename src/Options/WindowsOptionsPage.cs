@@ -36,9 +36,9 @@ namespace BrileDor.Options
 			notifyOnServersOffline.Checked = (bool)instSettings["notifyOnServerOutage"].PropertyValue;
 			notifyOnSilenceDetection.Checked = (bool)instSettings["notifyOnSilenceDetection"].PropertyValue;
 
-			// This runs after all Checked values are loaded, so minToTray's stored state decides
-			// these two, overriding what the sysTray handler set above.
-			sendNotificationsToWindows.Enabled = minToTray.Checked;
+			// This runs after all Checked values are loaded: the notifications box follows the tray
+			// icon, as in sysTray_CheckedChanged, and the taskbar box follows minToTray.
+			sendNotificationsToWindows.Enabled = sysTray.Checked;
 			showTaskbar.Enabled = minToTray.Checked;
 			refreshNotificationOptions();
         }
@@ -110,8 +110,8 @@ namespace BrileDor.Options
                 {
                     station.ClearHistoryList();
                 }
-                BrileDor.Logger.Clear();
             }
+            BrileDor.Logger.Clear();
         }
 
 		private void sendNotificationsToWindows_CheckedChanged(object sender, EventArgs e)

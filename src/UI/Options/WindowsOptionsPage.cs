@@ -147,11 +147,10 @@ namespace BrileDor.UI.Options
                 {
                     st.ClearHistoryList();
                 }
-
-                // This runs once per station, so the log is cleared repeatedly; with no stations
-                // it is never cleared.
-                Inspector.Log.Logger.Clear();
             }
+
+            // The log is cleared once, with or without stations.
+            Inspector.Log.Logger.Clear();
         }
 
         private void refreshNotificationOptions()
