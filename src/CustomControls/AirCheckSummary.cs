@@ -50,8 +50,9 @@ namespace BrileDor.CustomControls
         {
             // Station callbacks may arrive off the UI thread and are re-queued onto it.
             // BeginInvoke throws when the control has no window handle, either not yet created or
-            // already destroyed. The update is then logged and dropped.
-            if (this.InvokeRequired)
+            // already destroyed (InvokeRequired is then false). The update is then logged and
+            // dropped.
+            if (this.InvokeRequired || !this.IsHandleCreated)
             {
                 try
                 {
@@ -99,7 +100,7 @@ namespace BrileDor.CustomControls
         private void VUMeterUpdate(Station stationInst, 
             Un4seen.Bass.Misc.DSP_PeakLevelMeter _plm)
         {
-            if (this.InvokeRequired)
+            if (this.InvokeRequired || !this.IsHandleCreated)
             {
                 try
                 {
@@ -133,7 +134,7 @@ namespace BrileDor.CustomControls
             Station stationInst, string name);
         private void StationNameChanged(Station station, string name)
         {
-            if (this.InvokeRequired)
+            if (this.InvokeRequired || !this.IsHandleCreated)
             {
                 try
                 {

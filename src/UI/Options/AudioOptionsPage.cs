@@ -41,14 +41,14 @@ namespace BrileDor.UI.Options
             // The saved id is matched against device ids below; an id with no enabled device falls
             // back to the first item.
             audioDevice = (string)instSettings["audioDevice"].PropertyValue;
-            // When loading fails, only a message is shown, and the device list below is read
-            // anyway.
+            // When loading fails, a message is shown and only the default entry is listed.
+            var list = new BASS_DEVICEINFO[0];
             if (!Bass.LoadMe(Player.GetLibPath()))
             {
                 MessageBox.Show(this, "Error Loading BASS Audio Library.  You may need to reinstall this application.", "Missing Library");
             }
-
-            var list = Bass.BASS_GetDeviceInfos();
+            else
+                list = Bass.BASS_GetDeviceInfos();
 
             comboBoxAudioDevices.Items.Add(defaultDevice);
             BASS_DEVICEINFO selectedDevice = defaultDevice;

@@ -164,7 +164,9 @@ namespace BrileDor.UI.Options
             httpProxyPortLabel.Enabled = true;
             httpProxyPort.Enabled = true;
             useHttpForStreaming.Enabled = true;
-            EnableSocksProxySettings();
+            // Streaming through the HTTP proxy keeps the SOCKS inputs unavailable.
+            if (!useHttpForStreaming.Checked)
+                EnableSocksProxySettings();
         }
 
         private void EnableSocksProxySettings()
