@@ -161,7 +161,7 @@ namespace BrileDor
                     break;
 
                 localBuffer.Write(this.buffer, 0, bytesRead);
-                buffer += encoding.GetString(this.buffer);
+                buffer += encoding.GetString(this.buffer, 0, bytesRead);
             }
 
             string[] pieces = buffer.ToString().Split('\0');
@@ -258,10 +258,13 @@ namespace BrileDor
         /// <summary>
         /// Returns audio bytes only. When receivedBytes reaches metaInterval, the metadata block is
         /// consumed and the counter restarts. Example: interval 8192, 8000 already received, count
-        /// 1024 reads at most 192 bytes first, then the block, then the rest.
+        /// 1024 reads at most 192 bytes first, then the block, then the rest. A stream without
+        /// Icy-MetaInt (interval 0) carries no blocks and is read straight through.
         /// </summary>
         public override int Read(byte[] buffer, int offset, int count)
         {            
+            if (metaInterval == 0)
+                return AsyncRead(buffer, offset, count);
             int bytesRead = 0;
             int readCount = count;
             int readOffset = offset;
@@ -325,10 +328,14 @@ namespace BrileDor
                 metaInfo = new byte[metaLength * 16];
                 int metaReadBytes = 0;
                 int metaReadOffset = 0;
-                // Loops because a single read can return fewer bytes than requested.
+                // Loops because a single read can return fewer bytes than requested; a read of 0
+                // means the connection closed, so the loop stops there.
                 do
                 {
-                    metaReadOffset += AsyncRead(metaInfo, metaReadOffset, metaInfo.Length - metaReadOffset);
+                    int got = AsyncRead(metaInfo, metaReadOffset, metaInfo.Length - metaReadOffset);
+                    if (got <= 0)
+                        break;
+                    metaReadOffset += got;
                     metaReadBytes = metaReadOffset;
                 } while (metaReadBytes < metaInfo.Length);
                 ParseMetaInfo(metaInfo);

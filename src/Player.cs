@@ -229,18 +229,14 @@ namespace BrileDor
         /// </remarks>
         public void Dispose()
         {
-            // Dispose(true) runs while this player is still counted, so the shared libraries stay
-            // loaded unless playerCount was already below one; the decrement happens afterwards,
-            // outside that check.
-            Dispose(true);
-            GC.SuppressFinalize(this);
+            // The count is lowered before Dispose(true) checks it, so disposing the last player
+            // frees the shared libraries.
             lock (_syncLock)
             {
-                // With one player left, the count becomes 0 here only after Dispose(true) has
-                // already checked it, so the libraries are freed on the next Dispose, or never if
-                // no other player is disposed.
                 playerCount--;
             }
+            Dispose(true);
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -343,10 +339,9 @@ namespace BrileDor
                 return false;
             }
 
-            // ASCII encoding drops any non-ASCII character of the user agent to '?', and the array
-            // has no trailing zero byte, so the agent string is passed to BASS without a
-            // terminator.
-            userAgentBytes = Encoding.ASCII.GetBytes(_myUserAgent);
+            // ASCII encoding drops any non-ASCII character of the user agent to '?'; BASS reads
+            // the agent as a C string, so the array ends with a zero byte.
+            userAgentBytes = Encoding.ASCII.GetBytes(_myUserAgent + "\0");
             // The byte array stays pinned until FreeBassLibraries, so the address handed to BASS
             // as the network user agent stays valid for every stream created while BASS is loaded.
             _userAgentGCH = GCHandle.Alloc(userAgentBytes, GCHandleType.Pinned);
@@ -428,8 +423,8 @@ namespace BrileDor
             // streams or change the shared state at the same time.
             lock (_syncLock)
             {
-                //if this stream is not a silent player instance
-                if (soundCard != SOUNDCARD_SILENT)
+                //if this stream is not a silent player instance; a player made from a uri alone has no station
+                if (soundCard != SOUNDCARD_SILENT && playingStation != null)
                 {
                     //indicate that the station is playing, server selected to play.
                     lock (playingStation) { playingStation.Play(playingServer); }
@@ -549,7 +544,7 @@ namespace BrileDor
 
                             OnMetaCallback?.Invoke(PLAYER_META_CHANGE, trackName);
                             //Callback the name of the stream playing to XRM for the channel.
-                            lock (playingStation) { if (playingStation.Playing) { playingStation.SetTrack(trackName); } }
+                            if (playingStation != null) lock (playingStation) { if (playingStation.Playing) { playingStation.SetTrack(trackName); } }
                         }
                     }
 
@@ -627,6 +622,7 @@ namespace BrileDor
                 {
                     OnMetaCallback?.Invoke(PLAYER_META_CHANGE, trackName);
                     
+                    if (playingStation != null)
                     lock (playingStation)
                     {
                         if (playingStation.Playing)
@@ -646,6 +642,7 @@ namespace BrileDor
                     if (trackName != address.Port.ToString())
                     {
                         OnMetaCallback?.Invoke(PLAYER_META_CHANGE, trackName);
+                        if (playingStation != null)
                         lock (playingStation)
                         {
                             if (playingStation.Playing)
@@ -727,6 +724,7 @@ namespace BrileDor
                 if (trackName != address.Port.ToString())
                 {
                     Logger.Write("Playing: " + trackName);
+                    if (playingStation != null)
                     lock (playingStation)
                     {
                         if (playingStation.Playing)
@@ -784,10 +782,9 @@ namespace BrileDor
                 // The stream handle is freed but not set to zero, so a second Stop frees the same
                 // handle again.
                 BASS_StreamFree(stream);
-                if (soundCard != SOUNDCARD_SILENT)
+                // A player made with the string constructor has no station to tell.
+                if (soundCard != SOUNDCARD_SILENT && playingStation != null)
                 {
-                    // playingStation is locked before use, so Stop on a non-silent player made
-                    // with the string constructor fails on the null station.
                     lock (playingStation)
                     {
                         playingStation.StopPlay(playingServer);

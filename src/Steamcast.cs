@@ -114,10 +114,10 @@ namespace BrileDor {
                 parent.ServerParams["Version"] = ((string)parent.ServerParams["HTTP_HEADER_SERVER"]).Substring(((string)parent.ServerParams["HTTP_HEADER_SERVER"]).LastIndexOf("/") + 1).Trim();
             } else {
                 // No Server header, so the version is read from ICY-NOTICE2: the text after the
-                // last '/' up to the last "<BR>". For "Steamcast/1.2<BR>" that gives "1.2". If
-                // that header is missing or has no "<BR>", Substring throws, and GetStats has no
-                // handler around this part.
-                parent.ServerParams["Version"] = ((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).Substring(((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/") + 1, ((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("<BR>") - (((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/") + 1)).Trim();
+                // last '/' up to the last "<BR>", or to the end when there is no "<BR>". For
+                // "Steamcast/1.2<BR>" and "Steamcast/1.2" that gives "1.2".
+                int noticeEnd = ((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("<BR>");
+                parent.ServerParams["Version"] = ((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).Substring(((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/") + 1, (noticeEnd < 0 ? ((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).Length : noticeEnd) - (((string)parent.ServerParams["HTTP_HEADER_ICY-NOTICE2"]).LastIndexOf("/") + 1)).Trim();
             }
 
             parent.ServerParams["Meta Interval"] = (string)parent.ServerParams["HTTP_HEADER_ICY-METAINT"];

@@ -181,7 +181,7 @@ namespace BrileDor
                         operatingSystem = "95";
                         break;
                     case 10:
-                        if (vs.Revision.ToString() == "2222A")
+                        if ((vs.Build & 0xFFFF) == 2222) // 98 SE is build 4.10.2222 A; the low word holds the build
                             operatingSystem = "98SE";
                         else
                             operatingSystem = "98";
@@ -250,7 +250,7 @@ namespace BrileDor
                             platform = "Windows 95";
                             break;
                         case 10:
-                            if (Environment.OSVersion.Version.Revision.ToString() == "2222A")
+                            if ((Environment.OSVersion.Version.Build & 0xFFFF) == 2222)
                                 platform = "Windows 98SE";
                             else
                                 platform = "Windows 98";
@@ -290,7 +290,7 @@ namespace BrileDor
                             platform = "Windows 95";
                             break;
                         case 10:
-                            if (Environment.OSVersion.Version.Revision.ToString() == "2222A")
+                            if ((Environment.OSVersion.Version.Build & 0xFFFF) == 2222)
                                 platform = "Windows 98SE";
                             else
                                 platform = "Windows 98";
