@@ -183,7 +183,10 @@ namespace BrileDor
                 }
                 catch (Exception ex)
                 {
-                    Write(String.Format("We can't take control of the Log file: {0}", ex.Message));
+                    // A failure after the writer was closed reopens it, so file logging goes on;
+                    // the error is logged at ERROR, which Log keeps.
+                    if (!fileOpen) Initialize();
+                    Write(String.Format("We can't take control of the Log file: {0}", ex.Message), ERROR);
                 }
                 finally
                 {

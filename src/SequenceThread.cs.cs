@@ -262,8 +262,9 @@ namespace BrileDor
                         // and changes nothing if a value is below the processor count.
                         ThreadPool.SetMaxThreads(serverCount, setThreadLevel );
                         // Each doTask decrements this counter. The one that reaches zero sets the
-                        // done event, so it must equal the number of tasks queued.
-                        threadsToComplete = serverCount;
+                        // done event, so each queued task adds one; the queuing loop holds one
+                        // more, so servers skipped since they were counted never keep it above zero.
+                        threadsToComplete = 1;
                         ManualResetEvent doneEvent = _doneEvent = new ManualResetEvent(false);
 
                         try
@@ -279,8 +280,9 @@ namespace BrileDor
                             // a server TASK of either of these things we ignore it.  Let the other thread worry about that.
                             taskRunCount = 0;
                             bool keepLooping = false;
-                            // The outer loop repeats only if nothing was queued in a full pass,
-                            // for example when every server was marked for deletion and removed.
+                            // A pass that queues nothing, for example when every server was marked
+                            // for deletion and removed, ends the round; the next round counts the
+                            // servers again after the interval.
                             do
                             {
                                 keepLooping = false;
@@ -332,19 +334,19 @@ namespace BrileDor
                                         // flip the flag that we are running
                                         keepLooping = true;
                                         // queue up the requests
+                                        Interlocked.Increment(ref threadsToComplete);
                                         ThreadPool.QueueUserWorkItem(new WaitCallback(doTask), new TaskInfo() { station = stationItem, server = serverItem });
                                         taskRunCount++;
                                     }
                                 }
-                            } while (keepLooping == false && shutdownWorker == false);
+                            } while (false);
 
                             // now wait for it all to finish.  per http://stackoverflow.com/questions/2073337/c-sharp-non-blocking-wait-on-waithandle-waitone
                             updateState("Waiting for final responses...");
 
-                            // If fewer tasks were queued than serverCount (deleted servers were
-                            // skipped), threadsToComplete never reaches zero. The wait then ends
-                            // only on shutdown.
-                            if (taskRunCount != 0)
+                            // The loop's own count is released here; with no task left running
+                            // there is nothing to wait for.
+                            if (Interlocked.Decrement(ref threadsToComplete) != 0)
                             {
                                 while (shutdownWorker == false)
                                 {

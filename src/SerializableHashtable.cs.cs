@@ -25,10 +25,10 @@ namespace BrileDor
         {
             writer.WriteStartElement("dictionary");
             // Keys and values are written with ToString, so after a round trip every key and value
-            // comes back as a string.
+            // comes back as a string; a null value comes back as an empty string.
             foreach (object key in Keys)
             {
-                object value = this[key];
+                object value = this[key] ?? "";
                 writer.WriteStartElement("item");
                 writer.WriteElementString("key", key.ToString());
                 writer.WriteElementString("value", value.ToString());
@@ -42,6 +42,8 @@ namespace BrileDor
             // This skips the wrapper element that XmlSerializer positions the reader on, before
             // reading the inner "dictionary" element.
             reader.Read();
+            // A self-closing (empty) "dictionary" element has no end element of its own.
+            bool isEmpty = reader.MoveToContent() == System.Xml.XmlNodeType.Element && reader.IsEmptyElement;
             reader.ReadStartElement("dictionary");
             // The loop assumes each item is immediately followed by another item or by the end of
             // the dictionary. An empty dictionary element written as self-closing has no end
@@ -57,6 +59,8 @@ namespace BrileDor
                 Add(k, v);
             }
             reader.ReadEndElement();
+            // The wrapper element's end; for an empty dictionary the line above has read it.
+            if (!isEmpty) reader.ReadEndElement();
         }
         #endregion
     }
