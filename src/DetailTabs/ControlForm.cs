@@ -102,8 +102,11 @@ namespace BrileDor.DetailTabs
             {//WM_NCHITTEST Notifies a window that the mouse has hit a new location
                 Size size = this.Size;
 
-                Point pos = new Point(m.LParam.ToInt32());
-                Point pos2 = this.PointToClient(pos);
+                // The low 32 bits of LParam pack x and y as signed 16-bit values; on a 64-bit
+                // process ToInt32 would throw for a negative y. WM_NCHITTEST gives screen
+                // coordinates, WM_MOUSEMOVE already gives client ones.
+                Point pos = new Point(unchecked((int)m.LParam.ToInt64()));
+                Point pos2 = m.Msg == 0x200 ? pos : this.PointToClient(pos);
 
                 // With the designer size of 474x215, the bottom-left corner is (0,205,10,10) and
                 // the bottom border is (10,205,454,10). Rectangle.Contains excludes the right and

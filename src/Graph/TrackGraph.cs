@@ -598,9 +598,9 @@ namespace BrileDor.Graph
                                                     //element [0]
                                                     lastHistoryIndex = this.HistoryWorkList.Length - 1 + (int)(this.invertedScrollValueY() / LineHeight);
                                                     lastHistoryObject = (HistoryItem)HistoryWorkList.Last();
-                                                    // This writes into the TrackInfo held by the last
-                                                    // history entry itself, not a new one.
-                                                    lastHistoryObject.Track.Track = "";
+                                                    // The copy gets an empty track of its own, as in the
+                                                    // fill pass; the entry's shared TrackInfo keeps its name.
+                                                    lastHistoryObject.Track = new TrackInfo("");
                                                    
                                                     
                                                     
@@ -759,6 +759,8 @@ namespace BrileDor.Graph
         /// <param name="disposing"></param>
         protected override void Dispose(bool disposing)
         {
+            // The static event would otherwise keep this control alive and updating.
+            SequenceThread.OnStatusComplete -= UpdateUI;
             if (disposing && (components != null))
             {
                 // mBuffer may be null here if no paint has happened since the last Refresh.

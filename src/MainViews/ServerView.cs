@@ -174,11 +174,11 @@ namespace BrileDor.MainViews {
         #region Closing and cleanup
 
         protected override void Dispose(bool disposing) {
-            // Takes the lock on stationInst before checking it for null, so the null check runs
-            // only after a successful lock. The unsubscribes stop station and monitoring events
+            // Checks stationInst for null before taking its lock, since a view may be disposed
+            // before any station was set. The unsubscribes stop station and monitoring events
             // from reaching a disposed control.
-            lock (stationInst) {
-                if (stationInst != null) {
+            if (stationInst != null) {
+                lock (stationInst) {
                     stationInst.page = null;
                     stationInst.OnServerChange -= UpdateStationStatus;
                     SequenceThread.OnUpateServer -= UpdateInterface;
@@ -220,6 +220,7 @@ namespace BrileDor.MainViews {
         /// </summary>
         public void UpdateView() {
             listViewServers.SelectedItems.Clear();
+            listViewServers.Items.Clear();
             // Sorting is switched off first, so adding items does not reorder them while they are
             // being built.
             listViewServers.ListViewItemSorter = null;
@@ -296,7 +297,7 @@ namespace BrileDor.MainViews {
                     // An ADD for a server that already has a row is skipped, so repeated events
                     // never add a row twice.
                     if (serverInst.lvItem == null) {
-                        var lvItem = new ListViewItem(new[] { serverInst.uri, serverInst.Listeners.ToString() }, 0) {
+                        var lvItem = new ListViewItem(new[] { serverInst.uri, serverInst.Uptime.ToString("P"), serverInst.Listeners.ToString() }, 0) {
                             Tag = serverInst
                         };
 
@@ -308,8 +309,8 @@ namespace BrileDor.MainViews {
                     }
                 } else if (action == ServerAction.EDIT) {
                     if (serverInst.lvItem != null) {
-                        stationInst.lvItem.SubItems[0].Text = serverInst.uri;
-                        stationInst.lvItem.Name = serverInst.uri;
+                        serverInst.lvItem.SubItems[0].Text = serverInst.uri;
+                        serverInst.lvItem.Name = serverInst.uri;
                     }
                 } else if (action == ServerAction.PLAY) {
                     if (serverInst.lvItem != null) {
