@@ -280,9 +280,9 @@ namespace BrileDor
                             // a server TASK of either of these things we ignore it.  Let the other thread worry about that.
                             taskRunCount = 0;
                             bool keepLooping = false;
-                            // A pass that queues nothing, for example when every server was marked
-                            // for deletion and removed, ends the round; the next round counts the
-                            // servers again after the interval.
+                            // The outer loop repeats only if nothing was queued in a full pass,
+                            // while a station still has a server to poll; when every server was
+                            // marked for deletion and removed, the round ends.
                             do
                             {
                                 keepLooping = false;
@@ -339,7 +339,7 @@ namespace BrileDor
                                         taskRunCount++;
                                     }
                                 }
-                            } while (false);
+                            } while (keepLooping == false && shutdownWorker == false && Array.Exists(stations, st => !st.ToDelete && st.ServerCount > 0));
 
                             // now wait for it all to finish.  per http://stackoverflow.com/questions/2073337/c-sharp-non-blocking-wait-on-waithandle-waitone
                             updateState("Waiting for final responses...");

@@ -169,8 +169,8 @@ namespace BrileDor.UI.Windows
                         osInfo.Append("95");
                         break;
                     case 10:
-                        // Version.Revision is an int, so its text is only digits.
-                        osInfo.Append(vs.Revision.ToString() == "2222A" ? "98SE" : "98");
+                        // 98 SE is build 4.10.2222 A; the low word holds the build.
+                        osInfo.Append((vs.Build & 0xFFFF) == 2222 ? "98SE" : "98");
                         break;
                     case 90:
                         osInfo.Append("Me");
