@@ -218,12 +218,8 @@ namespace BrileDor.Tests
             IServer server = station.First();
             Listen(srv.Port, srv.Mount, 2);
             Pass(station); // its kind is known once polled
-            using (var form = new Form())
+            OnServersTab(station, list =>
             {
-                form.Controls.Add(new ServerView(station) {Dock = DockStyle.Fill});
-                form.Show();
-                var list = (ListView)form.Controls.Find("listViewServers", true).Single();
-
                 SelectAnswering(list, login => Click(login, "cancel"));
                 Assert.True(server.IsAdminCancelled);
                 list.ContextMenuStrip.Show(list, 0, 0); // its opening enables Clear Credentials
@@ -232,7 +228,7 @@ namespace BrileDor.Tests
                 Assert.False(server.IsAdminCancelled);
 
                 LogInWrongThenRight(list, server);
-            }
+            });
             PollUntil(station, 2, server);
             Assert.All(server.Listeners, l => Assert.Equal("127.0.0.1", l.Hostname));
         }
@@ -245,13 +241,19 @@ namespace BrileDor.Tests
             IServer server = station.First();
             Listen(srv.Port, srv.Mount, 2);
             Pass(station); // no stats, and so no kind, without the login
+            OnServersTab(station, list => LogInWrongThenRight(list, server));
+            PollUntil(station, 2);
+        }
+
+        /// <summary>Shows the station's Servers tab in a window of its own and hands its list on.</summary>
+        private static void OnServersTab(IStation station, Action<ListView> use)
+        {
             using (var form = new Form())
             {
                 form.Controls.Add(new ServerView(station) {Dock = DockStyle.Fill});
                 form.Show();
-                LogInWrongThenRight((ListView)form.Controls.Find("listViewServers", true).Single(), server);
+                use((ListView)form.Controls.Find("listViewServers", true).Single());
             }
-            PollUntil(station, 2);
         }
 
         /// <summary>Answers the admin prompt with a wrong password, refused, then the right one.</summary>
