@@ -46,12 +46,12 @@ namespace BrileDor.Inspector
 				try
 				{
 					Directory.CreateDirectory(workingDirectory);
-					Logger.Write(3, "Created Profile Directory {0}", workingDirectory);
+					Logger.Write(Logger.DEBUG, "Created Profile Directory {0}", workingDirectory);
 				}
 
 				catch(Exception ex)
 				{
-					Logger.Write(ex, 2, "Failed Creating Profile Directory");
+					Logger.Write(ex, Logger.ERROR, "Failed Creating Profile Directory");
 				}
 			}
 
@@ -71,12 +71,12 @@ namespace BrileDor.Inspector
                 try
                 {
                     Directory.CreateDirectory(cDir);
-                    Logger.Write(3, "Created Profile Directory {0}", cDir);
+                    Logger.Write(Logger.DEBUG, "Created Profile Directory {0}", cDir);
                 }
 
                 catch (Exception ex)
                 {
-                    Logger.Write(ex, 2, "Failed Creating Profile Directory");
+                    Logger.Write(ex, Logger.ERROR, "Failed Creating Profile Directory");
                 }
             }
             companyDirectory = cDir;

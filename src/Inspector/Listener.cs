@@ -298,7 +298,7 @@ namespace BrileDor.Inspector
             // InternalID throws here.
             if (newListenerDetails.InternalID.Length < 1 && newListenerDetails.UID == 0)
             {
-                Logger.Write("Listener lacks uniqueness.", 1);
+                Logger.Write("Listener lacks uniqueness.", Logger.WARNING);
             }
 
             this.parentServer = parentServer;
@@ -378,7 +378,7 @@ namespace BrileDor.Inspector
             }
             catch (Exception dnsEx)
             {
-                Logger.Write(dnsEx, 1);
+                Logger.Write(dnsEx, Logger.WARNING);
                 // When resolution throws, the code tries to read an address embedded in the name,
                 // such as "1-2-3-4.example.net". Otherwise the raw name is stored.
                 ResolveIPFromPTR(address, ref field);
@@ -541,7 +541,7 @@ namespace BrileDor.Inspector
                     }
                     else
                     {
-                        Logger.Write(3, "IP Address {0} Not Found", field);
+                        Logger.Write(Logger.DEBUG, "IP Address {0} Not Found", field);
                         return false;
                     }
                 }
@@ -554,7 +554,7 @@ namespace BrileDor.Inspector
             }
             catch (Exception e)
             {
-                Logger.Write(3, "Error on IP: {0} - {1}", field, e.Message);
+                Logger.Write(Logger.DEBUG, "Error on IP: {0} - {1}", field, e.Message);
                 return false;
             }
         }

@@ -134,7 +134,7 @@ namespace BrileDor.Inspector
             if (stationWorkerThread != null && workerThreadBlocked == false)
             {
                 Logger.Write("Station Check Process Paused",
-                    0, "The Background process responsible for checking your server status has been paused.  BrileDor will not perform any more status checks until you resume.  You can resume by clicking the icon in the lower left corner of BrileDor.");
+                    Logger.INFO, "The Background process responsible for checking your server status has been paused.  BrileDor will not perform any more status checks until you resume.  You can resume by clicking the icon in the lower left corner of BrileDor.");
                 workerThreadBlocked = true;
                 UpdateState("Paused");
             }
@@ -145,7 +145,7 @@ namespace BrileDor.Inspector
             if (stationWorkerThread != null && workerThreadBlocked == true)
             {
                 Logger.Write("Station Check Process Resumed",
-                    0, "The Background process responsible for checking your server status has been resumed.");
+                    Logger.INFO, "The Background process responsible for checking your server status has been resumed.");
                 workerThreadBlocked = false;
                 UpdateState("Resumed");
             }

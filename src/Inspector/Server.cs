@@ -733,7 +733,7 @@ namespace BrileDor.Inspector
                 // last poll; the poll still goes ahead.
                 if (StatsState != ServerStatsState.Resting)
                 {
-                    Logger.Write("Server " + Address + " did not complete last stats.", 1, "");
+                    Logger.Write("Server " + Address + " did not complete last stats.", Logger.WARNING, "");
                 }
                 StatsState = ServerStatsState.Awaiting;
             }
@@ -1104,7 +1104,7 @@ namespace BrileDor.Inspector
             {
                 if (StatsState != ServerStatsState.Disconnected)
                 {
-                    Logger.Write("Server " + Address + " did not disconnect from stats.", 1, "");
+                    Logger.Write("Server " + Address + " did not disconnect from stats.", Logger.WARNING, "");
                 }
                 StatsState = ServerStatsState.Resting;
             }
