@@ -483,39 +483,39 @@ namespace BrileDor.Inspector
             {
                 // Opens the database file from the working directory on every call. A missing file
                 // throws, and the outer catch turns that into a failed lookup.
-                LookupService cl = new LookupService("GeoLiteCity.dat", LookupService.GEOIP_STANDARD);
+                LookupService lookup = new LookupService("GeoLiteCity.dat", LookupService.GEOIP_STANDARD);
                 if (field.Length > 0)
                 {
 
-                    Location l1;
+                    Location location;
                     try
                     {
-                        l1 = cl.getLocation(field);
+                        location = lookup.getLocation(field);
                     }
                     finally
                     {
                         // Closed right after the query, also when getLocation throws.
-                        cl.close();
+                        lookup.close();
                     }
 
-                    if (l1 != null)
+                    if (location != null)
                     {
-                        country_code = l1.countryCode;
-                        country_name = l1.countryName;
-                        region = l1.region;
-                        city = l1.city;
-                        postal_code = l1.postalCode;
-                        latitude = l1.latitude;
-                        longitude = l1.longitude;
-                        metro_code = l1.metro_code;
-                        area_code = l1.area_code;
-                        region_name = l1.regionName;
+                        country_code = location.countryCode;
+                        country_name = location.countryName;
+                        region = location.region;
+                        city = location.city;
+                        postal_code = location.postalCode;
+                        latitude = location.latitude;
+                        longitude = location.longitude;
+                        metro_code = location.metro_code;
+                        area_code = location.area_code;
+                        region_name = location.regionName;
 
                         try
                         {
                             // A time zone failure is logged but does not undo the location, so the
                             // method still returns true.
-                            localTimeZone = new ClientTimeZoneInfo(l1.latitude, l1.longitude);
+                            localTimeZone = new ClientTimeZoneInfo(location.latitude, location.longitude);
 
                             if (localTimeZone.GetZoneInfo())
                             {
@@ -547,7 +547,7 @@ namespace BrileDor.Inspector
                 }
                 else
                 {
-                    cl.close();
+                    lookup.close();
                     Logger.Write("No IP found.");
                     return false;
                 }
@@ -583,10 +583,10 @@ namespace BrileDor.Inspector
                 {
                     // The dashed match is turned into dots and checked again with IsIP before it
                     // is returned.
-                    string dliIp = m.Value.Replace('-', '.');
-                    if (IsIP(dliIp))
+                    string dottedIp = m.Value.Replace('-', '.');
+                    if (IsIP(dottedIp))
                     {
-                        return dliIp;
+                        return dottedIp;
                     }
                 }
             }
