@@ -415,10 +415,10 @@ namespace BrileDor.Inspector
         {
             get
             {
-                string var = GetServerParamString("Listeners", "");
+                string count = GetServerParamString("Listeners", "");
                 // Empty or missing counts read as "0" so callers can always parse a number.
-                if (var.Length == 0) var = "0";
-                return var;
+                if (count.Length == 0) count = "0";
+                return count;
             }
             set
             {

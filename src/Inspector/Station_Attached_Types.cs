@@ -189,19 +189,19 @@ namespace BrileDor.Inspector
 
         #region Get Station Methods
 
-        public static IStation GetStationByUID(string StationIdentifyer)
+        public static IStation GetStationByUID(string stationId)
         {
-            return GetStationByUID(new Guid(StationIdentifyer));
+            return GetStationByUID(new Guid(stationId));
         }
 
-        public static IStation GetStationByUID(Guid StationIdentifyer)
+        public static IStation GetStationByUID(Guid stationId)
         {
             lock (stationLst)
             {
                 foreach (var station in stationLst)
                     lock (station)
                     {
-                        if (station.UniqueID == StationIdentifyer) return station;
+                        if (station.UniqueID == stationId) return station;
                     }
             }
 
@@ -322,10 +322,10 @@ namespace BrileDor.Inspector
                     if (stationToRemove.ToDelete)
                     {
                         // deleting
-                        if (stationToRemove is Station stationToRemove2)
+                        if (stationToRemove is Station station)
                         {
-                            stationToRemove2.Dispose();
-                            stationLst.Remove(stationToRemove2);
+                            station.Dispose();
+                            stationLst.Remove(station);
                             // The stale counter only goes down when the station is a Station. Any
                             // other IStation stays in the list and keeps StaleStationsExist true.
                             _staleStationsCount--;

@@ -299,9 +299,9 @@ namespace BrileDor.Inspector
             processTrackInfoWorker.Start();
         }
 
-        protected virtual void Dispose(bool disposable)
+        protected virtual void Dispose(bool disposing)
         {
-            if (disposable && images != null)
+            if (disposing && images != null)
                 for (var i = 0; i < images.Length; i++)
                 {
                     var image = images[i];
