@@ -425,7 +425,7 @@ namespace BrileDor.Inspector
                                 {
                                     // Progress is the finished fraction as a percentage; for
                                     // example, 3 of 8 servers left gives 62.
-                                    UpdateState("Checking...", (int)(((double)(totalServers - threadsToComplete) / (double)totalServers) * 100));
+                                    UpdateState("Checking...", (int)(((double)(totalServers - threadsToComplete) / totalServers) * 100));
                                 }
                             }
 

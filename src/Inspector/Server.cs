@@ -237,7 +237,7 @@ namespace BrileDor.Inspector
                 {
                     // Fraction of polls that ended online, e.g. 2 down out of 8 checks gives 1 -
                     // 2/8 = 0.75; it is 0 before the first check, not 1.
-                    return 1 - ((float)downCount / (float)checkCount);
+                    return 1 - ((float)downCount / checkCount);
                 }
 
                 return 0;
