@@ -156,13 +156,11 @@ namespace BrileDor.Inspector
         /// </summary>
         public static string SaveFileToString(IStation stationInst, string ext) 
         {
-            string ret;
             using (Storage store = new Storage(stationInst))
             {
                 store.CreateContents(ext);
-                ret = store.ToString();
+                return store.ToString();
             }
-            return ret;
         }
 
         // Save the current interfaces and output to a file

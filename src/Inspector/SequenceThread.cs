@@ -617,11 +617,10 @@ namespace BrileDor.Inspector
                 }
                 else
                 {
-                    TimerUpdateEvent te = OnTimerUpdate;
                     TimeSpan remainingTime = wakeTime.AddSeconds(Properties.Settings.Default.checkInterval) - DateTime.Now;
                     // This reports the fraction of the interval left, from 1 down to 0; with a
                     // checkInterval of 0 it divides by zero and gives a non-finite float.
-                    te?.Invoke((float)remainingTime.TotalSeconds / Properties.Settings.Default.checkInterval);
+                    OnTimerUpdate?.Invoke((float)remainingTime.TotalSeconds / Properties.Settings.Default.checkInterval);
                 }
 
                 // lock guarantees no pulses between Wait and Pulse are missed

@@ -175,13 +175,10 @@ namespace BrileDor.Inspector
             {
                 foreach (var station in stationLst)
                     if (!station.ToDelete || includeDeleted)
-                    {
-                        var copy = station.Copy(includeDeleted);
-                        newlist.Add(copy);
-                    }
+                        newlist.Add(station.Copy(includeDeleted));
             }
 
-            return new List<Station>(newlist);
+            return newlist;
         }
 
         #endregion
@@ -282,7 +279,7 @@ namespace BrileDor.Inspector
         {
             // The address must be an absolute URI. It is used as both the first name and the first
             // server, and AutoRename is set on the station.
-            if (Uri.TryCreate(address, UriKind.Absolute, out var myUri))
+            if (Uri.TryCreate(address, UriKind.Absolute, out _))
             {
                 var station = new Station(address, "");
                 station.AutoRename = true;
