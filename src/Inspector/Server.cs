@@ -77,7 +77,7 @@ namespace BrileDor.Inspector
         private readonly object StatsStateLock = new object();
 
         /// <summary>
-        /// Used to flag a delete, this will be picked up by StationFinder.
+        /// Used to flag a delete, the sequence thread then deletes the server.
         /// </summary>
         [NonSerialized]
         private bool toDelete;
@@ -135,7 +135,7 @@ namespace BrileDor.Inspector
         #endregion
         #region Public Properties
         /// <summary>
-        /// Get a list of the hashtables used to store server state in the station finder's memory.
+        /// Get a list of the hashtables used to store server state from past polls.
         /// </summary>
         [XmlIgnore]
         public List<SerializableHashtable> HistoryList
@@ -466,7 +466,7 @@ namespace BrileDor.Inspector
         }
 
         /// <summary>
-        /// Used to remove the server (which will be observed by StationFinder).
+        /// Used to remove the server (which the sequence thread picks up).
         /// </summary>
         [XmlIgnore]
         public bool ToDelete

@@ -326,7 +326,7 @@ namespace BrileDor.Inspector
 
         private WebClientEx SetupLastFmRequest()
         {
-            // 10000 and 5000 are passed through as given; their meaning is set inside WebClientEx.
+            // A 10-second timeout and a 5-second read/write timeout, in milliseconds.
             return new WebClientEx(10000, 5000, true) {Headers = {{"User-Agent", UserAgent}}};
         }
 
