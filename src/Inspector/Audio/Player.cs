@@ -274,23 +274,23 @@ namespace BrileDor.Inspector.Audio
         {
             var libPath = GetLibPath();
 
-            Logger.Write(3, "Initializing BASS libs at path: {0}", libPath);
+            Logger.Write(Logger.DEBUG, "Initializing BASS libs at path: {0}", libPath);
 
             if (!Bass.LoadMe(libPath))
             {
-                Logger.Write(2, "BASS ERROR: Failed to Initialize {0}\\bass.dll", libPath);
+                Logger.Write(Logger.ERROR, "BASS ERROR: Failed to Initialize {0}\\bass.dll", libPath);
                 return false;
             }
 
             if (!BassOpus.LoadMe(libPath))
             {
-                Logger.Write(2, "BASS ERROR: Failed to Initialize {0}\\bassopus.dll", libPath);
+                Logger.Write(Logger.ERROR, "BASS ERROR: Failed to Initialize {0}\\bassopus.dll", libPath);
                 return false;
             }
 
             if (!BassWma.LoadMe(libPath))
             {
-                Logger.Write(2, "BASS ERROR: Failed to Initialize {0}\\basswma.dll", libPath);
+                Logger.Write(Logger.ERROR, "BASS ERROR: Failed to Initialize {0}\\basswma.dll", libPath);
                 return false;
             }
 
@@ -298,7 +298,7 @@ namespace BrileDor.Inspector.Audio
             // the folder.
             if (!BassAac.LoadMe(libPath + @"\bass_aac.dll"))
             {
-                Logger.Write(2, "BASS ERROR: LoadMe Failed to Initialize {0}\\bass_aac.dll", libPath);
+                Logger.Write(Logger.ERROR, "BASS ERROR: LoadMe Failed to Initialize {0}\\bass_aac.dll", libPath);
                 return false;
             }
 
@@ -322,7 +322,7 @@ namespace BrileDor.Inspector.Audio
 
             if (!Bass.BASS_Init(device, 44100, BASSInit.BASS_DEVICE_DEFAULT, Process.GetCurrentProcess().MainWindowHandle))
             {
-                Logger.Write(2, "BASS_Init: {0}", Bass.BASS_ErrorGetCode().ToString());
+                Logger.Write(Logger.ERROR, "BASS_Init: {0}", Bass.BASS_ErrorGetCode().ToString());
                 return false;
             }
 
@@ -348,7 +348,7 @@ namespace BrileDor.Inspector.Audio
                 if (d.IsInitialized)
                 {
                     Bass.BASS_SetDevice(i);
-                    if (Bass.BASS_Free()) Logger.Write(0, "Device {0} Freed.", d.name);
+                    if (Bass.BASS_Free()) Logger.Write(Logger.INFO, "Device {0} Freed.", d.name);
                 }
 
                 i++;
@@ -382,7 +382,7 @@ namespace BrileDor.Inspector.Audio
             var dir = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory;
             if (dir == null)
             {
-                Logger.Write("Failed to locate BASS library", 2, "");
+                Logger.Write("Failed to locate BASS library", Logger.ERROR, "");
                 return "";
             }
 
@@ -443,7 +443,7 @@ namespace BrileDor.Inspector.Audio
             {
                 // With a silent card the station is not marked as playing, so monitoring does not
                 // change its broadcasting status.
-                if (soundCardMode != 0 && playingStation != null)
+                if (soundCardMode != SOUNDCARD_SILENT && playingStation != null)
                 {
                     lock (playingStation)
                     {
@@ -484,7 +484,7 @@ namespace BrileDor.Inspector.Audio
                 // Stream didn't load
                 if (stream == 0)
                 {
-                    Logger.Write(2, "Stream error: {0} {1}", Bass.BASS_ErrorGetCode(), uri);
+                    Logger.Write(Logger.ERROR, "Stream error: {0} {1}", Bass.BASS_ErrorGetCode(), uri);
                     OnMetaCallback?.Invoke(PLAYER_STOPPED, string.Format("Could not connect to {0}", uri));
                     return false;
                 }
@@ -520,7 +520,7 @@ namespace BrileDor.Inspector.Audio
                 if (metaTags != null)
                     foreach (var str in metaTags)
                     {
-                        Logger.Write(3, "{0} meta tag found.", str);
+                        Logger.Write(Logger.DEBUG, "{0} meta tag found.", str);
                         OnMetaCallback?.Invoke(PLAYER_STREAM_HEADERS, str);
                     }
 
@@ -699,7 +699,7 @@ namespace BrileDor.Inspector.Audio
                 Logger.Write("Player Destroyed.");
                 Bass.BASS_StreamFree(stream);
 
-                if (soundCardMode != 0 && playingStation != null)
+                if (soundCardMode != SOUNDCARD_SILENT && playingStation != null)
                 {
                     lock (playingStation)
                     {
