@@ -378,7 +378,6 @@ namespace BrileDor.Inspector.Audio
         /// <returns>Directory containing the correct BASS Version for the current operating system.</returns>
         public static string GetLibPath()
         {
-            var is64Bit = Utils.Is64Bit;
             var dir = new FileInfo(Assembly.GetExecutingAssembly().Location).Directory;
             if (dir == null)
             {
@@ -386,7 +385,7 @@ namespace BrileDor.Inspector.Audio
                 return "";
             }
 
-            if (is64Bit == true)
+            if (Utils.Is64Bit)
                 return Path.Combine(dir.FullName, "x64");
 
             else
@@ -401,13 +400,13 @@ namespace BrileDor.Inspector.Audio
         {
             // The result only shows that no other thread held the lock at that moment; the lock is
             // released at once, so the state can change right after.
-            var isq = Monitor.TryEnter(_syncLock);
-            if (isq)
+            var acquired = Monitor.TryEnter(_syncLock);
+            if (acquired)
             {
                 Monitor.Exit(_syncLock);
             }
 
-            return isq;
+            return acquired;
         }
 
         public void InitiatePlay()
