@@ -178,17 +178,16 @@ namespace BrileDor.Inspector.Network
 
 				headerText += encoding.GetString(readBuf, 0, bytes);
 			}
-            string[] tmp = headerText.Split('\0');
-            headerText = string.Join("", tmp);
-            var posCrCn = headerText.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
-			if (posCrCn < 4)
+            headerText = string.Join("", headerText.Split('\0'));
+            var headerEnd = headerText.IndexOf("\r\n\r\n", StringComparison.Ordinal) + 4;
+			if (headerEnd < 4)
 				throw new WebException("Header was invalid");
 			StatusDescription = ProcessHeaders(out returnCode, encoding);
             
             audioStream.EndConnect(ar);
 
             // Seek the internal stream back to the end of the headers, and not a byte more.
-			localBuffer.Seek(posCrCn, SeekOrigin.Begin);
+			localBuffer.Seek(headerEnd, SeekOrigin.Begin);
 			if (!Int32.TryParse(webHeaders["Icy-MetaInt"], out metaInterval))
 				metaInterval = 0;
 			receivedBytes = 0;
@@ -224,11 +223,11 @@ namespace BrileDor.Inspector.Network
 			var cReader = new StreamReader(localBuffer, headerEncoding);
 
 			string tmp;
-			int butt = 0;
+			int lineIndex = 0;
 			while ((tmp = cReader.ReadLine()) != null)
 			{
-				byte[] lineBytes = butt < lines.Count ? lines[butt] : new byte[0];
-				butt++;
+				byte[] lineBytes = lineIndex < lines.Count ? lines[lineIndex] : new byte[0];
+				lineIndex++;
 				
 				// Blank line marks end of headers
 				if (tmp.Length == 0)
@@ -387,24 +386,23 @@ namespace BrileDor.Inspector.Network
 			MetaDataHitCount++;
 
             // Read length byte, mult 16 to expand
-			Byte[] _bmLen = new Byte[1];
-			AsyncRead(_bmLen, 0, 1);
-			metaLength = _bmLen[0];
+			Byte[] lengthByte = new Byte[1];
+			AsyncRead(lengthByte, 0, 1);
+			metaLength = lengthByte[0];
 
 			if (metaLength > 0)
 			{
 
                 // Read metadata, append till 16 bytes or EOF reached
 				metaInfo = new Byte[metaLength*16];
-				int offset = 0, tmp = 0;
+				int offset = 0;
 				do
 				{
 					int got = AsyncRead(metaInfo, offset, metaInfo.Length - offset);
 					if (got <= 0)
 						break;
-					tmp = offset + got;
-					offset = tmp;
-				} while (tmp < metaInfo.Length);
+					offset += got;
+				} while (offset < metaInfo.Length);
 
 				// Parse metadata
 				ParseMetaInfo();
