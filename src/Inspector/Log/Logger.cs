@@ -63,7 +63,7 @@ namespace BrileDor.Inspector.Log
         {
             try
             {
-                string fileName = Path.Combine(SPath(), "log.txt");
+                string fileName = Path.Combine(LogDirectory(), "log.txt");
                 bool exists = File.Exists(fileName);
                 tw = TextWriter.Synchronized(File.AppendText(fileName));
                 fileOpen = true;
@@ -96,7 +96,7 @@ namespace BrileDor.Inspector.Log
             StringBuilder sb = new StringBuilder();
             sb.AppendLine($"Initialization Time: {firstEventDate}");
             sb.AppendLine($"Log Generation Time: {DateTimeOffset.Now}");
-            sb.AppendLine("Log Directory: " + SPath());
+            sb.AppendLine("Log Directory: " + LogDirectory());
             sb.AppendLine("Session Store Path: " + Interface.CompanyDirectory);
             sb.AppendLine("Application Config Path: " + Interface.ProfileDirectory);
             sb.AppendLine("Default Session File Location: " + Interface.DefaultFilePath);
@@ -111,7 +111,7 @@ namespace BrileDor.Inspector.Log
         private static void LogService()
         {
             //Verify that log file isn't too large.
-            string fileName = Path.Combine(SPath(), "log.txt");
+            string fileName = Path.Combine(LogDirectory(), "log.txt");
             long maxSize = Properties.Settings.Default.maxLogFileSize;
             lock (_syncObject)
             {
@@ -164,7 +164,7 @@ namespace BrileDor.Inspector.Log
             }
         }
 
-        public static string SPath()
+        public static string LogDirectory()
         {
             return Interface.CompanyDirectory;
         }
