@@ -237,7 +237,7 @@ namespace BrileDor.UI.DetailTabs
                     ListViewItem serverListViewItem;
                     bool active;
                     string listeners;
-                    string defaultListeners;
+                    string typeIdentifier;
                     ServerType type;
                     float serverUptime;
                     // Values are read under the server's lock and the UI is updated afterwards, so
@@ -247,7 +247,7 @@ namespace BrileDor.UI.DetailTabs
                         serverListViewItem = GetServerListViewItem(server);
                         active = server.Active;
                         listeners = server.FormatedListeners;
-                        defaultListeners = server.ServerTypeIdentifier;
+                        typeIdentifier = server.ServerTypeIdentifier;
                         type = server.Type;
                         serverUptime = server.Uptime;
                     }
@@ -257,13 +257,13 @@ namespace BrileDor.UI.DetailTabs
 
                     string serverUptimeString = serverUptime.ToString("p");
                     int stationIconIndex = 0;
-                    if ((defaultListeners == "SHOUTCAST") && (type != null))
+                    if ((typeIdentifier == "SHOUTCAST") && (type != null))
                         stationIconIndex = 1;
-                    else if ((defaultListeners == "STEAMCAST") && (type != null))
+                    else if ((typeIdentifier == "STEAMCAST") && (type != null))
                         stationIconIndex = 2;
-                    else if ((defaultListeners == "ICECAST2") && (type != null))
+                    else if ((typeIdentifier == "ICECAST2") && (type != null))
                         stationIconIndex = 3;
-                    else if ((defaultListeners == "WINDOWSMEDIA") && (type != null))
+                    else if ((typeIdentifier == "WINDOWSMEDIA") && (type != null))
                         stationIconIndex = 4;
 
                     if (serverListViewItem.SubItems[1].Text != serverUptimeString)
@@ -584,9 +584,9 @@ namespace BrileDor.UI.DetailTabs
         /// </summary>
         public void CutSelectedServers()
         {
-            List<IServer> genericsServers = GetSelectedServers();
-            ClipboardHelper.PutServersOnClipboardAsUrls(genericsServers);
-            stationInst.Remove(genericsServers);
+            List<IServer> servers = GetSelectedServers();
+            ClipboardHelper.PutServersOnClipboardAsUrls(servers);
+            stationInst.Remove(servers);
         }
 
         private void cutToolStripMenuItem_Click(object sender, EventArgs e)
@@ -595,20 +595,20 @@ namespace BrileDor.UI.DetailTabs
         }
         public void CopySelectedServers()
         {
-            List<IServer> genericsServers = GetSelectedServers();
-            ClipboardHelper.PutServersOnClipboardAsUrls(genericsServers);
+            List<IServer> servers = GetSelectedServers();
+            ClipboardHelper.PutServersOnClipboardAsUrls(servers);
         }
         private List<IServer> GetSelectedServers()
         {
-            List<IServer> genericsServers = new List<IServer>();
+            List<IServer> servers = new List<IServer>();
             foreach (ListViewItem item in listViewServers.SelectedItems)
             {
                 if (item.Tag is IServer server)
                 {
-                    genericsServers.Add(server );
+                    servers.Add(server );
                 }
             }
-            return genericsServers;
+            return servers;
         }
 
         private void copyToolStripMenuItem_Click(object sender, EventArgs e)
@@ -771,7 +771,7 @@ namespace BrileDor.UI.DetailTabs
             }
             else
             {
-                List<IServer> genericsList = new List<IServer>();
+                List<IServer> selectedServers = new List<IServer>();
                 foreach (ListViewItem item in listViewServers.SelectedItems)
                 {
                     IServer tag = (IServer)item.Tag;
@@ -783,15 +783,15 @@ namespace BrileDor.UI.DetailTabs
                     }
                     else
                     {
-                        genericsList.Add(tag);
+                        selectedServers.Add(tag);
                     }
                 }
-                SelectServer?.Invoke(this, new StationServerListEventArgs(stationInst, genericsList.AsReadOnly()));
+                SelectServer?.Invoke(this, new StationServerListEventArgs(stationInst, selectedServers.AsReadOnly()));
                 // One server selected, and no row's address being typed, is asked for its admin
                 // login once the selection has settled (a dialog opened in here upsets the list).
-                if ((genericsList.Count == 1) && !lvwColumnSorter.PauseSort)
+                if ((selectedServers.Count == 1) && !lvwColumnSorter.PauseSort)
                 {
-                    BeginInvoke(new Action<IServer>(AskAdminLogin), genericsList[0]);
+                    BeginInvoke(new Action<IServer>(AskAdminLogin), selectedServers[0]);
                 }
             }
         }
