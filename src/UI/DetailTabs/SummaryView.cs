@@ -142,7 +142,7 @@ namespace BrileDor.UI.DetailTabs
                             new[]
                             {
                                 "Servers:",
-                                $"{$"{stationInst.GetActiveServersCount():#,0}"}/{$"{stationInst.ServerCount:#,0}"}"
+                                $"{stationInst.GetActiveServersCount():#,0}/{stationInst.ServerCount:#,0}"
                             },
                             itemDetails.Groups[0]));
 
@@ -252,7 +252,7 @@ namespace BrileDor.UI.DetailTabs
                 }
                 catch (Exception e)
                 {
-                    Inspector.Log.Logger.Write(e, 2);
+                    Inspector.Log.Logger.Write(e, Inspector.Log.Logger.ERROR);
                 }
                 return;
             }
@@ -323,11 +323,11 @@ namespace BrileDor.UI.DetailTabs
                     item.SubItems[1].Text = listeners;
                 }
                 else if (item.Text.Equals("Servers:") &&
-                         item.SubItems[1].Text != $"{$"{serverCount:#,0}"}")
+                         item.SubItems[1].Text != $"{serverCount:#,0}")
                 {
                     // The comparison above checks against the total alone, while the text written
                     // here is "active/total", so this line runs again on every update.
-                    item.SubItems[1].Text = $"{$"{activeServerCount:#,0}"}/{$"{serverCount:#,0}"}";
+                    item.SubItems[1].Text = $"{activeServerCount:#,0}/{serverCount:#,0}";
                 }
             }
 
@@ -404,7 +404,7 @@ namespace BrileDor.UI.DetailTabs
                 try
                 {
                     // Set the dimmensions of the picture box.
-                    float aspectRatio = (float)pictureAlbumArt.Width / (float)albumCover.Width;
+                    float aspectRatio = (float)pictureAlbumArt.Width / albumCover.Width;
                     // The picture keeps the cover's aspect ratio at the current box width. For
                     // example, a 158-wide box and a 500x400 cover give 158/500 = 0.316, so the
                     // height is 126.
@@ -424,7 +424,7 @@ namespace BrileDor.UI.DetailTabs
                     ShowAlbumPicture(false);
 
                     // Log this error.
-                    Inspector.Log.Logger.Write(e, 1);
+                    Inspector.Log.Logger.Write(e, Inspector.Log.Logger.WARNING);
                 }
             }
             else

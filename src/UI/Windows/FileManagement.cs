@@ -36,7 +36,7 @@ namespace BrileDor.UI.Windows
             }
             catch (Exception ex)
             {
-                Inspector.Log.Logger.Write(ex, 2);
+                Inspector.Log.Logger.Write(ex, Inspector.Log.Logger.ERROR);
                 MessageBox.Show($"{ex.Message}{Environment.NewLine}{ex.InnerException}{Environment.NewLine}Save File Error");
             }
         }
