@@ -52,21 +52,21 @@ namespace BrileDor.UI.Options
 
             foreach (ListViewItem cond in listCondtions.Items)
             {
-                if (cond.Text.ToString() == "Listener Count Change")
+                if (cond.Text == "Listener Count Change")
                 {
-                    cond.Checked = notifier.conditions[3];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.ListenerCountChange];
                 }
                 else if (cond.Text == "Track Title Change")
                 {
-                    cond.Checked = notifier.conditions[2];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.TrackTitleChange];
                 }
                 else if (cond.Text == "Station Status Change")
                 {
-                    cond.Checked = notifier.conditions[1];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.StationStatusChange];
                 }
                 else if (cond.Text == "Server Status Change")
                 {
-                    cond.Checked = notifier.conditions[0];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.ServerStatusChange];
                 }
             }
 
@@ -112,25 +112,25 @@ namespace BrileDor.UI.Options
 
             foreach (ListViewItem cond in listCondtions.Items)
             {
-                if (cond.Text.ToString() == "Listener Count Change")
+                if (cond.Text == "Listener Count Change")
                 {
-                    cond.Checked = notifier.conditions[3];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.ListenerCountChange];
                 }
                 else if (cond.Text == "Track Title Change")
                 {
-                    cond.Checked = notifier.conditions[2];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.TrackTitleChange];
                 }
                 else if (cond.Text == "Station Status Change")
                 {
-                    cond.Checked = notifier.conditions[1];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.StationStatusChange];
                 }
                 else if (cond.Text == "Server Status Change")
                 {
-                    cond.Checked = notifier.conditions[0];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.ServerStatusChange];
                 }
                 else if (cond.Text == "Audio Check Result Change")
                 {
-                    cond.Checked = notifier.conditions[4];
+                    cond.Checked = notifier.conditions[(int)Notifiers.Notifier.Conditions.AirCheckTrigger];
                 }
             }
 
@@ -143,7 +143,7 @@ namespace BrileDor.UI.Options
         {
             get
             {
-                return _notifytype_pages as System.Collections.IList;
+                return _notifytype_pages;
             }
         }
 
@@ -309,23 +309,23 @@ namespace BrileDor.UI.Options
                 {
                     if (condition.Text == "Listener Count Change")
                     {
-                        notifier.conditions[3] = condition.Checked;
+                        notifier.conditions[(int)Notifiers.Notifier.Conditions.ListenerCountChange] = condition.Checked;
                     }
                     else if (condition.Text == "Track Title Change")
                     {
-                        notifier.conditions[2] = condition.Checked;
+                        notifier.conditions[(int)Notifiers.Notifier.Conditions.TrackTitleChange] = condition.Checked;
                     }
                     else if (condition.Text == "Station Status Change")
                     {
-                        notifier.conditions[1] = condition.Checked;
+                        notifier.conditions[(int)Notifiers.Notifier.Conditions.StationStatusChange] = condition.Checked;
                     }
                     else if (condition.Text == "Server Status Change")
                     {
-                        notifier.conditions[0] = condition.Checked;
+                        notifier.conditions[(int)Notifiers.Notifier.Conditions.ServerStatusChange] = condition.Checked;
                     }
                     else if (condition.Text == "Audio Check Result Change")
                     {
-                        notifier.conditions[4] = condition.Checked;
+                        notifier.conditions[(int)Notifiers.Notifier.Conditions.AirCheckTrigger] = condition.Checked;
                     }
 
                     if (!isok)
