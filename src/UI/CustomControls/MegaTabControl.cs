@@ -120,7 +120,7 @@ namespace BrileDor.UI.CustomControls
                 if (Focused || SelectedWindow == null || this.DesignMode)
                     return (MegaTabPage)base.SelectedTab;
                 else
-                    return ((MegaTabPage)SelectedWindow.SelectedTab);
+                    return SelectedWindow.SelectedTab;
             }
             set { SelectTab(value); }
         }
@@ -137,8 +137,8 @@ namespace BrileDor.UI.CustomControls
 
                 if (value != null)
                 {
-                    OnSelected(new TabControlEventArgs(((TabPage)value.SelectedTab), -1, TabControlAction.Selected));
-                    OnSelectedIndexChanged(new TabControlEventArgs(((TabPage)SelectedTab), -1, TabControlAction.Selected));
+                    OnSelected(new TabControlEventArgs(value.SelectedTab, -1, TabControlAction.Selected));
+                    OnSelectedIndexChanged(new TabControlEventArgs(SelectedTab, -1, TabControlAction.Selected));
                 }
                 else
                 {
@@ -146,8 +146,8 @@ namespace BrileDor.UI.CustomControls
                     // focus. This assumes Parent is set.
                     if (Parent.Focused)
                     {
-                        OnSelected(new TabControlEventArgs(((TabPage)SelectedTab), -1, TabControlAction.Selected));
-                        OnSelectedIndexChanged(new TabControlEventArgs(((TabPage)SelectedTab), -1, TabControlAction.Selected));
+                        OnSelected(new TabControlEventArgs(SelectedTab, -1, TabControlAction.Selected));
+                        OnSelectedIndexChanged(new TabControlEventArgs(SelectedTab, -1, TabControlAction.Selected));
                     }
                 }
             }
@@ -595,9 +595,8 @@ namespace BrileDor.UI.CustomControls
         /// </summary>
         private void DrawTabContent(Graphics graphics, int id)
         {
-            // Despite its name, isSelected is true only when the selected tab is also closeable,
-            // and it gates drawing the X.
-            bool isSelected = (id == SelectedIndex) && ((MegaTabPage)TabPages[id]).IsCloseable;
+            // True only when the selected tab is also closeable; it gates drawing the X.
+            bool selectedCloseable = (id == SelectedIndex) && ((MegaTabPage)TabPages[id]).IsCloseable;
             bool isRotated = Alignment >= TabAlignment.Left;
 
             // get the tab image
@@ -664,7 +663,7 @@ namespace BrileDor.UI.CustomControls
 
                     #region paint close button
                     // optionally draw an x button
-                    if (isSelected && Closeable)
+                    if (selectedCloseable && Closeable)
                     {
                         // A band of 20 pixels that fades into ActiveTabColor, followed by a solid
                         // 10 pixels, so long text fades out under the close button instead of
@@ -1203,8 +1202,8 @@ namespace BrileDor.UI.CustomControls
                     if (f.SelectedTab == selectedTab)
                     {
                         f.BringToFront();
-                        OnSelected(new TabControlEventArgs(((TabPage)f.SelectedTab), -1, TabControlAction.Selected));
-                        OnSelectedIndexChanged(new TabControlEventArgs(((TabPage)f.SelectedTab), -1, TabControlAction.Selected));
+                        OnSelected(new TabControlEventArgs(f.SelectedTab, -1, TabControlAction.Selected));
+                        OnSelectedIndexChanged(new TabControlEventArgs(f.SelectedTab, -1, TabControlAction.Selected));
                     }
                 }
             }
