@@ -32,7 +32,7 @@ namespace BrileDor.UI.DetailTabs
         /// Requires a tab page whose first control is a DetachableTabUserControl, and a parent
         /// chain that reaches an InspectorForm.
         /// </summary>
-        public ControlForm(MegaTabControl parent, MegaTabPage tabControl)
+        public ControlForm(MegaTabControl parent, MegaTabPage page)
         {
             InitializeComponent();
             panelBackground.SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint |
@@ -52,23 +52,23 @@ namespace BrileDor.UI.DetailTabs
                     Owner = (Form)candidate;
             }
 
-            if (tabControl.Controls.Count > 0 && tabControl.Controls[0] != null)
-                control = (DetachableTabUserControl)tabControl.Controls[0];
+            if (page.Controls.Count > 0 && page.Controls[0] != null)
+                control = (DetachableTabUserControl)page.Controls[0];
 
             if (control != null)
             {
-                Text = tabControl.Text;
-                Tag = tabControl.Tag;
+                Text = page.Text;
+                Tag = page.Tag;
 
                 panelBackground.BackColor = parent.ActiveTabColor;
                 inactivePanelColor = parent.InactiveTabColor;
                 // A high-resolution image is only drawn in the title bar. The window icon is set
                 // only from the image list.
-                if (tabControl.HiResImage != null)
-                    imIcon = tabControl.HiResImage;
-                else if (tabControl.ImageIndex >= 0)
+                if (page.HiResImage != null)
+                    imIcon = page.HiResImage;
+                else if (page.ImageIndex >= 0)
                 {
-                    imIcon = parent.ImageList.Images[tabControl.ImageIndex];
+                    imIcon = parent.ImageList.Images[page.ImageIndex];
                     Icon = Icon.FromHandle(new Bitmap(imIcon).GetHicon());
                 }
                 else
@@ -76,7 +76,7 @@ namespace BrileDor.UI.DetailTabs
                     Icon = null;
                     imIcon = null;
                 }
-                this.tabPage = tabControl;
+                this.tabPage = page;
                 this.tabPage.TabIconUpdated += DoIconUpdate;
             }
             else
