@@ -245,7 +245,7 @@ namespace BrileDor.UI.DetailTabs
         using (Pen redline = new Pen(Color.Red))
         using (Pen fore = new Pen(ForeColor))
         using (Pen red = new Pen(Color.Red))
-        using (Pen trackFlipper = new Pen(Color.FromArgb(0x33, 0xff, 00)))
+        using (Pen green = new Pen(Color.FromArgb(0x33, 0xff, 00)))
         {
           Pen trackLine = null;
 
@@ -496,7 +496,7 @@ namespace BrileDor.UI.DetailTabs
                   // Green means the newer sample is higher than the older one, red means it is
                   // lower, and the fore colour means no change.
                   graph.DrawLine(
-                  current.Listeners > HistoryWorkList[h].Listeners ? trackFlipper :
+                  current.Listeners > HistoryWorkList[h].Listeners ? green :
                                   current.Listeners < HistoryWorkList[h].Listeners ? red : fore,
                                   jointPoints[2], jointPoints[3]);
 
