@@ -207,11 +207,9 @@ namespace BrileDor.UI.Windows
 
         private static void DropStations(DragEventArgs e, IStation stationInst, string[] formats)
         {
-            var stationIDs = "StationUniqueIdentifiers";
-
             // When the drop carries no server list, an empty list makes DoStationMoves merge whole
             // stations.
-            List<string> guidStream = (List<string>)e.Data.GetData(stationIDs);
+            List<string> stationIds = (List<string>)e.Data.GetData("StationUniqueIdentifiers");
             List<string> serverList;
             if (formats.Contains("StreamServers"))
             {
@@ -222,19 +220,19 @@ namespace BrileDor.UI.Windows
                 serverList = new List<string>();
             }
             // Null or empty identifier lists end the drop without any change.
-            if (guidStream != null && guidStream.Count > 0)
+            if (stationIds != null && stationIds.Count > 0)
             {
-                List<IStation> stationSrcs = RetrieveSourceStations(guidStream);
+                List<IStation> stationSrcs = RetrieveSourceStations(stationIds);
                 // A station dropped onto itself is left as it is.
                 stationSrcs.Remove(stationInst);
                 DoStationMoves(stationInst, serverList, stationSrcs);
             }
         }
 
-        private static List<IStation> RetrieveSourceStations(List<string> guidStream)
+        private static List<IStation> RetrieveSourceStations(List<string> stationIds)
         {
             List<IStation> stationSrcs = new List<IStation>();
-            foreach (var UID in guidStream)
+            foreach (var UID in stationIds)
             {
                 // Identifiers with no matching station are skipped, so the source list can be
                 // shorter than the identifier list.
