@@ -10,16 +10,16 @@ namespace BrileDor.Graph
 
         public static Image BuildChart(int width, int height, float percentage, bool invert = false)
         {
-            Color backColor = Color.FromArgb(0, 153, 153);
-            Color frontColor = Color.FromArgb(0, 51, 51);
+            Color frontColor = Color.FromArgb(0, 153, 153);
+            Color backColor = Color.FromArgb(0, 51, 51);
 
             // Each call allocates a new bitmap that the caller receives and owns; the static field
             // is only overwritten.
             mBuffer = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppPArgb);
 
-            using (Brush brushArcBack = new SolidBrush(frontColor))
+            using (Brush brushArcBack = new SolidBrush(backColor))
             {
-                using (Brush brushArcFront = new SolidBrush(backColor))
+                using (Brush brushArcFront = new SolidBrush(frontColor))
                 {
                     using (Graphics g = Graphics.FromImage(mBuffer))
                     {
