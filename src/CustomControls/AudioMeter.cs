@@ -236,11 +236,7 @@ namespace BrileDor.CustomControls
             if (RawLevel == 32768)
                 return numLED; //Max, slight optimization
 
-            double converted = 0; //temp variable for the converted value
-
-            converted = Convert.ToInt32(Math.Ceiling((numLED - 1) * percent));
-
-            return Convert.ToInt32(Math.Ceiling(converted));
+            return Convert.ToInt32(Math.Ceiling((numLED - 1) * percent));
         }
 
         /// <summary>
