@@ -436,21 +436,21 @@ namespace BrileDor.Webserver
         }
 
         private Image resizeImage(Image inImage, Size size) {
-            using (Image oInImg = new Bitmap(inImage)) {
-                int originalWidth = oInImg.Width;
-                int originalHeight = oInImg.Height;
+            using (Image image = new Bitmap(inImage)) {
+                int originalWidth = image.Width;
+                int originalHeight = image.Height;
                 float nPercentW = ((float)size.Width / (float)originalWidth);
                 float nPercentH = ((float)size.Height / (float)originalHeight);
                 float nPercent = nPercentH < nPercentW ? nPercentH : nPercentW;
 
                 int destWidth = (int)(originalWidth * nPercent);
                 int destHeight = (int)(originalHeight * nPercent);
-                Bitmap recoloredImage = new Bitmap(destWidth, destHeight);
-                using (Graphics gfx = Graphics.FromImage((Image)recoloredImage)) {
+                Bitmap resizedImage = new Bitmap(destWidth, destHeight);
+                using (Graphics gfx = Graphics.FromImage(resizedImage)) {
                     gfx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                    gfx.DrawImage(oInImg, 0, 0, destWidth, destHeight);
+                    gfx.DrawImage(image, 0, 0, destWidth, destHeight);
                 }
-                return recoloredImage;
+                return resizedImage;
             }
         }
     }

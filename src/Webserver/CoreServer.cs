@@ -562,13 +562,13 @@ namespace BrileDor.Webserver
                 int destHeight = (int)(sourceHeight * nPercent);
 
                 Bitmap b = new Bitmap(destWidth, destHeight);
-                using (Graphics g = Graphics.FromImage((Image)b))
+                using (Graphics g = Graphics.FromImage(b))
                 {
                     g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.DrawImage(image, 0, 0, destWidth, destHeight);
                 }
 
-                return (Image)b;
+                return b;
             }
         }
     }
