@@ -81,8 +81,8 @@ namespace BrileDor.Notifiers
         public override string ToString()
         {
             int i;
-            List<IServer> l;
-            string tempTrack;
+            List<IServer> servers;
+            string previousTrack;
             HistoryItem[] items;
 
             // Station fields are read under the station lock so the name, track, counters and
@@ -202,9 +202,9 @@ namespace BrileDor.Notifiers
             // while its fields are read.
             lock (station)
             {
-                l = station.GetServerListCopy(false);
+                servers = station.GetServerListCopy(false);
             }
-            foreach (IServer s in l)
+            foreach (IServer s in servers)
             {
                 lock (s)
                 {
@@ -237,7 +237,7 @@ namespace BrileDor.Notifiers
             // list gets the highest number. Consecutive items with the same Track text share one
             // number and only the first of them fills it.
             i = station.TrackCount - 1;
-            tempTrack = "";
+            previousTrack = "";
             lock (station)
             {
                 items = station.GetHistoryListCopy();
@@ -246,9 +246,9 @@ namespace BrileDor.Notifiers
             {
                 // A repeated track right after itself is skipped and does not use up a number; the
                 // same track further on, after a different one, does.
-                if (item.Track.Track != tempTrack)
+                if (item.Track.Track != previousTrack)
                 {
-                    tempTrack = item.Track.Track;
+                    previousTrack = item.Track.Track;
 
                     output = output.Replace("%_STATION_HISTORY_" + i + "_DATE_%", Escape(item.EntryDate.ToString(CultureInfo.CurrentCulture)));
                     output = output.Replace("%_STATION_HISTORY_" + i + "_DATE_LONG_TIME_%", Escape(item.EntryDate.ToLongTimeString()));
