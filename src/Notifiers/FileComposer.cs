@@ -100,7 +100,7 @@ namespace BrileDor.Notifiers
                 data = this.composerData;
             }
 
-            // Any escape mode other than "Double", including "Char Before", becomes CharBefore.
+            // Any escape mode other than "Double", including "Char Before", becomes Before.
             string compiled = new Templatizer(station, data.payload)
             {
                 EscapeSearch = data.escapeSearch,
