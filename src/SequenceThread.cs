@@ -39,7 +39,7 @@ namespace BrileDor
         public static UpdateStateEvent OnUpdateState;
         public static StatusCompleteEvent OnStatusComplete;
         public static AccountSyncCompleteEvent OnAccountSyncComplete;
-        public static UpdateServerEvent OnUpateServer;
+        public static UpdateServerEvent OnUpdateServer;
 
         public static bool Started { get { return workerThreadStarted; } }
         public static bool Running { get { return !workerThreadBlocked && workerThreadStarted; } }
@@ -125,7 +125,7 @@ namespace BrileDor
         }
         public static void UpdateWorkerServer(Station station, Server server)
         {
-            if (OnUpateServer != null) { OnUpateServer(station, server); }
+            if (OnUpdateServer != null) { OnUpdateServer(station, server); }
         }
         static void updateState(string message, int progress = -1)
         {
@@ -468,7 +468,7 @@ namespace BrileDor
                 
 
                 // fire event
-                if (changed && OnUpateServer != null) { OnUpateServer(station, server); }
+                if (changed && OnUpdateServer != null) { OnUpdateServer(station, server); }
 
                 lock (station)
                 {

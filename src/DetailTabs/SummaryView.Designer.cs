@@ -6,7 +6,7 @@ namespace BrileDor.DetailTabs
 
 		protected override void Dispose(bool disposing)
 		{
-			SequenceThread.OnUpateServer -= this.UpdateServer;
+			SequenceThread.OnUpdateServer -= this.UpdateServer;
 			if (disposing && (components != null))
 			{
 				components.Dispose();

@@ -48,14 +48,14 @@ namespace BrileDor.DetailTabs
 			if (this.stationInst != null)
 			{
 				// Unsubscribe before switching stations so UpdateServer is never attached twice.
-				SequenceThread.OnUpateServer -= this.UpdateServer;
+				SequenceThread.OnUpdateServer -= this.UpdateServer;
 			}
 			this.stationInst = station;
 			if (this.stationInst == null)
 				return false;
 			this.stationInst = station;
 			this.serverInst = server;
-			SequenceThread.OnUpateServer += this.UpdateServer;
+			SequenceThread.OnUpdateServer += this.UpdateServer;
 			if (server == null)
 			{
 				itemDetails.Groups.Add(new ListViewGroup("Station Details", HorizontalAlignment.Center));

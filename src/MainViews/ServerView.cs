@@ -181,7 +181,7 @@ namespace BrileDor.MainViews {
                 lock (stationInst) {
                     stationInst.page = null;
                     stationInst.OnServerChange -= UpdateStationStatus;
-                    SequenceThread.OnUpateServer -= UpdateInterface;
+                    SequenceThread.OnUpdateServer -= UpdateInterface;
                 }
             }
             if (disposing && (components != null)) {
@@ -200,11 +200,11 @@ namespace BrileDor.MainViews {
             lock (stationInst) {
                 if (this.stationInst != null) {
                     this.stationInst.OnServerChange -= UpdateStationStatus;
-                    SequenceThread.OnUpateServer -= UpdateInterface;
+                    SequenceThread.OnUpdateServer -= UpdateInterface;
                 }
                 this.stationInst = stationInst;
                 this.stationInst.OnServerChange += UpdateStationStatus;
-                SequenceThread.OnUpateServer += UpdateInterface;
+                SequenceThread.OnUpdateServer += UpdateInterface;
             }
             // The list is filled only once its columns exist, since every item relies on subitems
             // 1 and 2.
