@@ -441,7 +441,7 @@ namespace BrileDor
                 // we can do other custom checks.
                 Station station = info.station;
                 // do the same above, with the server.
-                Server server = (Server)info.server;
+                Server server = info.server;
 
                 lock (station)
                 {
