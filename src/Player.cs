@@ -85,7 +85,7 @@ namespace BrileDor
         /// <summary>
         ///     An identifier for the BASS AAC plugin to play AAC streams.
         /// </summary>
-        private static int wmaPluginHandle;
+        private static int aacPluginHandle;
 
         /// <summary>
         ///     Public status of playback and allocated references.
@@ -332,8 +332,8 @@ namespace BrileDor
 
             // bass_aac.dll is loaded as a BASS plugin, so BASS_StreamCreateURL can already decode
             // AAC; the handle is kept to free it in FreeBassLibraries.
-            wmaPluginHandle = BASS_PluginLoad(libPath + "\\bass_aac.dll");
-            if (wmaPluginHandle == 0)
+            aacPluginHandle = BASS_PluginLoad(libPath + "\\bass_aac.dll");
+            if (aacPluginHandle == 0)
             {
                 Logger.Write("BASS ERROR: Failed to Initialize {0}\\bass_aac.dll", libPath);
                 return false;
@@ -386,7 +386,7 @@ namespace BrileDor
 
             BassAac.FreeMe();
             BassWma.FreeMe();
-            BASS_PluginFree(wmaPluginHandle);
+            BASS_PluginFree(aacPluginHandle);
             BassOpus.FreeMe();
             Bass.FreeMe();
             // Clearing the flag lets the next Initialize load the libraries again after a full
