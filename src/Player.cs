@@ -354,7 +354,7 @@ namespace BrileDor
             // so a failure here still leaves them loaded and IsInitialized false.
             if (!BASS_Init(-1, 44100, BASSInit.BASS_DEVICE_DEFAULT, System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle))
             {
-                Logger.Write(2, "BASS_Init: " + BASS_ErrorGetCode(), "");
+                Logger.Write(Logger.ERROR, "BASS_Init: " + BASS_ErrorGetCode(), "");
                 return false;
             }
 
@@ -553,7 +553,7 @@ namespace BrileDor
                 }
 
                 //or fail:
-                Logger.Write(2, "Stream error: {0} {1}", BASS_ErrorGetCode(), uri);
+                Logger.Write(Logger.ERROR, "Stream error: {0} {1}", BASS_ErrorGetCode(), uri);
 
                 //and return false
                 return false;

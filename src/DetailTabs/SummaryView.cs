@@ -160,7 +160,7 @@ namespace BrileDor.DetailTabs
 				catch (ArgumentException e)
 				{
 					ShowAlbumPicture(false);
-					Logger.Write(1, e);
+					Logger.Write(Logger.WARNING, e);
 				}
 			}
 			else
