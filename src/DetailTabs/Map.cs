@@ -52,13 +52,13 @@ namespace BrileDor.DetailTabs
                     // the status label to show a reinstall message.
                     vectorLayer.DataSource = new ShapeFile("maps\\world_adm0.shp", true);
 
-                    var greeceStyle = new VectorStyle();
-                    greeceStyle.Fill = new SolidBrush(Color.FromArgb(0, 153, 153));
-                    var themes = new Dictionary<string, IStyle> { { "GREECE", greeceStyle } };
+                    var countryStyle = new VectorStyle();
+                    countryStyle.Fill = new SolidBrush(Color.FromArgb(0, 153, 153));
+                    var themes = new Dictionary<string, IStyle> { { "GREECE", countryStyle } };
                     // Only features whose NAME is exactly "GREECE" match the dictionary key, but
                     // the same style is also the default, so every country is drawn with this
                     // fill.
-                    vectorLayer.Theme = new SharpMap.Rendering.Thematics.UniqueValuesTheme<string>("NAME", themes, greeceStyle);
+                    vectorLayer.Theme = new SharpMap.Rendering.Thematics.UniqueValuesTheme<string>("NAME", themes, countryStyle);
 
                     mapBox1.Map.Layers.Add(vectorLayer);
 
