@@ -93,8 +93,8 @@ namespace BrileDor.Graph
             int listeners = 0;
             Station[] stations = StationList.GetStationListCopy(false);
             double startP = DateTime.Now.AddSeconds(Properties.Settings.Default.timeRange*-1).ToOADate();
-            string firstSeries = "";
-            Series localC = null;
+            string lastSeriesId = "";
+            Series lastUpdatedSeries = null;
             double endP = DateTime.Now.ToOADate();
             foreach (Station station in stations)
             {
@@ -118,7 +118,7 @@ namespace BrileDor.Graph
                     {
                         serie.LegendText = stationName;
                     }
-                    localC = serie;
+                    lastUpdatedSeries = serie;
                 }
                 catch (ArgumentException) {
                     serie = chart1.Series.Add(id);
@@ -128,9 +128,9 @@ namespace BrileDor.Graph
                     serie.YValueType = ChartValueType.Int32;
                     serie.ChartType = SeriesChartType.StackedArea;
                     //A new series is padded with zeros so it spans the same time range as the existing ones.
-                    if(localC != null && localC.Points.Count > 0)
+                    if(lastUpdatedSeries != null && lastUpdatedSeries.Points.Count > 0)
                     {
-                        foreach(DataPoint point in localC.Points)
+                        foreach(DataPoint point in lastUpdatedSeries.Points)
                         {
                             serie.Points.AddXY(point.XValue, 0);
                         }
@@ -147,14 +147,14 @@ namespace BrileDor.Graph
                 {
                     serie.Points.RemoveAt(0);
                 }
-                firstSeries = id;
+                lastSeriesId = id;
                 #endregion
             }
-            if (!String.IsNullOrEmpty(firstSeries))
+            if (!String.IsNullOrEmpty(lastSeriesId))
             {
                 // Every station series shares the same timestamps, so the last station processed
                 // gives the window start for all of them.
-                chart1.ChartAreas[0].AxisX.Minimum = chart1.Series[firstSeries].Points[0].XValue;
+                chart1.ChartAreas[0].AxisX.Minimum = chart1.Series[lastSeriesId].Points[0].XValue;
             }
             var axis = chart1.ChartAreas[0].AxisX;
             // This simplifies to Minimum + timeRange. For example, with timeRange 3600 the axis
@@ -162,7 +162,7 @@ namespace BrileDor.Graph
             // history fills the window.
             axis.Maximum = DateTime.Now.AddSeconds(Properties.Settings.Default.timeRange).ToOADate() - (DateTime.Now.ToOADate() - chart1.ChartAreas[0].AxisX.Minimum);
             //remove graphs that no longer exist
-            List<Series> finalError = new List<Series>();
+            List<Series> removeSeries = new List<Series>();
             foreach (Series serie in chart1.Series)
             {
                 // Skips the designer's empty "Listeners" series and the pie, so only per-station
@@ -181,11 +181,11 @@ namespace BrileDor.Graph
                     }
                     if (!found)
                     {
-                        finalError.Add(serie);
+                        removeSeries.Add(serie);
                     }
                 }
             }
-            foreach (Series serie in finalError)
+            foreach (Series serie in removeSeries)
             {
                 chart1.Series.Remove(serie);
             }
