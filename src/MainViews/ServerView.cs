@@ -361,11 +361,11 @@ namespace BrileDor.MainViews {
         /// </summary>
         private void listViewServers_AfterLabelEdit(object sender, LabelEditEventArgs e) {
             lvwColumnSorter.PauseSort = false;
-            Server sin = stationInst.GetServerBylvItem(listViewServers.Items[e.Item]);
+            Server serverToBeEdited = stationInst.GetServerBylvItem(listViewServers.Items[e.Item]);
 
             string new_val = e.Label;
-            if ((e.Label != null) && (e.Label != string.Empty) && (sin != null)) {
-                if ((sin == null) && (e.Label == null)) {
+            if ((e.Label != null) && (e.Label != string.Empty) && (serverToBeEdited != null)) {
+                if ((serverToBeEdited == null) && (e.Label == null)) {
                     new_val = listViewServers.Items[e.Item].Text;
                 }
 
@@ -377,16 +377,16 @@ namespace BrileDor.MainViews {
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     e.CancelEdit = true;
                 } else {
-                    Server sin2 = stationInst.GetServerByAddress(new_val);
+                    Server existingServer = stationInst.GetServerByAddress(new_val);
                     // Renaming a server to its own address is allowed. Any other server already
                     // holding that address blocks the edit.
-                    if ((sin2 != null) && (sin2 != sin)) {
+                    if ((existingServer != null) && (existingServer != serverToBeEdited)) {
                         MessageBox.Show(this, String.Format("Server {0} already exists.", new_val),
                             "Duplicate Server Detected",
                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                         e.CancelEdit = true;
                     } else {
-                        sin.uri = new_val;
+                        serverToBeEdited.uri = new_val;
                         Interface.SaveFile(null, null);
                     }
                 }
