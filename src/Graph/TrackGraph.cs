@@ -109,7 +109,7 @@ namespace BrileDor.Graph
                 // other. Painting then works only on this copy.
                 lock (StationInstance)
                 {
-                    this.HistoryWorkList = (HistoryItem[])StationInstance.GetHistoryListCopy();
+                    this.HistoryWorkList = StationInstance.GetHistoryListCopy();
                     this.trackCount = StationInstance.TrackCount;
                 }
             }
@@ -147,7 +147,7 @@ namespace BrileDor.Graph
             {
                 if (StationInstance != null)
                 {
-                    this.HistoryWorkList = (HistoryItem[])StationInstance.GetHistoryListCopy();
+                    this.HistoryWorkList = StationInstance.GetHistoryListCopy();
                     this.trackCount = StationInstance.TrackCount;
                     this.Refresh();
                 }
@@ -168,7 +168,7 @@ namespace BrileDor.Graph
                 // Walks the rows that fit on screen, from the bottom row upward, starting at the
                 // history entry under the current scroll position. invertedScrollValueY is zero or
                 // negative, so scrolling up moves s back toward older entries.
-                for (int i = (int)(this.ClientSize.Height) / LineHeight - 1, s = (this.HistoryWorkList.Length - 1 + invertedScrollValueY() / LineHeight); s >= 0 && i > 0; i--, s--)
+                for (int i = this.ClientSize.Height / LineHeight - 1, s = (this.HistoryWorkList.Length - 1 + invertedScrollValueY() / LineHeight); s >= 0 && i > 0; i--, s--)
                 {
 
                     if (this.HistoryWorkList[s].Listeners < retVal)
@@ -202,7 +202,7 @@ namespace BrileDor.Graph
             UInt32 retVal = 0;
             if (this.HistoryWorkList.Length > 0)
             {
-                for (int i = (int)(this.ClientSize.Height) / LineHeight - 1, s = (this.HistoryWorkList.Length - 1 + invertedScrollValueY() / LineHeight); s >= 0 && i > 0; i--, s--)
+                for (int i = this.ClientSize.Height / LineHeight - 1, s = (this.HistoryWorkList.Length - 1 + invertedScrollValueY() / LineHeight); s >= 0 && i > 0; i--, s--)
                 {
                     if (this.HistoryWorkList[s].Listeners > retVal)
                     {
@@ -334,11 +334,11 @@ namespace BrileDor.Graph
                                                 if (differential * 5 > this.ClientSize.Width / 1.5)
                                                 {
                                                     
-                                                    UnitWidth = (UInt32)3;
+                                                    UnitWidth = 3;
                                                 }
                                                 else if (differential * LineHeight > this.ClientSize.Width / 1.5)
                                                 {
-                                                    UnitWidth = (UInt32)5;
+                                                    UnitWidth = 5;
                                                 }
                                                 else
                                                 {
@@ -371,7 +371,7 @@ namespace BrileDor.Graph
                                                 }
 
                                                 //element [0]
-                                                lastHistoryObject = (HistoryItem)HistoryWorkList.Last();
+                                                lastHistoryObject = HistoryWorkList.Last();
                                                 // The reference entry is given an empty track name
                                                 // so that the first drawn row always counts as a
                                                 // track change and gets its band and label.
@@ -411,7 +411,7 @@ namespace BrileDor.Graph
 
                                                 if (lastHistoryIndex != HistoryWorkList.Length - 1)
                                                 {
-                                                    lastHistoryObject = (HistoryItem)HistoryWorkList[lastHistoryIndex];
+                                                    lastHistoryObject = HistoryWorkList[lastHistoryIndex];
                                                     lastHistoryObject.Track = new TrackInfo("");
                                                 }
                                                 
@@ -460,7 +460,7 @@ namespace BrileDor.Graph
                                                                     // by the modulo.
                                                                     trackPen = new Pen(this.TrackColors[(activeTrackLine-- % this.TrackColors.Count)],LineHeight);
                                                                     
-                                                            		dc.DrawLine(trackPen, new Point((int)(graphMargin ), j-LineHeight/2), new Point ((int)(this.ClientSize.Width),j-LineHeight/2));
+                                                            		dc.DrawLine(trackPen, new Point(graphMargin, j-LineHeight/2), new Point (this.ClientSize.Width,j-LineHeight/2));
                                                                 
                                                                 }
 
@@ -472,8 +472,8 @@ namespace BrileDor.Graph
                                                             else if (this.TrackColors.Count > 0)
                                                             {
                                                                 dc.DrawLine(trackPen,
-                                                                              new Point((int)(graphMargin), j-LineHeight/2),
-                                                                              new Point((int)this.ClientSize.Width, j-LineHeight/2));
+                                                                              new Point(graphMargin, j-LineHeight/2),
+                                                                              new Point(this.ClientSize.Width, j-LineHeight/2));
                                                                 
 
                                                             }
@@ -486,10 +486,10 @@ namespace BrileDor.Graph
                                                         // between rows.
                                                         Point[] graphLine = new Point[4];
 
-                                                        graphLine[0].X = (int)graphMargin;
+                                                        graphLine[0].X = graphMargin;
                                                         graphLine[0].Y = j;
 
-                                                        graphLine[1].X = (int)graphMargin;
+                                                        graphLine[1].X = graphMargin;
                                                         graphLine[1].Y = j-LineHeight;
 
                                                         graphLine[2].X = (int)(graphMargin + ((padding + (HistoryWorkList[lastHistoryIndex].Listeners - (int)GetListenersLow())) * (int)UnitWidth));
@@ -505,9 +505,9 @@ namespace BrileDor.Graph
                                                         // of the margin. The point is pulled onto the
                                                         // margin, and its Y is scaled when the ratio falls
                                                         // between 0 and 1.
-                                                        if (graphLine[2].X - (int)graphMargin < 0)
+                                                        if (graphLine[2].X - graphMargin < 0)
                                                         {
-                                                            graphLine[2].X = (int)graphMargin;
+                                                            graphLine[2].X = graphMargin;
                                                             double factor = (double)graphLine[3].X / (point1 - point2).Length;
                                                             if (factor < 1 && factor > 0)
                                                             {
@@ -515,9 +515,9 @@ namespace BrileDor.Graph
                                                             }
                                                         }
 
-                                                        if (graphLine[3].X - (int)graphMargin < 0)
+                                                        if (graphLine[3].X - graphMargin < 0)
                                                         {
-                                                            graphLine[3].X = (int)graphMargin;
+                                                            graphLine[3].X = graphMargin;
                                                             graphLine[3].Y = (j - (int)((float)LineHeight * ((double)graphLine[3].X/(point1 - point2).Length))) ;
                                                         }
 
@@ -539,10 +539,10 @@ namespace BrileDor.Graph
                                                                 dc.DrawString(lastHistoryObject.EntryDate.ToString("htt").ToLower(), Font, textBrush, -2, j - LineHeight * 2, format);
 
                                                             }
-                                                            dc.DrawLine(gridColorPen, new Point((int)graphMargin, j + 1 - LineHeight), new Point((int)graphMargin + (int)(GraphHighPeg * UnitWidth), j + 1 - LineHeight));
+                                                            dc.DrawLine(gridColorPen, new Point(graphMargin, j + 1 - LineHeight), new Point(graphMargin + (int)(GraphHighPeg * UnitWidth), j + 1 - LineHeight));
                                                         }
 
-                                                        lastHistoryObject = (HistoryItem)HistoryWorkList[lastHistoryIndex];
+                                                        lastHistoryObject = HistoryWorkList[lastHistoryIndex];
 
                                                         lastHistoryIndex -=1;
                                                         
@@ -550,14 +550,14 @@ namespace BrileDor.Graph
 
                                                     // A horizontal grid line is drawn under every row,
                                                     // even rows that have no history entry.
-                                                    dc.DrawLine(gridColorPen, new Point((int)graphMargin, j), new Point((int)graphMargin + (int)(GraphHighPeg * UnitWidth), j));
+                                                    dc.DrawLine(gridColorPen, new Point(graphMargin, j), new Point(graphMargin + (int)(GraphHighPeg * UnitWidth), j));
                                                 }
 
                                                 using (Brush topCover = new SolidBrush(this.BackColor))
                                                 {
                                                     // Clears the top band so the label row stays free of
                                                     // row fill that spilled into it.
-                                                    dc.FillRectangle(topCover, new Rectangle((int)graphMargin, 0, this.ClientSize.Width, LineHeight));
+                                                    dc.FillRectangle(topCover, new Rectangle(graphMargin, 0, this.ClientSize.Width, LineHeight));
                                                 }
 
                                                 // Vertical grid lines go from the graph width down
@@ -597,7 +597,7 @@ namespace BrileDor.Graph
                                                 {
                                                     //element [0]
                                                     lastHistoryIndex = this.HistoryWorkList.Length - 1 + (int)(this.invertedScrollValueY() / LineHeight);
-                                                    lastHistoryObject = (HistoryItem)HistoryWorkList.Last();
+                                                    lastHistoryObject = HistoryWorkList.Last();
                                                     // The copy gets an empty track of its own, as in the
                                                     // fill pass; the entry's shared TrackInfo keeps its name.
                                                     lastHistoryObject.Track = new TrackInfo("");
@@ -607,7 +607,7 @@ namespace BrileDor.Graph
                                                     
                                                     if (lastHistoryIndex != HistoryWorkList.Length - 1)
                                                     {
-                                                        lastHistoryObject = (HistoryItem)HistoryWorkList[lastHistoryIndex];
+                                                        lastHistoryObject = HistoryWorkList[lastHistoryIndex];
                                                     }
                                                 }
 
@@ -622,10 +622,10 @@ namespace BrileDor.Graph
 
                                                             Point[] graphLine = new Point[4];
 
-                                                            graphLine[0].X = (int)graphMargin;
+                                                            graphLine[0].X = graphMargin;
                                                             graphLine[0].Y = i;
 
-                                                            graphLine[1].X = (int)graphMargin;
+                                                            graphLine[1].X = graphMargin;
                                                             graphLine[1].Y = i-LineHeight;
 
                                                             graphLine[2].X = (int)(graphMargin + ((padding+HistoryWorkList[lastHistoryIndex].Listeners - (int)GetListenersLow())* (int)UnitWidth));
@@ -637,9 +637,9 @@ namespace BrileDor.Graph
                                                             System.Windows.Vector point1 = new System.Windows.Vector(graphLine[3].X,graphLine[3].Y);
                                                             System.Windows.Vector point2 = new System.Windows.Vector(graphLine[2].X,graphLine[2].Y);
 
-                                                            if (graphLine[2].X - (int)graphMargin  < 0)
+                                                            if (graphLine[2].X - graphMargin  < 0)
                                                             {
-                                                                graphLine[2].X = (int)graphMargin;
+                                                                graphLine[2].X = graphMargin;
                                                                 double factor = (double)graphLine[3].X / (point1 - point2).Length;
                                                                 if (factor < 1 && factor > 0)
                                                                 {
@@ -647,9 +647,9 @@ namespace BrileDor.Graph
                                                                 }
                                                             }
 
-                                                            if (graphLine[3].X - (int)graphMargin < 0)
+                                                            if (graphLine[3].X - graphMargin < 0)
                                                             {
-                                                                graphLine[3].X = (int)graphMargin;
+                                                                graphLine[3].X = graphMargin;
                                                             }
 
                                                             // Draws lime where the count rose toward newer
@@ -657,7 +657,7 @@ namespace BrileDor.Graph
                                                             // the fore colour where it is unchanged.
                                                             dc.DrawLine(lastHistoryObject.Listeners > HistoryWorkList[lastHistoryIndex].Listeners? graphColorUpPen: (lastHistoryObject.Listeners < HistoryWorkList[lastHistoryIndex].Listeners? graphColorPen :fore), graphLine[2], graphLine[3]);
 
-                                                            lastHistoryObject = (HistoryItem)HistoryWorkList[lastHistoryIndex];
+                                                            lastHistoryObject = HistoryWorkList[lastHistoryIndex];
 
                                                             lastHistoryIndex -=1;
                                                         
@@ -672,9 +672,9 @@ namespace BrileDor.Graph
                                             {
                                                 dc.FillRectangle(shadowBrush, new Rectangle(LineHeight, LineHeight, this.ClientSize.Width-graphMargin,LineHeight));
                                             }
-                                            dc.DrawLine(fore, new Point((int)graphMargin, LineHeight), new Point((int)graphMargin, this.ClientSize.Height - LineHeight));
-                                            dc.DrawLine(fore, new Point((int)graphMargin, this.ClientSize.Height - LineHeight), new Point(this.ClientSize.Width, this.ClientSize.Height - LineHeight));
-                                            dc.DrawLine(fore, new Point((int)graphMargin, LineHeight), new Point(this.ClientSize.Width, LineHeight));
+                                            dc.DrawLine(fore, new Point(graphMargin, LineHeight), new Point(graphMargin, this.ClientSize.Height - LineHeight));
+                                            dc.DrawLine(fore, new Point(graphMargin, this.ClientSize.Height - LineHeight), new Point(this.ClientSize.Width, this.ClientSize.Height - LineHeight));
+                                            dc.DrawLine(fore, new Point(graphMargin, LineHeight), new Point(this.ClientSize.Width, LineHeight));
 
                                         }
                                         if (trackPen != null)
