@@ -421,7 +421,7 @@ namespace BrileDor.CustomControls
         {
             // WM_MOUSEDOWN is 513, the left button down message, so only left clicks on the close
             // button of the selected page close it.
-            if (m.Msg == (int)WM_MOUSEDOWN && !DesignMode && SelectedIndex > -1 && SelectedTab.IsCloseable && Closeable)
+            if (m.Msg == WM_MOUSEDOWN && !DesignMode && SelectedIndex > -1 && SelectedTab.IsCloseable && Closeable)
             {
                 Point clientMousePosition = PointToClient(Cursor.Position);
 
@@ -430,7 +430,7 @@ namespace BrileDor.CustomControls
                     closeTab(this, SelectedTab);
                     // Turning the message into WM_NULL before the base control sees it keeps the
                     // click from reselecting tabs on a page that is already closed.
-                    m.Msg = (int)WM_NULL;
+                    m.Msg = WM_NULL;
                 }
             }
 
