@@ -91,7 +91,7 @@ namespace BrileDor
         {
             try
             {
-                string logPath = Path.Combine(SPath(), "log.txt");
+                string logPath = Path.Combine(LogDirectory(), "log.txt");
                 bool fileExists = File.Exists(logPath);
                 tw = TextWriter.Synchronized(File.AppendText(logPath));
                 fileOpen = true;
@@ -124,7 +124,7 @@ namespace BrileDor
             StringBuilder envStatMsg = new StringBuilder();
             envStatMsg.AppendLine(String.Format("Initialization Time: {0}", firstEventDate));
             envStatMsg.AppendLine(String.Format("Log Generation Time: {0}", DateTimeOffset.Now));
-            envStatMsg.AppendLine(String.Format("Log Directory: {0}", SPath()));
+            envStatMsg.AppendLine(String.Format("Log Directory: {0}", LogDirectory()));
             envStatMsg.AppendLine(String.Format("Session Store Path: {0}", Inspector.Interface.CompanyDirectory));
             envStatMsg.AppendLine(String.Format("Application Config Path: {0}", Inspector.Interface.ProfileDirectory));
             envStatMsg.AppendLine(String.Format("Default Session File Location: {0}", Inspector.Interface.DefaultFilePath));
@@ -134,7 +134,7 @@ namespace BrileDor
         {
             // Runs on its own thread. It holds _syncObject for the whole trim, so writers wait and
             // no entry is written to a half-replaced file.
-            string logPath = Path.Combine(SPath(), "log.txt");
+            string logPath = Path.Combine(LogDirectory(), "log.txt");
             long maxLogFileSize = Properties.Settings.Default.maxLogFileSize;
             lock (_syncObject)
             {
@@ -196,7 +196,7 @@ namespace BrileDor
                 }
             }
         }
-        public static string SPath()
+        public static string LogDirectory()
         {
             return Inspector.Interface.CompanyDirectory;
         }
